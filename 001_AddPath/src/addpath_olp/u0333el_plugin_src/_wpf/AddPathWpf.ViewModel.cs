@@ -1,0 +1,1919 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Media;
+using Rhino;
+using Rhino.Geometry;
+using Rhino.Collections;
+using Rhino.FileIO;
+
+namespace TalveLix
+{
+  /// <summary>
+  /// Specifies the ViewModel of the Base ViewModel Class. All Design time properties that need to be surfaced to the user should be declared in this class.
+  /// </summary>
+  public partial class AddPathViewModel : BaseViewModel
+  {
+    ObservableCollection<LayupItem> items;
+    Rhino.Collections.RhinoList<string> robotConfiguration = new Rhino.Collections.RhinoList<string>();
+    string poseConfig = "";
+
+    Thread planningThread = new Thread(() => { return; });
+    Thread analysisThread = new Thread(() => { return; });
+    Thread animationThread = new Thread(() => { return; });
+    string robotName = AddPath.Instance.WorkSpace.IsRobotLoaded ? AddPath.Instance.WorkSpace.Robot.Manufacturer + " " +
+                      AddPath.Instance.WorkSpace.Robot.ModelName : string.Empty;
+
+    Visibility e1BiasAngleVisibility = Visibility.Collapsed;
+
+    Visibility e1IKRangeVisibility;
+
+    bool planningOn;
+    bool programGenerationOn;
+
+    bool analysisOn;
+    bool isCartesianJogging;
+
+    private double a1Degrees;
+    private double a2Degrees;
+    private double a3Degrees;
+    private double a4Degrees;
+    private double a5Degrees;
+    private double a6Degrees;
+    private double a1MinDegrees;
+    private double a2MinDegrees;
+    private double a3MinDegrees;
+    private double a4MinDegrees;
+    private double a5MinDegrees;
+    private double a6MinDegrees;
+    private double a1MaxDegrees;
+    private double a2MaxDegrees;
+    private double a3MaxDegrees;
+    private double a4MaxDegrees;
+    private double a5MaxDegrees;
+    private double a6MaxDegrees;
+
+    private double e1Position;
+    private double e2Position;
+    private double e1MinPosition;
+    private double e2MinPosition;
+    private double e1MaxPosition;
+    private double e2MaxPosition;
+    private double e1RangeSliderMin;
+    private double e1RangeSliderMax;
+    RobotPose currentRobotPose;
+
+    int seletedConfigurationIndex;
+
+
+    bool jogYSelected;
+    bool jogZSelected = false;
+    private bool jogASelected = false;
+    private bool jogBSelected = false;
+    private bool jogCSelected = false;
+    int tcpPositionReference = 1;
+    int jogIncreament = 6;
+    bool jogXSelected = true;
+    private double tcpXmm = 0;
+    private double tcpYmm = 0;
+    private double tcpZmm = 0;
+    private double tcpADeg = 0;
+    private double tcpBDeg = 0;
+    private double tcpCDeg = 0;
+    bool animationOn;
+    private double animationSpeed = 1.0;
+
+    int currentPose;
+    int roboMaxFrames;
+
+    /// <summary> ObservableCollection of LayupItems to be shown in rhino layup hierarchy tree</summary>
+    public ObservableCollection<LayupItem> Items
+    {
+      get { return items; }
+      set
+      {
+        var x = this;
+        if (Equals(Items, value)) return;
+        items = value;
+        x.OnPropertyChanged(nameof(Items));
+      }
+    }
+
+    public Thread PlanningThread
+    {
+      get { return planningThread; }
+      set
+      {
+        var x = this;
+        if (Equals(planningThread, value)) return;
+        planningThread = value;
+        x.OnPropertyChanged(nameof(PlanningThread));
+      }
+    }
+
+    public Thread AnalysisThread
+    {
+      get { return analysisThread; }
+      set
+      {
+        var x = this;
+        if (Equals(analysisThread, value)) return;
+        analysisThread = value;
+        x.OnPropertyChanged(nameof(AnalysisThread));
+      }
+    }
+
+    public Thread AnimationThread
+    {
+      get { return animationThread; }
+      set
+      {
+        var x = this;
+        if (Equals(animationThread, value)) return;
+        animationThread = value;
+        x.OnPropertyChanged(nameof(AnimationThread));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's Home Reference Type </summary>
+    public int HomeReferenceType
+    {
+      get { return AddPath.Instance.WorkSpace.HomeReferenceType; }
+      set
+      {
+        var x = this;
+        if (HomeReferenceType == value) return;
+        AddPath.Instance.WorkSpace.HomeReferenceType = value;
+        x.OnPropertyChanged(nameof(HomeReferenceType));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's Plate Reference Type </summary>
+    public int PlateReferenceType
+    {
+      get { return AddPath.Instance.WorkSpace.PlateReferenceType; }
+      set
+      {
+        var x = this;
+        if (PlateReferenceType == value) return;
+        AddPath.Instance.WorkSpace.PlateReferenceType = value;
+        x.OnPropertyChanged(nameof(PlateReferenceType));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's Custom Axis Reference Type </summary>
+    public int CustomAxisReferenceType
+    {
+      get { return AddPath.Instance.WorkSpace.CustomAxisReferenceType; }
+      set
+      {
+        var x = this;
+        if (CustomAxisReferenceType == value) return;
+        AddPath.Instance.WorkSpace.CustomAxisReferenceType = value;
+        x.OnPropertyChanged(nameof(CustomAxisReferenceType));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's Planning On status </summary>
+    public bool PlanningOn
+    {
+      get { return planningOn; }
+      set
+      {
+        var x = this;
+        if (planningOn == value) return;
+        planningOn = value;
+        x.OnPropertyChanged(nameof(PlanningOn));
+      }
+    }
+    public bool IsCartesianJogging
+    {
+      get { return isCartesianJogging; }
+      set
+      {
+        var x = this;
+        if (isCartesianJogging == value) return;
+        isCartesianJogging = value;
+        x.OnPropertyChanged(nameof(IsCartesianJogging));
+      }
+    }
+    /// <summary> Property Binding to UI control to control the name of the loaded robot </summary>
+    public string RobotName
+    {
+      get { return robotName; }
+      set
+      {
+        var x = this;
+        if (robotName == value) return;
+        robotName = value;
+        x.OnPropertyChanged(nameof(RobotName));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowRobot on status </summary>
+    public bool ShowRobot
+    {
+      get { return AddPath.Instance.WorkSpace.Robot.ShowRobot; }
+      set
+      {
+        var x = this;
+        if (ShowRobot == value) return;
+        AddPath.Instance.WorkSpace.Robot.ShowRobot = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowRobot));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowRobotRoot status </summary>
+    public bool ShowRobotRoot
+    {
+      get { return AddPath.Instance.WorkSpace.Robot.ShowRobotRoot; }
+      set
+      {
+        var x = this;
+        if (ShowRobotRoot == value) return;
+        AddPath.Instance.WorkSpace.Robot.ShowRobotRoot = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowRobotRoot));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowTool status </summary>
+    public bool ShowTool
+    {
+      get { return AddPath.Instance.WorkSpace.Robot.RobotTool.ShowTool; }
+      set
+      {
+        var x = this;
+        if (ShowTool == value) return;
+        AddPath.Instance.WorkSpace.Robot.RobotTool.ShowTool = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowTool));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowToolTCP status </summary>
+    public bool ShowToolTCP
+    {
+      get { return AddPath.Instance.WorkSpace.Robot.ShowToolTCP; }
+      set
+      {
+        var x = this;
+        if (ShowToolTCP == value) return;
+        AddPath.Instance.WorkSpace.Robot.ShowToolTCP = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowToolTCP));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowFlangeTCP status </summary>
+    public bool ShowFlangeTCP
+    {
+      get { return AddPath.Instance.WorkSpace.Robot.ShowFlangeTCP; }
+      set
+      {
+        var x = this;
+        if (ShowFlangeTCP == value) return;
+        AddPath.Instance.WorkSpace.Robot.ShowFlangeTCP = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowFlangeTCP));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowRobotReach status </summary>
+    public bool ShowRobotReach
+    {
+      get { return AddPath.Instance.WorkSpace.Robot.ShowRange; }
+      set
+      {
+        var x = this;
+        if (ShowRobotReach == value) return;
+        AddPath.Instance.WorkSpace.Robot.ShowRange = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowRobotReach));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowWorldAxis status </summary>
+    public bool ShowWorldAxis
+    {
+      get { return AddPath.Instance.WorkSpace.WorldAxis.Visualization.IsVisible; }
+      set
+      {
+        var x = this;
+        if (ShowWorldAxis == value) return;
+        AddPath.Instance.WorkSpace.WorldAxis.Visualization.IsVisible = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowWorldAxis));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowWorkspaceBox status </summary>
+    public bool ShowWorkspaceBox
+    {
+      get { return AddPath.Instance.WorkSpace.ShowWorkSpace; }
+      set
+      {
+        var x = this;
+        if (ShowWorkspaceBox == value) return;
+        AddPath.Instance.WorkSpace.ShowWorkSpace = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowWorkspaceBox));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowBase status </summary>
+    public bool ShowBase
+    {
+      get { return AddPath.Instance.WorkSpace.Base.Visualization.IsVisible; }
+      set
+      {
+        var x = this;
+        if (ShowBase == value) return;
+        AddPath.Instance.WorkSpace.Base.Visualization.IsVisible = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowBase));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowHomePosition status </summary>
+    public bool ShowHomePosition
+    {
+      get { return AddPath.Instance.WorkSpace.ShowHomePosition; }
+      set
+      {
+        var x = this;
+        if (ShowHomePosition == value) return;
+        AddPath.Instance.WorkSpace.ShowHomePosition = value;
+        AddPath.RedrawViews();
+        x.OnPropertyChanged(nameof(ShowHomePosition));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's PoseConfig status </summary>
+    public string PoseConfig
+    {
+      get { return poseConfig; }
+      set
+      {
+        var x = this;
+        if (string.Equals(poseConfig, value, StringComparison.Ordinal)) return;
+        poseConfig = value;
+        x.OnPropertyChanged(nameof(PoseConfig));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's RobotConfiguration status </summary>
+    public RhinoList<string> RobotConfiguration
+    {
+      get { return robotConfiguration; }
+      set
+      {
+        var x = this;
+        if (Equals(RobotConfiguration, value)) return;
+        robotConfiguration = value;
+        x.OnPropertyChanged(nameof(RobotConfiguration));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's SeletedConfigurationIndex status </summary>
+    public int SeletedConfigurationIndex
+    {
+      get { return seletedConfigurationIndex; }
+      set
+      {
+        var x = this;
+        if (seletedConfigurationIndex == value) return;
+        seletedConfigurationIndex = value;
+        x.OnPropertyChanged(nameof(SeletedConfigurationIndex));
+      }
+    }
+
+
+    /// <summary> Property Binding to UI control to control the workspace's E1BiasAngleVisibility status </summary>
+    public Visibility E1BiasAngleVisibility
+    {
+      get { return e1BiasAngleVisibility; }
+      set
+      {
+        var x = this;
+        if (e1BiasAngleVisibility == value) return;
+        e1BiasAngleVisibility = value;
+        x.OnPropertyChanged(nameof(E1BiasAngleVisibility));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's E1IKRangeVisibility status </summary>
+    public Visibility E1IKRangeVisibility
+    {
+      get { return e1IKRangeVisibility; }
+      set
+      {
+        var x = this;
+        if (e1IKRangeVisibility == value) return;
+        e1IKRangeVisibility = value;
+        x.OnPropertyChanged(nameof(E1IKRangeVisibility));
+      }
+    }
+
+
+    /// <summary> Property Binding to UI control to control the workspace's E1BiasAngle status </summary>
+    public double E1BiasAngle
+    {
+      get { return AddPath.Instance.WorkSpace.Axis7.ZeroReferenceBias; }
+      set
+      {
+        var x = this;
+        if (E1BiasAngle == value) return;
+        AddPath.Instance.WorkSpace.Axis7.ZeroReferenceBias = value;
+        x.OnPropertyChanged(nameof(E1BiasAngle));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's E2BiasAngle status </summary>
+    public double E2BiasAngle
+    {
+      get { return AddPath.Instance.WorkSpace.Axis8.ZeroReferenceBias; }
+      set
+      {
+        var x = this;
+        if (E2BiasAngle == value) return;
+        AddPath.Instance.WorkSpace.Axis8.ZeroReferenceBias = value;
+        x.OnPropertyChanged(nameof(E2BiasAngle));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's E1IKMin status </summary>
+    public double E1IKMin
+    {
+      get { return AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMin; }
+      set
+      {
+        var x = this;
+        if (E1IKMin == value) return;
+        AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMin = value;
+        x.OnPropertyChanged(nameof(E1IKMin));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's E1IKMax status </summary>
+    public double E1IKMax
+    {
+      get { return AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMax; }
+      set
+      {
+        var x = this;
+        if (E1IKMax == value) return;
+        AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMax = value;
+        x.OnPropertyChanged(nameof(E1IKMax));
+      }
+    }
+
+    /// <summary> Property Binding to E1RangeSliderMin  </summary>
+    public double E1RangeSliderMin
+    {
+      get { return e1RangeSliderMin; }
+      set
+      {
+        var x = this;
+        if (e1RangeSliderMin == value) return;
+        e1RangeSliderMin = value;
+        x.OnPropertyChanged(nameof(E1RangeSliderMin));
+      }
+    }
+
+    /// <summary> Property Binding to E1RangeSliderMax  </summary>
+    public double E1RangeSliderMax
+    {
+      get { return e1RangeSliderMax; }
+      set
+      {
+        var x = this;
+        if (e1RangeSliderMax == value) return;
+        e1RangeSliderMax = value;
+        x.OnPropertyChanged(nameof(E1RangeSliderMax));
+      }
+    }
+
+    public double A1Degrees
+    {
+      get { return a1Degrees; }
+      set
+      {
+        var x = this;
+        if (a1Degrees == value) return;
+        SetA1Value(value);
+        x.OnPropertyChanged(nameof(A1Degrees));
+      }
+    }
+
+    public double A2Degrees
+    {
+      get { return a2Degrees; }
+      set
+      {
+        var x = this;
+        if (a2Degrees == value) return;
+        SetA2Value(value);
+        x.OnPropertyChanged(nameof(A2Degrees));
+      }
+    }
+
+    public double A3Degrees
+    {
+      get { return a3Degrees; }
+      set
+      {
+        var x = this;
+        if (a3Degrees == value) return;
+        SetA3Value(value);
+        x.OnPropertyChanged(nameof(A3Degrees));
+      }
+    }
+
+    public double A4Degrees
+    {
+      get { return a4Degrees; }
+      set
+      {
+        var x = this;
+        if (a4Degrees == value) return;
+        SetA4Value(value);
+        x.OnPropertyChanged(nameof(A4Degrees));
+      }
+    }
+
+    public double A5Degrees
+    {
+      get { return a5Degrees; }
+      set
+      {
+        var x = this;
+        if (a5Degrees == value) return;
+        SetA5Value(value);
+        x.OnPropertyChanged(nameof(A5Degrees));
+      }
+    }
+
+    public double A6Degrees
+    {
+      get { return a6Degrees; }
+      set
+      {
+        var x = this;
+        if (a6Degrees == value) return;
+        SetA6Value(value);
+        x.OnPropertyChanged(nameof(A6Degrees));
+      }
+    }
+
+    public double E1Position
+    {
+      get { return e1Position; }
+      set
+      {
+        var x = this;
+        if (e1Position == value) return;
+        SetE1Value(value);
+        x.OnPropertyChanged(nameof(E1Position));
+      }
+    }
+
+    public double E2Position
+    {
+      get { return e2Position; }
+      set
+      {
+        var x = this;
+        if (e2Position == value) return;
+        SetE2Value(value);
+        x.OnPropertyChanged(nameof(E2Position));
+      }
+    }
+
+    /// <summary> Property Binding to UI control </summary>
+    public double A1MinDegrees
+    {
+      get { return a1MinDegrees; }
+      set
+      {
+        var x = this;
+        if (a1MinDegrees == value) return;
+        a1MinDegrees = value;
+        x.OnPropertyChanged(nameof(A1MinDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control </summary>
+    public double A2MinDegrees
+    {
+      get { return a2MinDegrees; }
+      set
+      {
+        var x = this;
+        if (a2MinDegrees == value) return;
+        a2MinDegrees = value;
+        x.OnPropertyChanged(nameof(A2MinDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control </summary>
+    public double A3MinDegrees
+    {
+      get { return a3MinDegrees; }
+      set
+      {
+        var x = this;
+        if (a3MinDegrees == value) return;
+        a3MinDegrees = value;
+        x.OnPropertyChanged(nameof(A3MinDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control </summary>
+    public double A4MinDegrees
+    {
+      get { return a4MinDegrees; }
+      set
+      {
+        var x = this;
+        if (a4MinDegrees == value) return;
+        a4MinDegrees = value;
+        x.OnPropertyChanged(nameof(A4MinDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control </summary>
+    public double A5MinDegrees
+    {
+      get { return a5MinDegrees; }
+      set
+      {
+        var x = this;
+        if (a5MinDegrees == value) return;
+        a5MinDegrees = value;
+        x.OnPropertyChanged(nameof(A5MinDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control </summary>
+    public double A6MinDegrees
+    {
+      get { return a6MinDegrees; }
+      set
+      {
+        var x = this;
+        if (a6MinDegrees == value) return;
+        a6MinDegrees = value;
+        x.OnPropertyChanged(nameof(A6MinDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control  </summary>
+    public double E1MinPosition
+    {
+      get { return e1MinPosition; }
+      set
+      {
+        var x = this;
+        if (e1MinPosition == value) return;
+        e1MinPosition = value;
+        x.OnPropertyChanged(nameof(E1MinPosition));
+      }
+    }
+
+    public double E2MinPosition
+    {
+      get { return e2MinPosition; }
+      set
+      {
+        var x = this;
+        if (e2MinPosition == value) return;
+        e2MinPosition = value;
+        x.OnPropertyChanged(nameof(E2MinPosition));
+      }
+    }
+
+    public double A1MaxDegrees
+    {
+      get { return a1MaxDegrees; }
+      set
+      {
+        var x = this;
+        if (a1MaxDegrees == value) return;
+        a1MaxDegrees = value;
+        x.OnPropertyChanged(nameof(A1MaxDegrees));
+      }
+    }
+
+    public double A2MaxDegrees
+    {
+      get { return a2MaxDegrees; }
+      set
+      {
+        var x = this;
+        if (a2MaxDegrees == value) return;
+        a2MaxDegrees = value;
+        x.OnPropertyChanged(nameof(A2MaxDegrees));
+      }
+    }
+
+    public double A3MaxDegrees
+    {
+      get { return a3MaxDegrees; }
+      set
+      {
+        var x = this;
+        if (a3MaxDegrees == value) return;
+        a3MaxDegrees = value;
+        x.OnPropertyChanged(nameof(A3MaxDegrees));
+      }
+    }
+
+    public double A4MaxDegrees
+    {
+      get { return a4MaxDegrees; }
+      set
+      {
+        var x = this;
+        if (a4MaxDegrees == value) return;
+        a4MaxDegrees = value;
+        x.OnPropertyChanged(nameof(A4MaxDegrees));
+      }
+    }
+
+    public double A5MaxDegrees
+    {
+      get { return a5MaxDegrees; }
+      set
+      {
+        var x = this;
+        if (a5MaxDegrees == value) return;
+        a5MaxDegrees = value;
+        x.OnPropertyChanged(nameof(A5MaxDegrees));
+      }
+    }
+
+    public double A6MaxDegrees
+    {
+      get { return a6MaxDegrees; }
+      set
+      {
+        var x = this;
+        if (a6MaxDegrees == value) return;
+        a6MaxDegrees = value;
+        x.OnPropertyChanged(nameof(A6MaxDegrees));
+      }
+    }
+
+    /// <summary> Property Binding to UI control  </summary>
+    public double E1MaxPosition
+    {
+      get { return e1MaxPosition; }
+      set
+      {
+        var x = this;
+        if (e1MaxPosition == value) return;
+        e1MaxPosition = value;
+        x.OnPropertyChanged(nameof(E1MaxPosition));
+      }
+    }
+
+    /// <summary> Property Binding to UI control  </summary>
+    public double E2MaxPosition
+    {
+      get { return e2MaxPosition; }
+      set
+      {
+        var x = this;
+        if (e2MaxPosition == value) return;
+        e2MaxPosition = value;
+        x.OnPropertyChanged(nameof(E2MaxPosition));
+      }
+    }
+
+    string e1Units = RobotExternalAxis.ExternalAxisUnitsToString(EnumClass.ExternalAxisUnits.mm);
+    string e2Units = RobotExternalAxis.ExternalAxisUnitsToString(EnumClass.ExternalAxisUnits.deg);
+
+    /// <summary> Property Binding to UI control to control the workspace's E1Units  status </summary>
+    public string E1Units
+    {
+      get { return e1Units; }
+      set
+      {
+        var x = this;
+        if (string.Equals(e1Units, value, StringComparison.Ordinal)) return;
+        e1Units = value;
+        x.OnPropertyChanged(nameof(E1Units));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's E2Units status </summary>
+    public string E2Units
+    {
+      get { return e2Units; }
+      set
+      {
+        var x = this;
+        if (string.Equals(e2Units, value, StringComparison.Ordinal)) return;
+        e2Units = value;
+        x.OnPropertyChanged(nameof(E2Units));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's ShowDimLines status </summary>
+    public bool ShowDimLines
+    {
+      get { return AddPath.Instance.WorkSpace.ShowDimLines; }
+      set
+      {
+        var x = this;
+        if (ShowDimLines == value) return;
+        AddPath.Instance.WorkSpace.ShowDimLines = value;
+        x.OnPropertyChanged(nameof(ShowDimLines));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's TraceTCP status </summary>
+    public bool TraceTCP
+    {
+      get { return AddPath.Instance.WorkSpace.TraceTCP; }
+      set
+      {
+        var x = this;
+        if (TraceTCP == value) return;
+        AddPath.Instance.WorkSpace.TraceTCP = value;
+        x.OnPropertyChanged(nameof(TraceTCP));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's TCPPositionReference status </summary>
+    public int TCPPositionReference
+    {
+      get { return tcpPositionReference; }
+      set
+      {
+        var x = this;
+        if (tcpPositionReference == value) return;
+        tcpPositionReference = value;
+        x.OnPropertyChanged(nameof(TCPPositionReference));
+        CalculateTCPPosition();
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's JogIncreament status </summary>
+    public int JogIncreament
+    {
+      get { return jogIncreament; }
+      set
+      {
+        var x = this;
+        if (jogIncreament == value) return;
+        jogIncreament = value;
+        x.OnPropertyChanged(nameof(JogIncreament));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's JogXSelected status </summary>
+    public bool JogXSelected
+    {
+      get { return jogXSelected; }
+      set
+      {
+        var x = this;
+        if (jogXSelected == value) return;
+        jogXSelected = value;
+        x.OnPropertyChanged(nameof(JogXSelected));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's JogYSelected status </summary>
+    public bool JogYSelected
+    {
+      get { return jogYSelected; }
+      set
+      {
+        var x = this;
+        if (jogYSelected == value) return;
+        jogYSelected = value;
+        x.OnPropertyChanged(nameof(JogYSelected));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's JogZSelected status </summary>
+    public bool JogZSelected
+    {
+      get { return jogZSelected; }
+      set
+      {
+        var x = this;
+        if (jogZSelected == value) return;
+        jogZSelected = value;
+        x.OnPropertyChanged(nameof(JogZSelected));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's JogASelected status </summary>
+    public bool JogASelected
+    {
+      get { return jogASelected; }
+      set
+      {
+        var x = this;
+        if (jogASelected == value) return;
+        jogASelected = value;
+        x.OnPropertyChanged(nameof(JogASelected));
+      }
+    }
+    /// <summary> Property Binding to UI control to control the workspace's JogBSelected status </summary>
+    public bool JogBSelected
+    {
+      get { return jogBSelected; }
+      set
+      {
+        var x = this;
+        if (jogBSelected == value) return;
+        jogBSelected = value;
+        x.OnPropertyChanged(nameof(JogBSelected));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's JogCSelected status </summary>
+    public bool JogCSelected
+    {
+      get { return jogCSelected; }
+      set
+      {
+        var x = this;
+        if (jogCSelected == value) return;
+        jogCSelected = value;
+        x.OnPropertyChanged(nameof(JogCSelected));
+      }
+    }
+    /// <summary> Property Binding to UI control to control the workspace's TCPXmm status </summary>
+    public double TCPXmm
+    {
+      get { return tcpXmm; }
+      set
+      {
+        var x = this;
+        if (tcpXmm == value) return;
+        tcpXmm = value;
+        x.OnPropertyChanged(nameof(TCPXmm));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's TCPYmm status </summary>
+    public double TCPYmm
+    {
+      get { return tcpYmm; }
+      set
+      {
+        var x = this;
+        if (tcpYmm == value) return;
+        tcpYmm = value;
+        x.OnPropertyChanged(nameof(TCPYmm));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's TCPZmm status </summary>
+    public double TCPZmm
+    {
+      get { return tcpZmm; }
+      set
+      {
+        var x = this;
+        if (tcpZmm == value) return;
+        tcpZmm = value;
+        x.OnPropertyChanged(nameof(TCPZmm));
+      }
+    }
+    /// <summary> Property Binding to UI control to control the workspace's TCPADeg status </summary>
+    public double TCPADeg
+    {
+      get { return tcpADeg; }
+      set
+      {
+        var x = this;
+        if (tcpADeg == value) return;
+        tcpADeg = value;
+        x.OnPropertyChanged(nameof(TCPADeg));
+      }
+    }
+    /// <summary> Property Binding to UI control to control the workspace's TCPBDeg status </summary>
+    public double TCPBDeg
+    {
+      get { return tcpBDeg; }
+      set
+      {
+        var x = this;
+        if (tcpBDeg == value) return;
+        tcpBDeg = value;
+        x.OnPropertyChanged(nameof(TCPBDeg));
+      }
+    }
+    /// <summary> Property Binding to UI control to control the workspace's TCPCDeg status </summary>
+    public double TCPCDeg
+    {
+      get { return tcpCDeg; }
+      set
+      {
+        var x = this;
+        if (tcpCDeg == value) return;
+        tcpCDeg = value;
+        x.OnPropertyChanged(nameof(TCPCDeg));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's AnimationOn status </summary>
+    public bool AnimationOn
+    {
+      get { return animationOn; }
+      set
+      {
+        var x = this;
+        if (animationOn == value) return;
+        animationOn = value;
+        x.OnPropertyChanged(nameof(AnimationOn));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's AnimationSpeed status </summary>
+    public double AnimationSpeed
+    {
+      get { return animationSpeed; }
+      set
+      {
+        var x = this;
+        if (animationSpeed == value) return;
+        if (value < 0.1) value = 0.1;
+        else if (value > 10.0) value = 10.0;
+        else if (value > 1.0) value = Math.Ceiling(value);
+        else if (value > 1.0) value = Math.Floor(value);
+        animationSpeed = value;
+        x.OnPropertyChanged(nameof(AnimationSpeed));
+      }
+    }
+
+    public bool AnalysisOn
+    {
+      get { return analysisOn; }
+      set
+      {
+        var x = this;
+        if (analysisOn == value) return;
+        analysisOn = value;
+        x.OnPropertyChanged(nameof(AnalysisOn));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's CurrentPose status </summary>
+    public int CurrentPose
+    {
+      get { return currentPose; }
+      set
+      {
+        var x = this;
+        if (currentPose == value) return;
+        SetCurrentPose(value);
+        x.OnPropertyChanged(nameof(CurrentPose));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's RoboMaxFrames status </summary>
+    public int RoboMaxFrames
+    {
+      get { return roboMaxFrames; }
+      set
+      {
+        var x = this;
+        if (roboMaxFrames == value) return;
+        roboMaxFrames = value;
+        x.OnPropertyChanged(nameof(RoboMaxFrames));
+      }
+    }
+
+    /// <summary>
+    /// Initialize the values when View is loaded
+    /// </summary>
+    public AddPathViewModel()
+    {
+      analysisOn = false;
+      MouseEvent.Instance.Enabled = true;
+      planningOn = false;
+      programGenerationOn = false;
+      animationOn = false;
+      CurrentPose = 0;
+      isCartesianJogging = false;
+
+      Items = new ObservableCollection<LayupItem>();
+
+      foreach (var layup in AddPath.Instance.LayupList)
+      {
+        var li = new LayupItem(LayupItemType.Layup, layup.LayupNumber, -1, -1, layup.Visualization.IsExpanded,
+          layup.Visualization.IsChecked);
+        this.Items.Add(li);
+      }
+
+      var workspace = AddPath.Instance.WorkSpace;
+      if (workspace.IsRobotLoaded)
+      {
+        this.A1MaxDegrees = workspace.HardA1MaxLimit;
+        this.A2MaxDegrees = workspace.HardA2MaxLimit;
+        this.A3MaxDegrees = workspace.HardA3MaxLimit;
+        this.A4MaxDegrees = workspace.HardA4MaxLimit;
+        this.A5MaxDegrees = workspace.HardA5MaxLimit;
+        this.A6MaxDegrees = workspace.HardA6MaxLimit;
+        this.A1MinDegrees = workspace.HardA1MinLimit;
+        this.A2MinDegrees = workspace.HardA2MinLimit;
+        this.A3MinDegrees = workspace.HardA3MinLimit;
+        this.A4MinDegrees = workspace.HardA4MinLimit;
+        this.A5MinDegrees = workspace.HardA5MinLimit;
+        this.A6MinDegrees = workspace.HardA6MinLimit;
+        this.A1Degrees = workspace.Robot.A1.CurrentPosition;
+        this.A2Degrees = workspace.Robot.A2.CurrentPosition;
+        this.A3Degrees = workspace.Robot.A3.CurrentPosition;
+        this.A4Degrees = workspace.Robot.A4.CurrentPosition;
+        this.A5Degrees = workspace.Robot.A5.CurrentPosition;
+        this.A6Degrees = workspace.Robot.A6.CurrentPosition;
+
+        if (workspace.Axis7.RailGeometries.Count > 0)
+        {
+          this.E1MaxPosition = workspace.Axis7.HardLimitMax;
+          this.E1MinPosition = workspace.Axis7.HardLimitMin;
+          this.E1Position = workspace.Axis7.CurrentPosition;
+        }
+
+        if (workspace.Axis8.RailGeometries.Count > 0)
+        {
+          this.E2MaxPosition = workspace.Axis8.HardLimitMax;
+          this.E2MinPosition = workspace.Axis8.HardLimitMin;
+          this.E2Position = workspace.Axis8.CurrentPosition;
+        }
+      }
+    }
+
+    public bool AnalyzeLayupSimulation()
+    {
+      var analysis = AddPath.Instance.WorkSpace.SimulationAnalysis;
+      ViewModelStaticMethods.RobotTreeViewSelectionChanged(null, this);
+      SetCurrentPose(0); //to take the robot to pos 0 first
+
+      var robot = AddPath.Instance.WorkSpace.Robot;
+      analysisOn = true;
+      animationOn = false;
+      var res = AddPath.Instance.WorkSpace.SimulationAnalysis.DoAnalysis();
+
+      analysisOn = false;
+
+      return res;
+    }
+
+    public void LoadExistingSetup(string path)
+    {
+      var fileFram = File3dm.Read(path);
+      if (fileFram == null || fileFram.PlugInData.Count == 0) return;
+      var fac = fileFram.PlugInData.FirstOrDefault(f => f.PlugInId == TalveLixPlugIn.Instance.Id);
+    }
+
+    public string FindPostProcessorVersion()
+    {
+      var postProcessor = "";
+
+      if (!AddPath.Instance.WorkSpace.IsRobotLoaded)
+        return postProcessor;
+
+      string manufacturer = AddPath.Instance.WorkSpace.Robot.Manufacturer.ToLower();
+      switch (manufacturer)
+      {
+        case "kuka":
+          postProcessor += "AFP-XS Revision " + AddPathPostProcessor.KUKAPostProcessor.Revision + " (KUKA)";
+          break;
+        case "fanuc":
+          postProcessor += "AFP-XS Revision " + AddPathPostProcessor.FANUCPostProcessor.Revision + " (Fanuc)";
+          break;
+        case "abb":
+          postProcessor += "AFP-XS Revision " + AddPathPostProcessor.ABBPostProcessor.Revision + " (ABB)";
+          break;
+        default:
+          postProcessor += "AFP-XS Revision " + AddPathPostProcessor.KUKAPostProcessor.Revision + " (KUKA)";
+          break;
+      }
+
+      return postProcessor;
+    }
+
+    public void ResetRobotToZero()
+    {
+      if (AddPath.Instance.WorkSpace.IsRobotLoaded)
+      {
+        var robot = AddPath.Instance.WorkSpace.Robot;
+        double t1 = 0, t2 = 0, t3 = 0, t4 = 0, t5 = 0, t6 = 0;
+        var extAxis1 = AddPath.Instance.WorkSpace.Axis7.CurrentPosition;
+        var extAxis2 = AddPath.Instance.WorkSpace.Axis8.CurrentPosition;
+
+        if (robot.Manufacturer.ToLower() == "kuka")
+        {
+          t2 = -90.0;
+          t3 = 90.0;
+        }
+
+        var pose = new RobotPose();
+        for (int i = 0; i < 8; i++)
+        {
+          pose.A1.Add(t1);
+          pose.A2.Add(t2);
+          pose.A3.Add(t3);
+          pose.A4.Add(t4);
+          pose.A5.Add(t5);
+          pose.A6.Add(t6);
+          pose.E1.Add(extAxis1);
+          pose.E2.Add(extAxis2);
+        }
+
+        AddPath.Instance.WorkSpace.DoForwardKinematics(pose, out int index);
+
+        //the above code will set robot to default 0 pose, 
+        A1Degrees = robot.A1.CurrentPosition;
+        A2Degrees = robot.A2.CurrentPosition;
+        A3Degrees = robot.A3.CurrentPosition;
+        A4Degrees = robot.A4.CurrentPosition;
+        A5Degrees = robot.A5.CurrentPosition;
+        A6Degrees = robot.A6.CurrentPosition;
+        E1Position = AddPath.Instance.WorkSpace.Axis7.CurrentPosition;
+        E2Position = AddPath.Instance.WorkSpace.Axis8.CurrentPosition;
+
+        CalculateTCPPosition();
+        AddPath.RedrawViews();
+      }
+    }
+
+    public void DoForwardKinameticsExternalAxis(int axisNum, double targetPosition)
+    {
+      switch (axisNum)
+      {
+        case 7:
+          AddPath.Instance.WorkSpace.Axis7.DoForwardKinematics(targetPosition, out var t1);
+          E1Position = AddPath.Instance.WorkSpace.Axis7.CurrentPosition;
+          break;
+        case 8:
+          AddPath.Instance.WorkSpace.Axis8.DoForwardKinematics(targetPosition, out var t2);
+          E2Position = AddPath.Instance.WorkSpace.Axis8.CurrentPosition;
+          break;
+      }
+    }
+
+    public void LoadExternalAxis(int axisNum, string path)
+    {
+      RobotExternalAxis.LoadRobotExternalAxis(path, out var tempAxis);
+      if (tempAxis == null) return;
+      if (axisNum == 7) //for linear track
+      {
+        tempAxis.AxisNumber = 7;
+        var targetAxis = AddPath.Instance.WorkSpace.Axis7;
+        targetAxis.CopyFrom(tempAxis);
+
+        targetAxis.SetAxisLocation(targetAxis.PosX, targetAxis.PosY, targetAxis.PosZ, targetAxis.PosA,
+          targetAxis.PosB, targetAxis.PosC, AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane, false);
+        targetAxis.ParentRobot = AddPath.Instance.WorkSpace.Robot;
+
+        //if the track is linear track, then the robot's root is same as track's root
+        //if the track is clamp/arm, then the robot's root should be equal to worldplane
+        if (tempAxis.ExternalAxisType == EnumClass.ExternalAxisType.LinearTrack)
+        {
+          AddPath.Instance.WorkSpace.Robot.SetRobotRoot(0, 0, 0, 0, 0, 0, targetAxis.RobotRootPlane);
+        }
+        else
+        {
+          AddPath.Instance.WorkSpace.Robot.SetRobotRoot(0, 0, 0, 0, 0, 0,
+            AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane);
+        }
+
+        targetAxis.CombinedStaticMesh = new Mesh();
+        targetAxis.CombinedMovingMesh = new Mesh();
+        targetAxis.RailGeometries.ForEach(m => targetAxis.CombinedMovingMesh.Append(m));
+        targetAxis.BaseGeometries.ForEach(m => targetAxis.CombinedStaticMesh.Append(m));
+
+        targetAxis.IsValid = true;
+
+        E1MaxPosition = targetAxis.HardLimitMax;
+        E1MinPosition = targetAxis.HardLimitMin;
+        E1Position = targetAxis.CurrentPosition;
+
+        E1Units = RobotExternalAxis.ExternalAxisUnitsToString(targetAxis.AxisUnits);
+
+        E1BiasAngle = targetAxis.ZeroReferenceBias;
+        E1IKMin = targetAxis.LinearIKRangeMin;
+        E1IKMax = targetAxis.LinearIKRangeMax;
+        E1RangeSliderMin = targetAxis.SoftLimitMin + 1.0;
+        E1RangeSliderMax = targetAxis.SoftLimitMax - 1.0;
+
+        AddPath.Instance.WorkSpace.Axis7Location = path;
+      }
+      else //for Rotating mandrel and turn table
+      {
+        tempAxis.AxisNumber = 8;
+        var targetAxis = AddPath.Instance.WorkSpace.Axis8;
+
+        if (tempAxis.ExternalAxisType == EnumClass.ExternalAxisType.LinearTrack)
+        {
+          AddPath.ShowMessage("Selected external axis is of type 'Linear Track'.\nAxis 8 can only be of type 'Rotating Mandrel' or 'Turn Table'",
+            "Invalid type of external axis");
+          return;
+        }
+
+        targetAxis.CopyFrom(tempAxis);
+        targetAxis.SetAxisLocation(targetAxis.PosX, targetAxis.PosY, targetAxis.PosZ, targetAxis.PosA,
+          targetAxis.PosB, targetAxis.PosC, AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane, false);
+        targetAxis.ParentRobot = AddPath.Instance.WorkSpace.Robot;
+
+        targetAxis.IsValid = true;
+        targetAxis.CombinedStaticMesh = new Mesh();
+        targetAxis.CombinedMovingMesh = new Mesh();
+        targetAxis.RailGeometries.ForEach(m => targetAxis.CombinedMovingMesh.Append(m));
+        targetAxis.BaseGeometries.ForEach(m => targetAxis.CombinedStaticMesh.Append(m));
+
+
+        this.E2MaxPosition = targetAxis.HardLimitMax;
+        this.E2MinPosition = targetAxis.HardLimitMin;
+        this.E2Position = targetAxis.CurrentPosition;
+
+        E2Units = RobotExternalAxis.ExternalAxisUnitsToString(targetAxis.AxisUnits);
+        AddPath.Instance.WorkSpace.Axis8Location = path;
+      }
+      AddPath.RedrawViews();
+    }
+
+    private void CalculateTCPPosition()
+    {
+      TCPXmm = GetTCPX();
+      TCPYmm = GetTCPY();
+      TCPZmm = GetTCPZ();
+      TCPADeg = GetTCPA();
+      TCPBDeg = GetTCPB();
+      TCPCDeg = GetTCPC();
+    }
+
+    private double GetTCPX()
+    {
+      Plane plane;
+      switch (TCPPositionReference)
+      {
+        case 0:
+          plane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+          break;
+        case 1:
+          plane = AddPath.Instance.WorkSpace.Robot.RobotRoot;
+          break;
+        case 2:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+        case 3:
+          plane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+          break;
+        default:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+      }
+
+      plane.RemapToPlaneSpace(AddPath.Instance.WorkSpace.Robot.CurrentToolTCP.Origin, out var tcppos);
+
+      return tcppos.X;
+    }
+
+    private double GetTCPY()
+    {
+      Plane plane;
+      switch (TCPPositionReference)
+      {
+        case 0:
+          plane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+          break;
+        case 1:
+          plane = AddPath.Instance.WorkSpace.Robot.RobotRoot;
+          break;
+        case 2:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+        case 3:
+          plane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+          break;
+        default:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+      }
+
+      plane.RemapToPlaneSpace(AddPath.Instance.WorkSpace.Robot.CurrentToolTCP.Origin, out var tcppos);
+
+      return tcppos.Y;
+    }
+
+    private double GetTCPZ()
+    {
+      Plane plane;
+      switch (TCPPositionReference)
+      {
+        case 0:
+          plane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+          break;
+        case 1:
+          plane = AddPath.Instance.WorkSpace.Robot.RobotRoot;
+          break;
+        case 2:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+        case 3:
+          plane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+          break;
+        default:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+      }
+
+      plane.RemapToPlaneSpace(AddPath.Instance.WorkSpace.Robot.CurrentToolTCP.Origin, out var tcppos);
+
+      return tcppos.Z;
+    }
+
+    private double GetTCPA()
+    {
+      Plane plane;
+
+      switch (TCPPositionReference)
+      {
+        case 0:
+          plane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+          break;
+        case 1:
+          plane = AddPath.Instance.WorkSpace.Robot.RobotRoot;
+          break;
+        case 2:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+        case 3:
+          plane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+          break;
+        default:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+      }
+
+      AddPath.RobotFrameToEulerAngles(AddPath.Instance.WorkSpace.Robot.CurrentToolTCP, plane,
+        out double x, out double y, out double z);
+
+      return z;
+    }
+
+    private double GetTCPB()
+    {
+      Plane plane;
+      switch (TCPPositionReference)
+      {
+        case 0:
+          plane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+          break;
+        case 1:
+          plane = AddPath.Instance.WorkSpace.Robot.RobotRoot;
+          break;
+        case 2:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+        case 3:
+          plane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+          break;
+        default:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+      }
+
+      AddPath.RobotFrameToEulerAngles(AddPath.Instance.WorkSpace.Robot.CurrentToolTCP, plane,
+        out double x, out double y, out double z);
+
+      return y;
+    }
+
+    private double GetTCPC()
+    {
+      Plane plane;
+      switch (TCPPositionReference)
+      {
+        case 0:
+          plane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+          break;
+        case 1:
+          plane = AddPath.Instance.WorkSpace.Robot.RobotRoot;
+          break;
+        case 2:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+        case 3:
+          plane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+          break;
+        default:
+          plane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+          break;
+      }
+
+      AddPath.RobotFrameToEulerAngles(AddPath.Instance.WorkSpace.Robot.CurrentToolTCP, plane,
+        out double x, out double y, out double z);
+
+      return x;
+    }
+
+    public void Jog(int dir)
+    {
+      try
+      {
+        Plane target = AddPath.Instance.WorkSpace.Robot.CurrentToolTCP;
+        double increment = 0;
+        switch (JogIncreament)
+        {
+          case 0:
+            increment = 0.01; break;
+          case 1:
+            increment = 0.05; break;
+          case 2:
+            increment = 0.10; break;
+          case 3:
+            increment = 0.50; break;
+          case 4:
+            increment = 1.00; break;
+          case 5:
+            increment = 5.00; break;
+          case 6:
+            increment = 10.00; break;
+        }
+        double x = this.JogXSelected ? (dir * increment) : 0.00;
+        double y = this.JogYSelected ? (dir * increment) : 0.00;
+        double z = this.JogZSelected ? (dir * increment) : 0.00;
+
+        double a = this.JogASelected ? (dir * increment) : 0.00;
+        double b = this.JogBSelected ? (dir * increment) : 0.00;
+        double c = this.JogCSelected ? (dir * increment) : 0.00;
+
+        var newDesiredOrigin = target.PointAt(x, y, z);
+        Plane newDesiredOriented = new Plane(target);
+        newDesiredOriented.Origin = newDesiredOrigin;
+
+        newDesiredOriented.Rotate(RhinoMath.ToRadians(c), newDesiredOriented.XAxis);
+        newDesiredOriented.Rotate(RhinoMath.ToRadians(b), newDesiredOriented.YAxis);
+        newDesiredOriented.Rotate(RhinoMath.ToRadians(a), newDesiredOriented.ZAxis);
+
+        this.JogToPosition(newDesiredOriented);
+      }
+      catch (Exception exc)
+      {
+        AddPath.ShowMessage(exc.ToString(), "Runtime Error Occured");
+      }
+    }
+
+    /// <summary> Update the view to specified robot pose location </summary>
+    public void SetCurrentPose(int value)
+    {
+      try
+      {
+        var oldVal = currentPose;
+        currentPose = value;
+        var tp = AddPath.Instance.WorkSpace.Robot.TargetPositions.ElementAt(currentPose);
+        if (tp == null)
+        {
+          tp = null;
+        }
+        RobotPose target = tp;
+        if (target == null) return;
+        if (AnimationOn || AnalysisOn)
+        {
+          AnimateToNextPose(target);
+        }
+        else
+        {
+          JogToPosition(target, true, true, out var _);
+        }
+      }
+      catch (Exception exc)
+      {
+        if (exc.GetType() == typeof(System.ArgumentNullException))
+        {
+          AddPath.ShowMessage("Select different item and reselect the original item in the layup simulation list",
+            "Newly loaded robot could not find target positions");
+        }
+        else
+          if (exc.GetType() != typeof(System.Threading.ThreadAbortException))
+          AddPath.ShowMessage(exc.ToString(), "");
+        animationOn = false;
+      }
+    }
+
+    /// <summary> Interpolates the robot to next pose so that animation can be shown </summary>
+    private void AnimateToNextPose(RobotPose targetPose)
+    {
+      try
+      {
+        //show the progress in rhino tree using animation colours and highlights
+        int activeLayer = 0;
+        int activeLayup = 0;
+        int activePass = 0;
+
+        LayupItem activeLayupItem = null;
+        LayupItem activeLayerItem = null;
+        LayupItem activePassItem = null;
+        LayupItem activeVisibleLayerItem = null;
+
+        if (AnimationOn)
+        {
+          activeLayer = targetPose.CartesianPlane.ParentPass.ParentLayer.LayerNumber;
+          activeLayup = targetPose.CartesianPlane.ParentPass.ParentLayer.ParentLayup.LayupNumber;
+          activePass = targetPose.CartesianPlane.ParentPass.PassNumber;
+
+          activeLayupItem = AddPath.Instance.AddPathViewModel.Items.First(l => l.LayupNumber == activeLayup);
+          activeLayerItem = activeLayupItem.Children.First(l => l.LayerNumber == activeLayer);
+          activePassItem = activeLayerItem.Children.First(p => p.PassNumber == activePass);
+
+          activeVisibleLayerItem = null;
+          if (activeLayer > 0)
+            activeVisibleLayerItem = activeLayupItem.Children.First(l => l.LayerNumber == activeLayer - 1);
+
+          activeLayupItem.RobotSimBackColor = Brushes.LightGreen;
+          activeLayupItem.IsExpanded = true;
+          activeLayerItem.RobotSimBackColor = Brushes.LightGreen;
+          activeLayerItem.IsExpanded = true;
+
+          activePassItem.RobotSimBackColor = Brushes.LightGreen;
+          activePassItem.IsRoboSelected = true;
+          if (!activeLayerItem.Show)
+            activeLayerItem.Show = true;
+        }
+
+        JogWithInterpolation(targetPose, out var message, out var _);
+
+        if (AnimationOn)
+        {
+          if (activeLayupItem != null)
+            activeLayupItem.RobotSimBackColor = Brushes.Transparent;
+          if (activeLayerItem != null)
+            activeLayerItem.RobotSimBackColor = Brushes.Transparent;
+          if (activePassItem != null)
+            activePassItem.RobotSimBackColor = Brushes.Transparent;
+          if (targetPose.CartesianPlane == targetPose.CartesianPlane.ParentPass.RobotFramesList.Last)
+            if (activePassItem != null)
+              activePassItem.IsRoboSelected = false;
+
+          //if we are at last layer, then hide the previous layer
+          if (activeLayer == activeLayupItem.Children.Last(l => !l.Supress).LayerNumber)
+            if (activeVisibleLayerItem != null)
+            {
+              activeVisibleLayerItem.IsExpanded = false;
+              activeVisibleLayerItem.Show = false;
+            }
+        }
+      }
+      catch (Exception e)
+      {
+        AddPath.ShowMessage(e.ToString(),"AnimateToNextPose()");
+      }
+    }
+
+    /// <summary> Function loops through all the frames and shows the motion using animations </summary>
+    public bool AnimateRobot()
+    {
+      int maxFrames = this.RoboMaxFrames;
+      if (this.CurrentPose >= maxFrames)
+      {
+        this.CurrentPose = 0;
+      }
+
+      MouseEvent.Instance.Enabled = true;
+      RhinoApp.SetCommandPrompt("Animation will pause when interacting with viewport");
+
+      AddPath.Instance.WorkSpace.Robot.TcpTraceCurve = null;
+      if (AddPath.Instance.WorkSpace.Robot.TcpTraceCurvePoints == null) AddPath.Instance.WorkSpace.Robot.TcpTraceCurvePoints = new RhinoList<Point3d>();
+      AddPath.Instance.WorkSpace.Robot.TcpTraceCurvePoints.Clear();
+
+
+      while (this.AnimationOn)
+      {
+        if (MouseEvent.Instance.PauseAnimation == false)
+        {
+          try
+          {
+            if (maxFrames <= 0 || currentPose >= maxFrames)
+            {
+              animationOn = false;
+              break;
+            }
+            this.CurrentPose++;
+          }
+          catch (Exception e)
+          {
+            AddPath.ShowMessage(e.ToString(),"Runtime Error Occured");
+            animationOn = false;
+            break;
+          }
+        }
+      }
+      RhinoApp.SetCommandPrompt("");
+      return false;
+    }
+
+    public void JogToPosition(double x, double y, double z, double a, double b, double c)
+    {
+      IsCartesianJogging = true;
+      Plane target;
+      switch (TCPPositionReference)
+      {
+        case 0:
+          target = new Plane(AddPath.Instance.WorkSpace.Base.CPlane.Plane);
+          break;
+        case 1:
+          target = new Plane(AddPath.Instance.WorkSpace.Robot.RobotRoot);
+          break;
+        case 2:
+          target = new Plane(AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane);
+          break;
+        case 3:
+          target = new Plane(AddPath.Instance.WorkSpace.CustomPositioningReferencePlane);
+          break;
+        default:
+          target = new Plane(AddPath.Instance.WorkSpace.Base.CPlane.Plane);
+          break;
+      }
+
+      var newDesiredOrigin = target.PointAt(x, y, z);
+      Plane newDesiredOriented = new Plane(target);
+      newDesiredOriented.Origin = newDesiredOrigin;
+      newDesiredOriented.Rotate(RhinoMath.ToRadians(a), newDesiredOriented.ZAxis);
+      newDesiredOriented.Rotate(RhinoMath.ToRadians(b), newDesiredOriented.YAxis);
+      newDesiredOriented.Rotate(RhinoMath.ToRadians(c), newDesiredOriented.XAxis);
+      JogToPosition(newDesiredOriented);
+    }
+
+    public void JogToPosition(Plane target)
+    {
+      if (target == Plane.Unset || !target.IsValid) return;
+      IsCartesianJogging = true;
+
+      Frame f = new Frame
+      {
+        MotionType = EnumClass.MotionType.PTP
+      };
+      f.CPlane.Plane = new Plane(target);
+      RobotPose pose = new RobotPose
+      {
+        CartesianPlane = f
+      };
+      JogToPosition(pose, true, true, out var _);
+    }
+
+    public bool JogToPosition(RobotPose pose, bool verbose, bool refreshView, out string robotUpdateMessage)
+    {
+      robotUpdateMessage = "";
+      switch (pose.CartesianPlane.MotionType)
+      {
+        case EnumClass.MotionType.LIN:
+          if (!AddPath.Instance.WorkSpace.DoInverseKinematics(pose, out var _))
+          {
+            //if no such position exists within the range of robot
+            if (verbose)
+            {
+              AddPath.ShowMessage("Cannot go to this position since it is out of robot range", "Can't reach here");
+            }
+            return false;
+          }
+          break;
+        case EnumClass.MotionType.PTP:
+          bool result = false;
+          //we use this stage trick to get the robot axes angles for this point. this way we get exact angles for linear track position, for which we can calculate robot angles
+          if (AddPath.Instance.WorkSpace.Axis7.ExternalAxisType == EnumClass.ExternalAxisType.LinearTrack)
+          {
+            AddPath.Instance.WorkSpace.Axis7.DoInverseKinematics(pose.CartesianPlane.CPlane.Plane, pose, out var stagePose, out var dummy);
+            result = AddPath.Instance.WorkSpace.Robot.DoInverseKinematics(stagePose, pose);
+          }
+          else
+          {
+            //for rotating platform, there is no virtual stage, we rotate plane with option to go around
+            result = AddPath.Instance.WorkSpace.Robot.DoInverseKinematics(pose.CartesianPlane.CPlane.Plane, pose);
+          }
+          if (!result)
+          {
+            if (verbose)
+            {
+              AddPath.ShowMessage("Cannot go to this position since it is out of robot range",
+                "Can't reach here");
+            }
+            return false;
+          }
+          break;
+      }
+
+      if (pose.E1.Count == 0)
+      {
+        for (int i = 0; i < 8; i++)
+          pose.E1.Add(AddPath.Instance.WorkSpace.Axis7.CurrentPosition);
+      }
+
+      if (pose.E2.Count == 0)
+      {
+        for (int i = 0; i < 8; i++)
+          pose.E2.Add(AddPath.Instance.WorkSpace.Axis8.CurrentPosition);
+      }
+
+      AddPath.Instance.WorkSpace.DoForwardKinematics(pose, out var index);
+
+      //we need to call this because we are not rebuilding the same robot from scratch, cuz we are not using linear move function
+      //which would rebuild the robot with new parameter with each tool change. there is a better way of doing it but might take
+      //bit of time so we have to do it her, if user uses a jog function
+      if (!refreshView)
+        AddPath.Instance.WorkSpace.UpdateRobotState(out robotUpdateMessage);
+
+      A1Degrees = pose.A1[index];
+      A2Degrees = pose.A2[index];
+      A3Degrees = pose.A3[index];
+      A4Degrees = pose.A4[index];
+      A5Degrees = pose.A5[index];
+      A6Degrees = pose.A6[index];
+      E1Position = pose.E1[index];
+      E2Position = pose.E2[index];
+
+      CalculateTCPPosition();
+
+      RobotConfiguration = AddPath.Instance.WorkSpace.Robot.GetRobotConfiguration(pose);
+      SeletedConfigurationIndex = index;
+      CurrentRobotPose = pose;
+
+      if (refreshView)
+      {
+        AddPath.RedrawViews();
+      }
+
+      IsCartesianJogging = false;
+      return true;
+    }
+
+
+    /// <summary> Property Binding to UI control to control the workspace's OverrideTCP status </summary>
+    public bool OverrideTCP
+    {
+      get { return AddPath.Instance.WorkSpace.OverrideTCP; }
+      set
+      {
+        var x = this;
+        if (OverrideTCP == value) return;
+        AddPath.Instance.WorkSpace.OverrideTCP = value;
+        x.OnPropertyChanged(nameof(OverrideTCP));
+      }
+    }
+
+    /// <summary> Property Binding to UI control to control the workspace's OverrideBase status </summary>
+    public bool OverrideBase
+    {
+      get { return AddPath.Instance.WorkSpace.OverrideBase; }
+      set
+      {
+        var x = this;
+        if (OverrideBase == value) return;
+        AddPath.Instance.WorkSpace.OverrideBase = value;
+        x.OnPropertyChanged(nameof(OverrideBase));
+      }
+    }
+    
+    /// <summary> Property Binding to UI control to control the workspace's PostProcessorVersion status </summary>
+    public string PostProcessorVersion
+    {
+      get { return AddPath.Instance.WorkSpace.PostProcessorVersion; }
+      set
+      {
+        var x = this;
+        if (string.Equals(PostProcessorVersion, value, StringComparison.Ordinal)) return;
+        AddPath.Instance.WorkSpace.PostProcessorVersion = value;
+        x.OnPropertyChanged(nameof(PostProcessorVersion));
+      }
+    }
+
+    public RobotPose CurrentRobotPose
+    {
+      get { return currentRobotPose; }
+      set
+      {
+        var x = this;
+        if (Equals(currentRobotPose, value)) return;
+
+        currentRobotPose = value;
+        x.OnPropertyChanged(nameof(CurrentRobotPose));
+      }
+    }
+
+    public bool ProgramGenerationOn
+    {
+      get { return programGenerationOn; }
+      set
+      {
+        var x = this;
+        if (programGenerationOn == value) return;
+        programGenerationOn = value;
+        x.OnPropertyChanged(nameof(ProgramGenerationOn));
+      }
+    }
+  }
+}

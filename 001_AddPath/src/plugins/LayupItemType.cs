@@ -1,0 +1,9 @@
+namespace TalveLix
+{
+    public enum LayupItemType
+    {
+        Layup,
+        Layer,
+        Pass
+    }
+}
