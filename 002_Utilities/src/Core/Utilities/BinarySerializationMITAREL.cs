@@ -74,7 +74,11 @@ namespace AddPathLicenseSpace
             return licenseType == EnumClass.AddPathLicenseType.Evaluation || 
                 licenseType == EnumClass.AddPathLicenseType.EvaluationPlus ||
                 licenseType == EnumClass.AddPathLicenseType.Lite || 
-                licenseType == EnumClass.AddPathLicenseType.WindingEval;
+                licenseType == EnumClass.AddPathLicenseType.WindingEval ||
+                licenseType == EnumClass.AddPathLicenseType.Trial ||
+                licenseType == EnumClass.AddPathLicenseType.CustomerTrial ||
+                licenseType == EnumClass.AddPathLicenseType.Client_Trial ||
+                licenseType == EnumClass.AddPathLicenseType.ProfessionalTrial;
         }
 
         /// <summary>
@@ -153,10 +157,47 @@ namespace AddPathLicenseSpace
                     return "Professional (Winding)";
                 case EnumClass.AddPathLicenseType.WindingEval:
                     return "Evaluation (Winding)";
+                case EnumClass.AddPathLicenseType.Standard:
+                    return "Standard";
+                case EnumClass.AddPathLicenseType.Trial:
+                    return "Trial";
+                case EnumClass.AddPathLicenseType.StandardPlus:
+                    return "Standard Plus";
+                case EnumClass.AddPathLicenseType.CustomerTrial:
+                    return "Customer Trial";
+                case EnumClass.AddPathLicenseType.Client_Trial:
+                    return "Client Trial";
+                case EnumClass.AddPathLicenseType.TalveLix:
+                    return "TalveLix";
+                case EnumClass.AddPathLicenseType.TalveLixSuperUser:
+                    return "TalveLix Super User";
+                case EnumClass.AddPathLicenseType.TalveLixDemo:
+                    return "TalveLix Demo";
+                case EnumClass.AddPathLicenseType.ExportPost:
+                    return "Export Post";
+                case EnumClass.AddPathLicenseType.InspectionPost:
+                    return "Inspection Post";
+                case EnumClass.AddPathLicenseType.CenterlinePost:
+                    return "Centerline Post";
+                case EnumClass.AddPathLicenseType.CenterlinePostExportPost:
+                    return "Centerline Post + Export Post";
+                case EnumClass.AddPathLicenseType.Centerline:
+                    return "Centerline";
+                case EnumClass.AddPathLicenseType.ProfessionalAnnual:
+                    return "Professional (Annual)";
+                case EnumClass.AddPathLicenseType.ProfessionalSubscription:
+                    return "Professional (Subscription)";
+                case EnumClass.AddPathLicenseType.ProfessionalTrial:
+                    return "Professional (Trial)";
                 default:
                     return "Unknown";
             }
         }
+
+        /// <summary>
+        /// Time server asked for the internet time.
+        /// </summary>
+        public static string TimeServer = "time.windows.com";
 
         /// <summary>
         /// Get internet time from specific "time.windows.com" address.
@@ -171,7 +212,7 @@ namespace AddPathLicenseSpace
                 var ntpData = new byte[48];
                 ntpData[0] = 0x1B; //LeapIndicator = 0 (no warning), VersionNum = 3 (IPv4 only), Mode = 3 (client)
 
-                var addresses = Dns.GetHostEntry("time.windows.com").AddressList;
+                var addresses = Dns.GetHostEntry(TimeServer).AddressList;
                 var ipEndPoint = new IPEndPoint(addresses[0], 123);
 
                 using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
@@ -214,7 +255,7 @@ namespace AddPathLicenseSpace
         /// <summary>
         /// Reads the license from the negotiated path.
         /// </summary>
-        public static bool ReadLicenseFileSerialization(out AddPathLicense license, string path)
+        public static bool ReadLicenseFileSerialization(ref AddPathLicense license, string path)
         {
             license = null;
             try
@@ -433,13 +474,30 @@ namespace AddPathLicenseSpace
             EvaluationPlus,
             WindingPro,
             WindingEval,
+            Standard,
+            Trial,
+            StandardPlus,
+            CustomerTrial,
+            Client_Trial,
+            TalveLix,
+            TalveLixSuperUser,
+            TalveLixDemo,
+            ExportPost,
+            InspectionPost,
+            CenterlinePost,
+            CenterlinePostExportPost,
+            Centerline,
+            ProfessionalAnnual,
+            ProfessionalSubscription,
+            ProfessionalTrial,
         }
         
         public enum ExpirationCheckResult : int
         {
             InternetConnectionError,
             NotExpired,
-            Expired
+            Expired,
+            TimeCheckFailed = InternetConnectionError
         }
     }
 }
