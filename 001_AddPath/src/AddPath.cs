@@ -9,9 +9,7 @@ using Rhino.Collections;
 using Rhino.UI;
 using Rhino.DocObjects;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
 
-using AddPathPostProcessor;
 
 namespace TalveLix
 {
@@ -299,6 +297,11 @@ namespace TalveLix
             AutoPlan, PrePlanned, Winding, Experimental
         }
 
+        public enum SurfaceType
+        {
+            LayupArea = 0, BoundaryArea = 1, All = 2
+        }
+
         public enum FramePlanningStrategy
         {
             UniformFrameDistance, CurvatureBased
@@ -338,7 +341,8 @@ namespace TalveLix
             CloseToSingularity,
             WorkSpaceViolation,
             OutOfReach,
-            Highlighted
+            Highlighted,
+            Static
         }
 
         public enum RotaryExternalAxisIKPreference
@@ -362,11 +366,12 @@ namespace TalveLix
             HardMinLimit,
             HardMaxLimit,
             Highlighted,
+            Static
         }
 
         public enum RobotExternalAxisType
         {
-            LinearTrack, Mandrel, TurnTable
+            LinearTrack, Mandrel, TurnTable, HArm, None
         }
 
         public enum RobotPoseConfig

@@ -9,6 +9,7 @@ using Rhino.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Rhino.DocObjects;
+using static TalveLix.EnumClass;
 
 
 namespace TalveLix
@@ -525,7 +526,7 @@ namespace TalveLix
                         {
                             e.Display.DrawMeshShaded(axis.RailGeometries[i], new DisplayMaterial(Color.Aquamarine) { Transparency = 0.5 });
                         }
-                        else if (axis.AxisState == ExAxisState.Static)
+                        else if (axis.AxisState == AxisState.Static)
                         {
                             // Static (no color change with movement)
                             e.Display.DrawMeshShaded(axis.RailGeometries[i], axis.MovingMeshDisplayMaterials[i]);
@@ -559,7 +560,7 @@ namespace TalveLix
                     {
                         e.Display.DepthMode = DepthMode.AlwaysInFront;
                         DrawCPlaneFromPlane(axis.AxisOriginPlane, e, 10, 5, Color.Black, 2, $"{axis.AxisNumber}th Axis Locating Frame", 12, Color.Black, depthBuffered: false);
-                        if (axis.ExternalAxisType == ExAxisType.LinearDualArms)
+                        if (axis.ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
                         {
                             DrawCPlaneFromPlane(axis.RobotRootPlane, e, 10, 5, Color.Black, 2, $"{axis.AxisNumber}th Axis Robot Base Frame", 12, Color.Black, depthBuffered: false);
                         }
@@ -580,7 +581,7 @@ namespace TalveLix
                         {
                             e.Display.DrawMeshShaded(axis.RailGeometries[i], new DisplayMaterial(Color.Aquamarine) { Transparency = 0.5 });
                         }
-                        else if (axis.AxisState == ExAxisState.Static)
+                        else if (axis.AxisState == AxisState.Static)
                         {
                             // Static (no color change with movement)
                             e.Display.DrawMeshShaded(axis.RailGeometries[i], axis.MovingMeshDisplayMaterials[i]);

@@ -1175,7 +1175,7 @@ namespace TalveLix
             compactionStroke = 0;
 
             heaterSync = false;
-            plannerMode = (int)EnumClass.PathPlannerMode.Shell;
+            plannerMode = (int)EnumClass.PlannerMode.AutoPlan;
             staggeringOn = true;
             
             approachHeaterOn = preCutHeaterOn = postCutHeaterOn = true;
@@ -1275,7 +1275,7 @@ namespace TalveLix
             compactionStroke = source.compactionStroke;
             
             heaterSync = false;
-            plannerMode = (int)EnumClass.PathPlannerMode.Shell;
+            plannerMode = (int)EnumClass.PlannerMode.AutoPlan;
             staggeringOn = false;
             approachHeaterOn = preCutHeaterOn = postCutHeaterOn = true;
             retractHeaterOn = travelHeaterOn = overTravelHeaterOn = false;
@@ -1402,7 +1402,7 @@ namespace TalveLix
 
             if (ManufacturingExcess > 0 && BoundarySurfaces == null && !IsFlat)
                 return EnumClass.PlanningErrors.ManufacturingExcessBoundaryNull;
-            if (PlannerMode == (int)EnumClass.PathPlannerMode.CCurve)
+            if (PlannerMode == (int)EnumClass.PlannerMode.PrePlanned)
             {
                 if (prePlannedToolPaths.Count(c => c != null) == 0)
                     return EnumClass.PlanningErrors.InvalidPrePlannedToolPaths;
@@ -1536,7 +1536,7 @@ namespace TalveLix
                 TotalTapeLength = 0;
                 int num = 1;
 
-                if (plannerMode == (int)EnumClass.PathPlannerMode.CCurve)
+                if (plannerMode == (int)EnumClass.PlannerMode.PrePlanned)
                     num = 1;
                 else
                     num = LayerList.Count;
@@ -1566,7 +1566,7 @@ namespace TalveLix
                     currentLayer.ToolRotationSpeed = toolRotationSpeed;
                     currentLayer.RunwaySpeed = runwaySpeed;
 
-                    if (plannerMode == (int)EnumClass.PathPlannerMode.CCurve)
+                    if (plannerMode == (int)EnumClass.PlannerMode.PrePlanned)
                         currentLayer.LayerOrientation = 0.00;
 
                     if (BoundarySurfaces != null)
@@ -2368,7 +2368,7 @@ namespace TalveLix
 
                 //first replace layup with its string
                 var layup = AddPath.Instance.AddPathViewModel.Items.
-                    FirstOrDefault(l => (int)l.ItemType == (int)EnumClass.LayupItemType.Layup && l.LayupNumber == LayupNumber);
+                    FirstOrDefault(l => (int)l.ItemType == (int)LayupItemType.Layup && l.LayupNumber == LayupNumber);
                 
                 if (layup == null)
                     return;

@@ -273,6 +273,46 @@ namespace TalveLix
 
 
         /// <summary>
+        /// Lets the user select the objects that make up the mold and adds them to the mold geometry list.
+        /// </summary>
+        /// <param name="selectedObjectIds">Guids of the newly added objects</param>
+        /// <param name="selectedObjectNames">Names of the newly added objects</param>
+        /// <returns>True on success</returns>
+        public bool SelectMoldObjects(out RhinoList<System.Guid> selectedObjectIds, out RhinoList<string> selectedObjectNames)
+        {
+            selectedObjectIds = new RhinoList<System.Guid>();
+            selectedObjectNames = new RhinoList<string>();
+            try
+            {
+                Rhino.Input.Custom.GetObject getObject = new Rhino.Input.Custom.GetObject { GroupSelect = true };
+                getObject.SetCommandPrompt("Select objects that belong to the mould and press Enter");
+                if (getObject.GetMultiple(1, 0) != Rhino.Input.GetResult.Object)
+                {
+                    return false;
+                }
+                foreach (Rhino.DocObjects.ObjRef objRef in getObject.Objects())
+                {
+                    if (moldSurfacesGuid.Contains(objRef.ObjectId))
+                    {
+                        continue;
+                    }
+                    string name = objRef.Object().Name;
+                    moldSurfacesGuid.Add(objRef.ObjectId);
+                    moldSurfaces.Add((GeometryBase)objRef.Brep() ?? objRef.Mesh());
+                    objRef.Object().Highlight(true);
+                    selectedObjectIds.Add(objRef.ObjectId);
+                    selectedObjectNames.Add(string.IsNullOrWhiteSpace(name) ? string.Format("Mold Obj. {0}", moldSurfacesGuid.Count) : name);
+                }
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                AddPath.ShowMessage(e.ToString(), "Runtime Error Occured");
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Removes the the object corresponding to given Guid from mold Geometry list.
         /// </summary>
         /// <param name="objectID"></param>

@@ -37,12 +37,12 @@ namespace TalveLix
                 });
             }
             this.DrawPlane(this.parent.AxisOriginPlane, "Locating Plane", e);
-            if (this.parent.ExternalAxisType == MotionType.Linear)
+            if (this.parent.ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
             {
                 this.DrawPlane(this.parent.RobotRootPlane, "Robot Base Plane", e);
             }
             this.DrawPlane(this.parent.PositionReferencePlane, "Motion Plane", e);
-            if (this.parent.ExternalAxisType == MotionType.Rotary)
+            if (this.parent.ExternalAxisType != EnumClass.RobotExternalAxisType.LinearTrack)
             {
                 Plane plane = new Plane(this.parent.PositionReferencePlane);
                 Line line = new Line(this.parent.PositionReferencePlane.Origin, plane.XAxis, 200.0);

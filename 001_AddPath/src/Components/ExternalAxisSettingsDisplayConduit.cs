@@ -26,7 +26,7 @@ namespace TalveLix
         protected override void PostDrawObjects(DrawEventArgs e)
         {
             e.Display.DepthMode = DepthMode.AlwaysInFront;
-            if (this.externalAxis.ExternalAxisType == MotionType.Rotary)
+            if (this.externalAxis.ExternalAxisType != EnumClass.RobotExternalAxisType.LinearTrack)
             {
                 Plane plane = new Plane(this.externalAxis.PositionReferencePlane);
                 Plane plane2 = new Plane(this.externalAxis.PositionReferencePlane);

@@ -1,4 +1,3 @@
-using Emu.Robot;
 using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;
@@ -54,7 +53,7 @@ namespace TalveLix
                     out var boundaryHighlighted, out var selectedPreplannedIndices, out var toolpathHighlighted, out var selectedMoldIndices, out var moldHighlighted);
 
                 // Draw ZeroDirection plane
-                if (activeLayup.PlannerMode != Planner.Mode.PrePlanned)
+                if (activeLayup.PlannerMode != (int)EnumClass.PlannerMode.PrePlanned)
                     DrawZeroDirectionPlane(e);
 
                 if (parentWindow.MoldDefinitionTab.IsSelected)
@@ -72,7 +71,7 @@ namespace TalveLix
                     // Draw the LayupArea outlines
                     DrawBoundarySurfaces(selectedBoundaryAreaIndices, boundaryHighlighted, e);
 
-                    if (activeLayup.PlannerMode == Planner.Mode.PrePlanned)
+                    if (activeLayup.PlannerMode == (int)EnumClass.PlannerMode.PrePlanned)
                         DrawToolPaths(selectedPreplannedIndices, toolpathHighlighted, e);
                 }
 

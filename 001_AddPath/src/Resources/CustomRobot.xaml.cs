@@ -13,8 +13,7 @@ using Rhino.UI;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Controls;
-using Microsoft.WindowsAPICodePack.Shell;
-using BelvaRiaPostProcessor;
+using BelvaRia = TalveLix.AddPath;
 
 namespace TalveLix
 {

@@ -506,7 +506,7 @@ namespace TalveLix
         {
             ParentLayer.UpdateMotionPathDeviations();
             MinDeviation.Text = $"{Math.Round(ParentLayer.MotionPathMinDeviation, 3)}";
-            MaxDeviation.Text = $"{Math.Round(ParentLayer.MotionPathMaxDeviation, 3)} in Tape {ParentLayer.PassList.Find(p => p.MaxDeviation == ParentLayer.MotionPathMaxDeviation)?.PassNumber + 1}";
+            MaxDeviation.Text = $"{Math.Round(ParentLayer.MotionPathMaxDeviation, 3)} in Tape {ParentLayer.PassList.Find(p => p.MotionPathMaxDeviation == ParentLayer.MotionPathMaxDeviation)?.PassNumber + 1}";
             MeanDeviation.Text = $"{Math.Round(ParentLayer.MotionPathMeanDeviation, 3)}";
         }
 
@@ -584,7 +584,7 @@ namespace TalveLix
                     return;
                 var nextPos = ParentLayer.PassList.ElementAt(activePassNum).RobotFramesList[(int)RobotFrameNumber.Value];
                 var nextRobotPose = new RobotPose { CartesianPlane = nextPos };
-                AddPath.Instance.AddPathViewModel.JogToPosition(in nextRobotPose, true, true, out string output);
+                AddPath.Instance.AddPathViewModel.JogToPosition(nextRobotPose, true, true, out string output);
             }
             else
                 AddPath.RedrawViews();

@@ -362,7 +362,7 @@ namespace TalveLix
             }
             catch (Exception e)
             {
-                BelvaRia.ShowMessage(e.ToString(), "Runtime Error Occured");
+                AddPath.ShowMessage(e.ToString(), "Runtime Error Occured");
             }
         }
 

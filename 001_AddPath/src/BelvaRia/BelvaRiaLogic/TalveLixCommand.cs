@@ -29,7 +29,7 @@ namespace TalveLix
         protected override Rhino.Commands.Result RunCommand(Rhino.RhinoDoc doc, Rhino.Commands.RunMode mode)
         {
             //First grab the type of the panel, whose GUID identifies it
-            Type panelType = typeof(TalveLix.BelvaRiaPanel);
+            Type panelType = typeof(TalveLix.AddPathPanel);
 
             //Collect the IDs of all currently open panels
             var visiblePanels = from p in Rhino.UI.Panels.GetOpenPanelIds()

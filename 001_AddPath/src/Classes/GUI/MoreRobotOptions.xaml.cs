@@ -4,13 +4,11 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Rhino;
 using Brushes = System.Windows.Media.Brushes;
 using Path = System.IO.Path;
 using Rhino.UI;
 using AddPathLicenseSpace;
-using Microsoft.WindowsAPICodePack.Shell;
 using Rhino.Geometry;
 
 namespace TalveLix

@@ -1,11 +1,8 @@
-using TalveLix.Simulate_Dependencies.Controllers;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.UI;
-using RobotTraversal.Controllers.ViewModel;
 using System;
 using System.IO;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using Rhino.Geometry;
-using TalveLix.Properties;
 
 namespace TalveLix
 {
@@ -50,7 +49,7 @@ namespace TalveLix
 
                 //Show and hide selected controls. SoftLimit is not dependent on external axis type
 
-                if (selectedExtAxis.ExternalAxisType == RobotExtAxisType.Linear)
+                if (selectedExtAxis.ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
                 {
 
                     E1BiasAngle.Visibility = Visibility.Hidden;

@@ -5,13 +5,9 @@ using System.Windows.Input;
 using System.Windows.Media.Media3D;
 using Rhino;
 using Rhino.Geometry;
-using KukaRobot;
-using ABBInterface;
-using FanucRobot;
-using UR;
-using YaskawaRobot;
 using System.Security.Permissions;
-using BelvaRiaLicenseSpace;
+using BelvaRia = TalveLix.AddPath;
+using BelvaRiaPanel = TalveLix.AddPathPanel;
 
 namespace TalveLix
 {
@@ -32,11 +28,11 @@ namespace TalveLix
         }
         private void CheckExternalAxisUI()
         {
-            if ((BelvaRia.Instance.License.LicenseType == EnumClass.BelvaRiaLicenseType.Professional) ||
-                (BelvaRia.Instance.License.LicenseType == EnumClass.BelvaRiaLicenseType.ProfessionalAnnual) ||
-                (BelvaRia.Instance.License.LicenseType == EnumClass.BelvaRiaLicenseType.ProfessionalSubscription) ||
-                (BelvaRia.Instance.License.LicenseType == EnumClass.BelvaRiaLicenseType.ProfessionalPlus) ||
-                (BelvaRia.Instance.License.LicenseType == EnumClass.BelvaRiaLicenseType.ProfessionalTrial))
+            if ((BelvaRia.Instance.License.LicenseType == AddPathLicenseSpace.EnumClass.AddPathLicenseType.Professional) ||
+                (BelvaRia.Instance.License.LicenseType == AddPathLicenseSpace.EnumClass.AddPathLicenseType.ProfessionalAnnual) ||
+                (BelvaRia.Instance.License.LicenseType == AddPathLicenseSpace.EnumClass.AddPathLicenseType.ProfessionalSubscription) ||
+                (BelvaRia.Instance.License.LicenseType == AddPathLicenseSpace.EnumClass.AddPathLicenseType.ProfessionalPlus) ||
+                (BelvaRia.Instance.License.LicenseType == AddPathLicenseSpace.EnumClass.AddPathLicenseType.ProfessionalTrial))
             {
                 ExternalAxisSettings.IsEnabled = true;
             }
@@ -186,9 +182,9 @@ namespace TalveLix
 
         private void Animate_Click(object sender, RoutedEventArgs e)
         {
-            if (BelvaRia.Instance.BelvaRiaViewModel.AnalysisOn ||
-                BelvaRia.Instance.BelvaRiaViewModel.AnimationOn ||
-                BelvaRia.Instance.BelvaRiaViewModel.PlanningOn)
+            if (BelvaRia.Instance.AddPathViewModel.AnalysisOn ||
+                BelvaRia.Instance.AddPathViewModel.AnimationOn ||
+                BelvaRia.Instance.AddPathViewModel.PlanningOn)
             { return; }
 
             if (this.RoboSimTreeView.SelectedItem == null)
@@ -197,7 +193,7 @@ namespace TalveLix
             }
 
             parentPanel.ViewModel.AnimationOn = true;
-            BelvaRia.Instance.BelvaRiaViewModel.AnimationThread = new System.Threading.Thread(delegate ()
+            BelvaRia.Instance.AddPathViewModel.AnimationThread = new System.Threading.Thread(delegate ()
             {
                 this.Dispatcher.Invoke((Action)delegate ()
                 {
@@ -253,7 +249,7 @@ namespace TalveLix
                 });
                 }
             });
-            BelvaRia.Instance.BelvaRiaViewModel.AnimationThread.Start();
+            BelvaRia.Instance.AddPathViewModel.AnimationThread.Start();
         }
 
         private void Pause_Click(object sender, RoutedEventArgs e)
@@ -502,7 +498,7 @@ namespace TalveLix
 
         private void ResetRobotToZero_Click(object sender, RoutedEventArgs e)
         {
-            BelvaRia.Instance.BelvaRiaViewModel.ResetRobotToZero();
+            BelvaRia.Instance.AddPathViewModel.ResetRobotToZero();
         }
 
         private void PositionReference_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -517,17 +513,17 @@ namespace TalveLix
 
         private void CurrentFrameMinus_Click(object sender, RoutedEventArgs e)
         { 
-            if (BelvaRia.Instance.BelvaRiaViewModel.CurrentPose > 0)
+            if (BelvaRia.Instance.AddPathViewModel.CurrentPose > 0)
             {
-                BelvaRia.Instance.BelvaRiaViewModel.CurrentPose--;
+                BelvaRia.Instance.AddPathViewModel.CurrentPose--;
             }
         }
 
         private void CurrentFramePlus_Click(object sender, RoutedEventArgs e)
         {
-            if (BelvaRia.Instance.BelvaRiaViewModel.CurrentPose < BelvaRia.Instance.BelvaRiaViewModel.RoboMaxFrames)
+            if (BelvaRia.Instance.AddPathViewModel.CurrentPose < BelvaRia.Instance.AddPathViewModel.RoboMaxFrames)
             {
-                BelvaRia.Instance.BelvaRiaViewModel.CurrentPose++;
+                BelvaRia.Instance.AddPathViewModel.CurrentPose++;
             }
         }
 
@@ -601,7 +597,7 @@ namespace TalveLix
 
         private void AnalyzeButton_Click(object sender, RoutedEventArgs e)
         {
-            if (BelvaRia.Instance.BelvaRiaViewModel.AnimationOn)
+            if (BelvaRia.Instance.AddPathViewModel.AnimationOn)
             {
                 return;
             }

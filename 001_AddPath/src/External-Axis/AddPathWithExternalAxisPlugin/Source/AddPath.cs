@@ -370,7 +370,7 @@ namespace TalveLix
            return Dialogs.ShowMessage(v1, v2, oK, information);
         }
 
-        public static void ShowMessage(string v1, string v2)
+        public static void ShowMessage(string v1, string v2 = "")
         {
             Dialogs.ShowMessage(v1, v2);
         }

@@ -1281,7 +1281,7 @@ namespace TalveLix
 
         //if the track is linear track, then the robot's root is same as track's root
         //if the track is clamp/arm, then the robot's root should be equal to worldplane
-        if (tempAxis.ExternalAxisType == EnumClass.ExternalAxisType.LinearTrack)
+        if (tempAxis.ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
         {
           AddPath.Instance.WorkSpace.Robot.SetRobotRoot(0, 0, 0, 0, 0, 0, targetAxis.RobotRootPlane);
         }
@@ -1317,7 +1317,7 @@ namespace TalveLix
         tempAxis.AxisNumber = 8;
         var targetAxis = AddPath.Instance.WorkSpace.Axis8;
 
-        if (tempAxis.ExternalAxisType == EnumClass.ExternalAxisType.LinearTrack)
+        if (tempAxis.ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
         {
           AddPath.ShowMessage("Selected external axis is of type 'Linear Track'.\nAxis 8 can only be of type 'Rotating Mandrel' or 'Turn Table'",
             "Invalid type of external axis");
@@ -1785,7 +1785,7 @@ namespace TalveLix
         case EnumClass.MotionType.PTP:
           bool result = false;
           //we use this stage trick to get the robot axes angles for this point. this way we get exact angles for linear track position, for which we can calculate robot angles
-          if (AddPath.Instance.WorkSpace.Axis7.ExternalAxisType == EnumClass.ExternalAxisType.LinearTrack)
+          if (AddPath.Instance.WorkSpace.Axis7.ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
           {
             AddPath.Instance.WorkSpace.Axis7.DoInverseKinematics(pose.CartesianPlane.CPlane.Plane, pose, out var stagePose, out var dummy);
             result = AddPath.Instance.WorkSpace.Robot.DoInverseKinematics(stagePose, pose);

@@ -19,7 +19,6 @@ using System.Runtime.InteropServices;
 using Mesh = Rhino.Geometry.Mesh;
 using TabControl = System.Windows.Controls.TabControl;
 using MenuItem = System.Windows.Controls.MenuItem;
-using Microsoft.WindowsAPICodePack.Dialogs;
 
 namespace TalveLix
 {
@@ -104,7 +103,7 @@ namespace TalveLix
             if (ActiveLayup.LayupMold.LinkAxis7) 
             {
 
-                if (AddPath.Instance.WorkSpace.Axis7.ExternalAxisType != Robotics.OLP.Axis.ExternalAxisTypeEnum.None)
+                if (AddPath.Instance.WorkSpace.Axis7.ExternalAxisType != EnumClass.RobotExternalAxisType.None)
                 {
                     AddPath.Instance.AddPathViewModel.DoForwardKinameticsExternalAxis(7, 0);
                 }
