@@ -3,7 +3,6 @@ using Rhino.UI;
 using System;
 using Rhino.Display;
 using Rhino.Geometry;
-using Rhino.UI.Gumball;
 using System.Drawing;
 using Rhino.Collections;
 using System.Collections.Generic;

@@ -1359,6 +1359,29 @@ namespace TalveLix
         }
 
         /// <summary>
+        /// Restores the layup's copy of an undeleted layup area, boundary area surface or pre planned tool path
+        /// from the document, e.g. the original object when a transform is undone
+        /// </summary>
+        private void RhinoDoc_UndeleteRhinoObject(object sender, RhinoObjectEventArgs e)
+        {
+            int layupIndex = LayupAreaSurfacesGuid.IndexOf(e.ObjectId);
+            int boundaryIndex = BoundaryAreaSurfacesGuid.IndexOf(e.ObjectId);
+            int toolPathIndex = PrePlannedToolPathsGuid.IndexOf(e.ObjectId);
+            if (layupIndex < 0 && boundaryIndex < 0 && toolPathIndex < 0)
+                return;
+
+            ObjRef obj = new ObjRef(e.ObjectId);
+            if (layupIndex >= 0)
+                layupAreaSurfaces[layupIndex] = obj.Brep();
+            if (boundaryIndex >= 0)
+                boundaryAreaSurfaces[boundaryIndex] = obj.Brep();
+            if (toolPathIndex >= 0)
+                prePlannedToolPaths[toolPathIndex] = obj.Curve();
+
+            AddPath.Instance.AddPathDisplayConduit.UpdateAllLists();
+        }
+
+        /// <summary>
         /// Check if all layers are valid. Sets the bool accordingly
         /// </summary>
         public bool CheckIfValid()
@@ -1779,6 +1802,64 @@ namespace TalveLix
 
                 return true;
 
+            }
+            catch(Exception exp)
+            {
+                AddPath.ShowMessage(exp.ToString(), "Runtime Error Occured");
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Lets you select the surfaces of the layup area
+        /// </summary>
+        public bool SelectLayupAreaSurface(out RhinoList<Guid> surfaceGuid)
+        {
+            return SelectSurfaces("Select layup area surfaces, Press Enter when done", layupAreaSurfaces, layupAreaSurfacesGuid, out surfaceGuid);
+        }
+
+        /// <summary>
+        /// Lets you select the surfaces of the boundary area, that the passes are extended onto
+        /// </summary>
+        public bool SelectBoundaryAreaSurface(out RhinoList<Guid> surfaceGuid)
+        {
+            return SelectSurfaces("Select boundary area surfaces, Press Enter when done", boundaryAreaSurfaces, boundaryAreaSurfacesGuid, out surfaceGuid);
+        }
+
+        /// <summary>
+        /// Lets you select surfaces and adds the ones not yet in the given lists
+        /// </summary>
+        private bool SelectSurfaces(string prompt, RhinoList<Brep> surfaces, RhinoList<Guid> surfacesGuid, out RhinoList<Guid> surfaceGuid)
+        {
+            surfaceGuid = new RhinoList<Guid>();
+            try
+            {
+                GetObject go = new GetObject {GeometryFilter = ObjectType.Surface | ObjectType.Brep, GroupSelect = true, SubObjectSelect = false, DeselectAllBeforePostSelect = true };
+                go.SetCommandPrompt(prompt);
+
+                go.EnableClearObjectsOnEntry(true);
+                GetResult rc = go.GetMultiple(0, 0);
+                if (rc == GetResult.Cancel || rc == GetResult.NoResult)
+                {
+                    go.Dispose();
+                    return false;
+                }
+
+                foreach(ObjRef obj in go.Objects())
+                {
+                    if (obj.Brep() != null && !surfacesGuid.Exists(g => g == obj.ObjectId))
+                    {
+                        surfaces.Add(obj.Brep());
+                        surfacesGuid.Add(obj.ObjectId);
+                        surfaceGuid.Add(obj.ObjectId);
+                        if (Visualization.IsLocked)
+                            RhinoDoc.ActiveDoc.Objects.Lock(obj, true);
+                    }
+                }
+
+                go.Dispose();
+
+                return true;
             }
             catch(Exception exp)
             {

@@ -1447,6 +1447,99 @@ namespace TalveLix
 
         #endregion
 
+        #region Forward Kinematics
+
+        private EnumClass.RobotSimulationError KUKA_FK(RobotPose pose, out int robotMode)
+        {
+            robotMode = PickForwardKinematicsMode(pose);
+            if (robotMode < 0)
+            {
+                return EnumClass.RobotSimulationError.ForwardKinematicsInvalidMode;
+            }
+
+            int i = robotMode;
+            return MoveJoints(pose, i, -pose.A1[i], pose.A2[i] + 90, pose.A3[i] - 90, -pose.A4[i], pose.A5[i], -pose.A6[i]);
+        }
+
+        private EnumClass.RobotSimulationError ABB_FK(RobotPose pose, out int robotMode)
+        {
+            robotMode = PickForwardKinematicsMode(pose);
+            if (robotMode < 0)
+            {
+                return EnumClass.RobotSimulationError.ForwardKinematicsInvalidMode;
+            }
+
+            int i = robotMode;
+            return MoveJoints(pose, i, pose.A1[i], pose.A2[i], pose.A3[i], pose.A4[i], pose.A5[i], pose.A6[i]);
+        }
+
+        private EnumClass.RobotSimulationError Fanuc_FK(RobotPose pose, out int robotMode)
+        {
+            robotMode = PickForwardKinematicsMode(pose);
+            if (robotMode < 0)
+            {
+                return EnumClass.RobotSimulationError.ForwardKinematicsInvalidMode;
+            }
+
+            // J3 is measured from the horizontal, the 180° of J6 is in the flange of a Fanuc definition
+            int i = robotMode;
+            return MoveJoints(pose, i, pose.A1[i], pose.A2[i], -pose.A3[i] - pose.A2[i], -pose.A4[i], -pose.A5[i], -pose.A6[i]);
+        }
+
+        /// <summary>
+        /// Index of the solution of the pose nearest to the current joint positions, -1 when the pose holds no complete solution
+        /// </summary>
+        private int PickForwardKinematicsMode(RobotPose pose)
+        {
+            RhinoList<double>[] joints = { pose.A2, pose.A3, pose.A4, pose.A5, pose.A6 };
+            if (pose.A1.Count == 0 || joints.Any(j => j.Count < pose.A1.Count))
+            {
+                return -1;
+            }
+
+            return PickOptimumIKSolution(pose);
+        }
+
+        /// <summary>
+        /// Sets the joint positions of solution <paramref name="mode"/> of the pose, moves the joint meshes from the default
+        /// geometry by the rotations about the A1 to A6 axis planes and updates the flange and tool TCP
+        /// </summary>
+        /// <param name="pose">Robot pose holding the joint values</param>
+        /// <param name="mode">Solution index in the pose</param>
+        /// <param name="rotations">Rotations in degrees about the Z axes of the default A1 to A6 axis planes</param>
+        private EnumClass.RobotSimulationError MoveJoints(RobotPose pose, int mode, params double[] rotations)
+        {
+            RobotAxis[] defaultAxes = { DefaultA1, DefaultA2, DefaultA3, DefaultA4, DefaultA5, DefaultA6 };
+            RobotAxis[] axes = { A1, A2, A3, A4, A5, A6 };
+            RhinoList<double>[] joints = { pose.A1, pose.A2, pose.A3, pose.A4, pose.A5, pose.A6 };
+
+            if (defaultAxes.Any(a => a.JointMeshes.Count == 0 || a.JointMeshes.Contains(null)))
+            {
+                return EnumClass.RobotSimulationError.NullJointMesh;
+            }
+
+            Transform jointTransform = Transform.PlaneToPlane(DefaultRobotWorld, RobotRoot);
+            for (int i = 0; i < axes.Length; i++)
+            {
+                Plane axisPlane = defaultAxes[i].AxisPlane;
+                jointTransform *= Transform.Rotation(RhinoMath.ToRadians(rotations[i]), axisPlane.ZAxis, axisPlane.Origin);
+
+                axes[i].CurrentPosition = joints[i][mode];
+                axes[i].AxisPlane = axisPlane;
+                axes[i].JointMeshes = new RhinoList<Mesh>(defaultAxes[i].JointMeshes.Select(m => m.DuplicateMesh()));
+                axes[i].TransformAxis(jointTransform);
+            }
+
+            Plane flangeTCP = DefaultZeroFlangeTCP;
+            flangeTCP.Transform(jointTransform);
+            CurrentFlangeTCP = flangeTCP;
+            SetZeroToolTCP(toolDataX, toolDataY, toolDataZ, toolDataA, toolDataB, toolDataC);
+
+            return EnumClass.RobotSimulationError.None;
+        }
+
+        #endregion
+
         public string GetFanucConfiguration()
         {
             return "";

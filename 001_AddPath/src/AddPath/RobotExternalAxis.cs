@@ -8,11 +8,9 @@ using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
-using Rhino.UI.Gumball;
 using Rhino.Collections;
 using System.Drawing;
 using Rhino.Runtime;
-using Rhino.Render;
 using Rhino.Display;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -821,6 +819,31 @@ namespace TalveLix
       posA=a;
       posB=b;
       posC=c;
+    }
+
+    /// <summary>
+    /// Moves the axis to the target position: along the X axis of the position reference plane for a linear track
+    /// (in mm, carrying the robot root), about its Z axis for a rotary axis (in degrees)
+    /// </summary>
+    /// <param name="target">Target position of the axis</param>
+    /// <param name="t">Transform of the moving geometry from its current position</param>
+    /// <returns>false without moving geometry or past a hard limit</returns>
+    public bool DoForwardKinematics(double target, out Transform t)
+    {
+      t = Transform.Identity;
+      if (railGeometries.Count == 0 || target < HardLimitMin || target > HardLimitMax)
+        return false;
+
+      double motion = target - CurrentPosition;
+      if (ExternalAxisType == EnumClass.RobotExternalAxisType.LinearTrack)
+        t = Transform.Translation(PositionReferencePlane.XAxis * motion);
+      else
+        t = Transform.Rotation(RhinoMath.ToRadians(motion), PositionReferencePlane.ZAxis, PositionReferencePlane.Origin);
+
+      if (!MoveAxis(t))
+        return false;
+      CurrentPosition = target;
+      return true;
     }
 
     public bool MoveAxis(Transform xform)

@@ -1644,6 +1644,63 @@ namespace TalveLix
             }
         }
         /// <summary>
+        /// Creates straight parallel contour curves for a flat layup area at the layer orientation from the 
+        /// zero direction, one tape width plus the gaps apart, clipped to the edges of the layup area.
+        /// </summary>
+        /// <param name="contourCurves"></param>
+        /// <returns></returns>
+        private EnumClass.PlanningErrors CreateFlatToolPaths(out Curve[] contourCurves)
+        {
+            contourCurves = null;
+            var passContours = new RhinoList<Curve>();
+            var tolerance = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+
+            var orientationPlane = ParentLayup.ZeroDirection;
+            orientationPlane.Origin = parentLayup.LayupArea.ClosestPoint(orientationPlane.Origin);
+            orientationPlane.Rotate(RhinoMath.ToRadians(layerOrientation), orientationPlane.ZAxis);
+
+            // Extents of the layup area along and across the courses
+            var edges = parentLayup.LayupArea.DuplicateNakedEdgeCurves(true, true);
+            var edgePoints = edges.SelectMany(e => e.DivideByCount(32, true).Select(e.PointAt)).Select(p =>
+            {
+                orientationPlane.ClosestParameter(p, out double along, out double across);
+                return (Along: along, Across: across);
+            }).ToList();
+            var start = edgePoints.Min(p => p.Along) - 1;
+            var end = edgePoints.Max(p => p.Along) + 1;
+            var maxAcross = edgePoints.Max(p => p.Across);
+
+            for (var t = edgePoints.Min(p => p.Across) + parentLayup.TapeWidth / 2; t < maxAcross - tolerance; t += parentLayup.TapeWidth + Gaps)
+            {
+                var course = new Line(orientationPlane.PointAt(start, t), orientationPlane.PointAt(end, t)).ToNurbsCurve();
+                var cuts = edges.SelectMany(e => Intersection.CurveCurve(course, e, tolerance, tolerance)).Select(i =>
+                {
+                    orientationPlane.ClosestParameter(i.PointA, out double along, out double across);
+                    return along;
+                }).OrderBy(s => s).ToList();
+
+                // Keep the pieces of the course that lie on the layup area
+                for (int i = 0; i + 1 < cuts.Count; i++)
+                {
+                    var midPoint = orientationPlane.PointAt((cuts[i] + cuts[i + 1]) / 2, t);
+                    if (cuts[i + 1] - cuts[i] <= tolerance || parentLayup.LayupArea.ClosestPoint(midPoint).DistanceTo(midPoint) > tolerance)
+                        continue;
+
+                    var toolPath = ApplySawToothing(new Line(orientationPlane.PointAt(cuts[i], t), orientationPlane.PointAt(cuts[i + 1], t)).ToNurbsCurve());
+                    if (toolPath.GetLength() < parentLayup.MinimumPassLength)
+                        toolPath = toolPath.Extend(CurveEnd.Both, (parentLayup.MinimumPassLength - toolPath.GetLength()) / 2, CurveExtensionStyle.Line) ?? toolPath;
+
+                    passContours.Add(toolPath);
+                }
+            }
+
+            if (passContours.Count == 0)
+                return EnumClass.PlanningErrors.ContourCreationError;
+
+            contourCurves = passContours.ToArray();
+            return EnumClass.PlanningErrors.None;
+        }
+        /// <summary>
         /// Creates the tool paths for the layer using the planning strategy of the selected planner mode.
         /// </summary>
         /// <param name="contourCurves"></param>

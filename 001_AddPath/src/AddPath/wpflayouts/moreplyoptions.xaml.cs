@@ -244,6 +244,21 @@ namespace TalveLix
             }
         }
 
+        /// <summary>
+        /// Checks if any of the edited ply values that are applied by replanning differs from the parent layer's
+        /// </summary>
+        /// <returns></returns>
+        private bool CheckIfReplanNeeded()
+        {
+            return Math.Round(LayerOrientation, 2) != Math.Round(ParentLayer.LayerOrientation, 2)
+                   || Math.Round(Gaps, 2) != Math.Round(ParentLayer.Gaps, 2)
+                   || Math.Round(ManufacturingExcess, 2) != Math.Round(ParentLayer.ManufacturingExcess, 2)
+                   || Math.Round(OvertravelLength, 2) != Math.Round(ParentLayer.OvertravelLength, 2)
+                   || Math.Round(SawToothLevel) != ParentLayer.SawToothLevel
+                   || Math.Round(ToolTilt, 2) != Math.Round(ParentLayer.ToolTilt, 2)
+                   || Math.Round(StaggeringValue, 2) != Math.Round(ParentLayer.StaggeringValue, 2);
+        }
+
         private void ReturnStrategyComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!ParentLayer.IsValid)

@@ -355,6 +355,128 @@ namespace TalveLix
             UpdateRobotState(out message);
         }
 
+        /// <summary>
+        /// Checks the robot axes and the external axes against their soft and hard limits and, with workspace monitoring on,
+        /// the tool TCP against the workspace box; sets the robot and axis states and colours the axes by their state
+        /// </summary>
+        /// <param name="message">One line per limit or workspace violation, empty when there is none</param>
+        public void UpdateRobotState(out string message)
+        {
+            RhinoList<string> report = new RhinoList<string>();
+            RobotAxis[] axes = { Robot.A1, Robot.A2, Robot.A3, Robot.A4, Robot.A5, Robot.A6 };
+            Rhino.Display.DisplayMaterial[] materials = { DisplayProperties.A1Material, DisplayProperties.A2Material, DisplayProperties.A3Material,
+                DisplayProperties.A4Material, DisplayProperties.A5Material, DisplayProperties.A6Material, DisplayProperties.E1Material, DisplayProperties.E2Material };
+            EnumClass.AxisState[] states = new EnumClass.AxisState[materials.Length];
+
+            for (int i = 0; i < axes.Length; i++)
+            {
+                axes[i].AxisState = states[i] = GetAxisState(axes[i].CurrentPosition, axes[i].SoftLimitMin, axes[i].SoftLimitMax, axes[i].HardLimitMin, axes[i].HardLimitMax);
+                AddAxisReport(report, "A" + (i + 1), axes[i].CurrentPosition, states[i]);
+            }
+
+            Axis7.AxisState = states[6] = GetAxisState(Axis7.CurrentPosition, Axis7.SoftLimitMin, Axis7.SoftLimitMax, Axis7.HardLimitMin, Axis7.HardLimitMax);
+            AddAxisReport(report, "E1", Axis7.CurrentPosition, states[6]);
+            Axis8.AxisState = states[7] = GetAxisState(Axis8.CurrentPosition, Axis8.SoftLimitMin, Axis8.SoftLimitMax, Axis8.HardLimitMin, Axis8.HardLimitMax);
+            AddAxisReport(report, "E2", Axis8.CurrentPosition, states[7]);
+
+            bool outsideWorkSpace = false;
+            if (WorkSpaceMonitoring && WorkSpaceBox != null)
+            {
+                // the box of GenerateWorkSpaceBox
+                Plane boxPlane = new Plane(Plane.WorldXY);
+                boxPlane.Origin = boxPlane.PointAt(WorkSpaceX, WorkSpaceY, WorkSpaceZ);
+                boxPlane.Rotate(RhinoMath.ToRadians(WorkSpaceC), boxPlane.XAxis);
+                boxPlane.Rotate(RhinoMath.ToRadians(WorkSpaceB), boxPlane.YAxis);
+                boxPlane.Rotate(RhinoMath.ToRadians(WorkSpaceA), boxPlane.ZAxis);
+                boxPlane.RemapToPlaneSpace(Robot.CurrentToolTCP.Origin, out Point3d tcp);
+                outsideWorkSpace = !(AddPath.CheckIfInRange(tcp.X, WorkSpaceX2, WorkSpaceX1, true) && AddPath.CheckIfInRange(tcp.Y, WorkSpaceY2, WorkSpaceY1, true)
+                    && AddPath.CheckIfInRange(tcp.Z, WorkSpaceZ2, WorkSpaceZ1, true));
+                if (outsideWorkSpace)
+                {
+                    report.Add("Error: Tool TCP is outside the workspace");
+                }
+            }
+
+            bool softLimitHit = states.Any(s => s == EnumClass.AxisState.SoftMinLimit || s == EnumClass.AxisState.SoftMaxLimit);
+            bool hardLimitHit = states.Any(s => s == EnumClass.AxisState.HardMinLimit || s == EnumClass.AxisState.HardMaxLimit);
+            Robot.RobotState = hardLimitHit ? EnumClass.RobotState.AxisHardLimitHit
+                : outsideWorkSpace ? EnumClass.RobotState.WorkSpaceViolation
+                : softLimitHit ? EnumClass.RobotState.AxisSoftLimitHit
+                : EnumClass.RobotState.Normal;
+
+            for (int i = 0; i < materials.Length; i++)
+            {
+                switch (states[i])
+                {
+                    case EnumClass.AxisState.HardMinLimit:
+                    case EnumClass.AxisState.HardMaxLimit:
+                        materials[i].Diffuse = DisplayProperties.HardLimitColor;
+                        break;
+                    case EnumClass.AxisState.SoftMinLimit:
+                    case EnumClass.AxisState.SoftMaxLimit:
+                        materials[i].Diffuse = DisplayProperties.SoftLimitColor;
+                        break;
+                    default:
+                        materials[i].Diffuse = outsideWorkSpace ? DisplayProperties.WorkSpaceViolationColor : DisplayProperties.NormalRobotColor;
+                        break;
+                }
+            }
+
+            message = string.Join("\n", report);
+        }
+
+        private static EnumClass.AxisState GetAxisState(double position, double softMin, double softMax, double hardMin, double hardMax)
+        {
+            if (position < hardMin) return EnumClass.AxisState.HardMinLimit;
+            if (position > hardMax) return EnumClass.AxisState.HardMaxLimit;
+            if (position < softMin) return EnumClass.AxisState.SoftMinLimit;
+            if (position > softMax) return EnumClass.AxisState.SoftMaxLimit;
+            return EnumClass.AxisState.Normal;
+        }
+
+        private static void AddAxisReport(RhinoList<string> report, string axisName, double position, EnumClass.AxisState state)
+        {
+            if (state == EnumClass.AxisState.HardMinLimit || state == EnumClass.AxisState.HardMaxLimit)
+            {
+                report.Add(string.Format("Error: {0} is past its hard limit, {0} = {1}", axisName, Math.Round(position, 2)));
+            }
+            else if (state == EnumClass.AxisState.SoftMinLimit || state == EnumClass.AxisState.SoftMaxLimit)
+            {
+                report.Add(string.Format("Warning: {0} is past its soft limit, {0} = {1}", axisName, Math.Round(position, 2)));
+            }
+        }
+
+        /// <summary>
+        /// Takes the soft and hard axis limits of the loaded robot into the workspace (-9999 while no robot is loaded)
+        /// </summary>
+        public void FetchLimits()
+        {
+            SoftA1MinLimit = Robot.A1.SoftLimitMin;
+            SoftA2MinLimit = Robot.A2.SoftLimitMin;
+            SoftA3MinLimit = Robot.A3.SoftLimitMin;
+            SoftA4MinLimit = Robot.A4.SoftLimitMin;
+            SoftA5MinLimit = Robot.A5.SoftLimitMin;
+            SoftA6MinLimit = Robot.A6.SoftLimitMin;
+            SoftA1MaxLimit = Robot.A1.SoftLimitMax;
+            SoftA2MaxLimit = Robot.A2.SoftLimitMax;
+            SoftA3MaxLimit = Robot.A3.SoftLimitMax;
+            SoftA4MaxLimit = Robot.A4.SoftLimitMax;
+            SoftA5MaxLimit = Robot.A5.SoftLimitMax;
+            SoftA6MaxLimit = Robot.A6.SoftLimitMax;
+            HardA1MinLimit = Robot.A1.HardLimitMin;
+            HardA2MinLimit = Robot.A2.HardLimitMin;
+            HardA3MinLimit = Robot.A3.HardLimitMin;
+            HardA4MinLimit = Robot.A4.HardLimitMin;
+            HardA5MinLimit = Robot.A5.HardLimitMin;
+            HardA6MinLimit = Robot.A6.HardLimitMin;
+            HardA1MaxLimit = Robot.A1.HardLimitMax;
+            HardA2MaxLimit = Robot.A2.HardLimitMax;
+            HardA3MaxLimit = Robot.A3.HardLimitMax;
+            HardA4MaxLimit = Robot.A4.HardLimitMax;
+            HardA5MaxLimit = Robot.A5.HardLimitMax;
+            HardA6MaxLimit = Robot.A6.HardLimitMax;
+        }
+
         public bool SelectMoldObjects(out RhinoList<Guid> selectedObjectIds, out RhinoList<string> selectedObjectNames)
         {
             selectedObjectIds = new RhinoList<Guid>();

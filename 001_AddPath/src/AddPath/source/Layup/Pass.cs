@@ -753,6 +753,67 @@ namespace TalveLix
         }
 
         /// <summary>
+        /// Generates the robot frames along the pass contour: runway start, layup start, unpinch feed, cutting, layup end and overtravel end
+        /// at the point lengths of the pass, runway, layup and overtravel frames where the contour curves, then the approach and retract frames
+        /// </summary>
+        /// <returns></returns>
+        public EnumClass.PlanningErrors GenerateRobotFrames()
+        {
+            RobotFramesList.Clear();
+
+            var pointFrames = new (double Length, EnumClass.RobotFrameType Type, EnumClass.PlanningErrors Error)[]
+            {
+                (RunwayPointLength, EnumClass.RobotFrameType.RunwayStart, EnumClass.PlanningErrors.RunwayPointError),
+                (StartPointLength, EnumClass.RobotFrameType.LayupStart, EnumClass.PlanningErrors.LayupStartPointError),
+                (UnpinchPointLength, EnumClass.RobotFrameType.UnpinchFeed, EnumClass.PlanningErrors.OverTravelEndPointError),
+                (CutPointLength, EnumClass.RobotFrameType.Cutting, EnumClass.PlanningErrors.CutPointError),
+                (EndPointLength, EnumClass.RobotFrameType.LayupEnd, EnumClass.PlanningErrors.LayupEndPointError),
+                (OvertravelPointLength, EnumClass.RobotFrameType.OverTravelEnd, EnumClass.PlanningErrors.OverTravelEndPointError)
+            };
+
+            var frameParams = new List<(double Param, EnumClass.RobotFrameType Type)>();
+            foreach (var (length, type, error) in pointFrames)
+            {
+                if (!PassContour.LengthParameter(length, out double tParam))
+                    return error;
+                frameParams.Add((tParam, type));
+            }
+
+            // Runway, layup and overtravel frames where the contour curves
+            DiscretizeToolPath(PassContour, FrameDistance, MaxAllowedCurvatureChange, out _, out RhinoList<Point3d> curvePoints);
+            foreach (Point3d point in curvePoints)
+            {
+                PassContour.ClosestPoint(point, out double tParam);
+                if (tParam > frameParams[0].Param && tParam < frameParams[1].Param)
+                    frameParams.Add((tParam, EnumClass.RobotFrameType.Runway));
+                else if (tParam > frameParams[1].Param && tParam < frameParams[4].Param)
+                    frameParams.Add((tParam, EnumClass.RobotFrameType.Layup));
+                else if (tParam > frameParams[4].Param && tParam < frameParams[5].Param)
+                    frameParams.Add((tParam, EnumClass.RobotFrameType.OverTravel));
+            }
+
+            // Approach and retract get their planes from the runway start and overtravel end in GenerateApproachRetract
+            RobotFramesList.Add(new Frame { FrameType = EnumClass.RobotFrameType.Approach, ParentPass = this });
+            foreach (var (tParam, type) in frameParams.OrderBy(f => f.Param))
+            {
+                EnumClass.PlanningErrors planningError = CreateRobotPlane(tParam, out Plane plane, type);
+                if (planningError != EnumClass.PlanningErrors.None)
+                    return planningError;
+
+                Frame frame = new Frame { FrameType = type, ParentPass = this, FrameNumber = RobotFramesList.Count };
+                frame.CPlane.Plane = plane;
+                RobotFramesList.Add(frame);
+            }
+            RobotFramesList.Add(new Frame { FrameType = EnumClass.RobotFrameType.Retract, ParentPass = this, FrameNumber = RobotFramesList.Count });
+
+            GenerateApproachRetract(ApproachHeight, ApproachAngle, RetractHeight, RetractAngle);
+            RobotFramesList.ForEach(f => f.Roty = parentLayer.ToolTilt);
+            FrameCount = RobotFramesList.Count;
+
+            return EnumClass.PlanningErrors.None;
+        }
+
+        /// <summary>
         /// Samples the tool path every given distance and keeps the points where the curve is not straight
         /// </summary>
         /// <param name="inputCurve"></param>

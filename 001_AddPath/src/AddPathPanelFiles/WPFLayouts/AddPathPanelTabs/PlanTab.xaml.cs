@@ -358,6 +358,41 @@ namespace TalveLix
             }
         }
 
+        private void GeneratePlateButton_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                bool lengthOK = double.TryParse(FlatLength.Text, out var length);
+                bool widthOK = double.TryParse(FlatWidth.Text, out var width);
+                bool xOK = double.TryParse(LocationX.Text, out var x);
+                bool yOK = double.TryParse(LocationY.Text, out var y);
+                bool zOK = double.TryParse(LocationZ.Text, out var z);
+                bool rxOK = double.TryParse(LocationRX.Text, out var rx);
+                bool ryOK = double.TryParse(LocationRY.Text, out var ry);
+                bool rzOK = double.TryParse(LocationRZ.Text, out var rz);
+
+                if (!(lengthOK && widthOK && xOK && yOK && zOK && rxOK && ryOK && rzOK))
+                {
+                    return;
+                }
+
+                var refPlane = FlatPlateReference.SelectedIndex switch
+                {
+                    0 => AddPath.Instance.WorkSpace.Base.CPlane.Plane,
+                    1 => AddPath.Instance.WorkSpace.Robot.RobotRoot,
+                    2 => AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane,
+                    3 => AddPath.Instance.WorkSpace.CustomPositioningReferencePlane,
+                    _ => Plane.WorldXY,
+                };
+
+                AddPath.Instance.WorkSpace.GenerateFlatRectangle(length, width, x, y, z, rx, ry, rz, refPlane);
+            }
+            catch (Exception exc)
+            {
+                AddPath.ShowMessage(exc.ToString(), "Runtime Error Occured");
+            }
+        }
+
         private void HideMoldGeometriesButton_Click(object sender, RoutedEventArgs e)
         {
             AddPath.Instance.WorkSpace.HideUnhideMoldObjects(true);

@@ -778,6 +778,37 @@ namespace TalveLix
             rotation = new double[3] { rotX, rotY, rotZ };
         }
 
+        /// <summary>
+        /// Euler angles of a frame relative to a reference plane: the frame is the reference rotated by A about its Z axis,
+        /// then by B about the new Y axis, then by C about the new X axis (the robot A, B, C angles)
+        /// </summary>
+        /// <param name="frame">Rotated frame</param>
+        /// <param name="reference">Reference plane</param>
+        /// <param name="rx">C, rotation about X in degrees</param>
+        /// <param name="ry">B, rotation about Y in degrees</param>
+        /// <param name="rz">A, rotation about Z in degrees</param>
+        public static void RobotFrameToEulerAngles(Plane frame, Plane reference, out double rx, out double ry, out double rz)
+        {
+            // frame axes in reference coordinates: the columns of the rotation matrix
+            double xx = Vector3d.Multiply(frame.XAxis, reference.XAxis), xy = Vector3d.Multiply(frame.XAxis, reference.YAxis), xz = Vector3d.Multiply(frame.XAxis, reference.ZAxis);
+            double yx = Vector3d.Multiply(frame.YAxis, reference.XAxis), yy = Vector3d.Multiply(frame.YAxis, reference.YAxis), yz = Vector3d.Multiply(frame.YAxis, reference.ZAxis);
+            double zz = Vector3d.Multiply(frame.ZAxis, reference.ZAxis);
+            double cosB = Math.Sqrt(xx * xx + xy * xy);
+
+            ry = RhinoMath.ToDegrees(Math.Atan2(-xz, cosB));
+            if (cosB < RhinoMath.SqrtEpsilon)
+            {
+                // B = ±90°: A and C turn about the same axis, C is taken as 0
+                rz = RhinoMath.ToDegrees(Math.Atan2(-yx, yy));
+                rx = 0;
+            }
+            else
+            {
+                rz = RhinoMath.ToDegrees(Math.Atan2(xy, xx));
+                rx = RhinoMath.ToDegrees(Math.Atan2(yz, zz));
+            }
+        }
+
         void IDisposable.Dispose()
         {
             this.layupList.Clear();

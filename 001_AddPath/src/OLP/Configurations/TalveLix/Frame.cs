@@ -223,6 +223,21 @@ namespace TalveLix
             this.cPlane.Plane = pln;
         }
 
+        /// <summary>
+        /// Rotates the frame about its own X, then Y, then Z axis
+        /// </summary>
+        /// <param name="rx">Rotation about the X axis in degrees</param>
+        /// <param name="ry">Rotation about the Y axis in degrees</param>
+        /// <param name="rz">Rotation about the Z axis in degrees</param>
+        public void RotateFrame(double rx, double ry, double rz)
+        {
+            Plane pln = new Plane(this.cPlane.Plane);
+            pln.Rotate(RhinoMath.ToRadians(rx), pln.XAxis);
+            pln.Rotate(RhinoMath.ToRadians(ry), pln.YAxis);
+            pln.Rotate(RhinoMath.ToRadians(rz), pln.ZAxis);
+            this.cPlane.Plane = pln;
+        }
+
         public void OffsetForThickness(double offset)
         {
             Plane pln = new Plane(this.CPlane.Plane);

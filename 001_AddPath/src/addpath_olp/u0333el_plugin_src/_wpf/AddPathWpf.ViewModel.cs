@@ -1265,6 +1265,35 @@ namespace TalveLix
       }
     }
 
+    /// <summary> Loads a robot file (*.addr) into the workspace, places it at the workspace robot position and takes its limits </summary>
+    public void LoadRobot(string path)
+    {
+      if (!Robot.LoadRobotSerialization(path, out var robot)) return;
+      var workspace = AddPath.Instance.WorkSpace;
+      workspace.Robot = robot;
+      workspace.IsRobotLoaded = true;
+      workspace.RobotLocation = path;
+      robot.SetRobotRoot(workspace.RobotX, workspace.RobotY, workspace.RobotZ, workspace.RobotA, workspace.RobotB,
+        workspace.RobotC, Plane.WorldXY);
+      workspace.FetchLimits();
+      RobotName = robot.Manufacturer + " " + robot.ModelName;
+      CalculateTCPPosition();
+      AddPath.RedrawViews();
+    }
+
+    /// <summary> Loads a tool file (*.addt) onto the loaded robot </summary>
+    public void LoadTool(string path)
+    {
+      RobotTool.LoadTool(path, out var tool);
+      if (tool == null) return;
+      var workspace = AddPath.Instance.WorkSpace;
+      workspace.Robot.RobotTool = tool;
+      workspace.IsToolLoaded = true;
+      workspace.ToolLocation = path;
+      tool.OrientOnRobot(workspace.Robot);
+      AddPath.RedrawViews();
+    }
+
     public void LoadExternalAxis(int axisNum, string path)
     {
       RobotExternalAxis.LoadRobotExternalAxis(path, out var tempAxis);
@@ -1849,6 +1878,160 @@ namespace TalveLix
 
       IsCartesianJogging = false;
       return true;
+    }
+
+    /// <summary>
+    /// Moves the robot and the external axes to the target pose, in steps of AnimationSpeed degrees while animating,
+    /// and checks the robot state there as the simulation analysis options ask
+    /// </summary>
+    /// <param name="target">Target pose; its joint values are solved by inverse kinematics</param>
+    /// <param name="message">Limit, workspace and collision report, empty when there is none</param>
+    /// <param name="tcp">Transform of the tool TCP from its start to the target</param>
+    /// <returns>false when the target is out of reach or the robot could not be moved</returns>
+    public bool JogWithInterpolation(RobotPose target, out string message, out Rhino.Geometry.Transform tcp)
+    {
+      message = "";
+      tcp = Rhino.Geometry.Transform.Identity;
+      var workspace = AddPath.Instance.WorkSpace;
+      var robot = workspace.Robot;
+      Plane startTCP = robot.CurrentToolTCP;
+
+      if (!workspace.DoInverseKinematics(target, out var _))
+      {
+        robot.RobotState = EnumClass.RobotState.OutOfReach;
+        message = "Error: Target is out of robot reach";
+        return false;
+      }
+
+      int index = robot.PickOptimumIKSolution(target);
+      RhinoList<double>[] goal = { target.A1, target.A2, target.A3, target.A4, target.A5, target.A6, target.E1, target.E2 };
+      double[] start = { robot.A1.CurrentPosition, robot.A2.CurrentPosition, robot.A3.CurrentPosition, robot.A4.CurrentPosition,
+        robot.A5.CurrentPosition, robot.A6.CurrentPosition, workspace.Axis7.CurrentPosition, workspace.Axis8.CurrentPosition };
+      double largestMove = Enumerable.Range(0, 6).Max(i => Math.Abs(goal[i][index] - start[i]));
+      int steps = AnimationOn ? Math.Max(1, (int)Math.Ceiling(largestMove / AnimationSpeed)) : 1;
+
+      for (int step = 1; step <= steps; step++)
+      {
+        var pose = new RobotPose();
+        RhinoList<double>[] values = { pose.A1, pose.A2, pose.A3, pose.A4, pose.A5, pose.A6, pose.E1, pose.E2 };
+        for (int i = 0; i < values.Length; i++)
+          values[i].Add(start[i] + (goal[i][index] - start[i]) * step / steps);
+
+        var error = workspace.DoForwardKinematics(pose, out var _);
+        if (error != EnumClass.RobotSimulationError.None)
+        {
+          message = "Error: Robot could not be moved, " + error;
+          return false;
+        }
+
+        if (workspace.TraceTCP)
+        {
+          robot.TcpTraceCurvePoints.Add(robot.CurrentToolTCP.Origin);
+          if (robot.TcpTraceCurvePoints.Count > 1)
+            robot.TcpTraceCurve = new PolylineCurve(robot.TcpTraceCurvePoints);
+        }
+
+        if (AnimationOn)
+          AddPath.RedrawViews();
+      }
+
+      IsCartesianJogging = true;
+      A1Degrees = robot.A1.CurrentPosition;
+      A2Degrees = robot.A2.CurrentPosition;
+      A3Degrees = robot.A3.CurrentPosition;
+      A4Degrees = robot.A4.CurrentPosition;
+      A5Degrees = robot.A5.CurrentPosition;
+      A6Degrees = robot.A6.CurrentPosition;
+      E1Position = workspace.Axis7.CurrentPosition;
+      E2Position = workspace.Axis8.CurrentPosition;
+      IsCartesianJogging = false;
+      CalculateTCPPosition();
+      CurrentRobotPose = target;
+      tcp = Rhino.Geometry.Transform.PlaneToPlane(startTCP, robot.CurrentToolTCP);
+
+      workspace.UpdateRobotState(out string stateMessage);
+      var analysis = workspace.SimulationAnalysis;
+      if ((robot.RobotState == EnumClass.RobotState.AxisHardLimitHit && analysis.CheckHardLimits)
+          || (robot.RobotState == EnumClass.RobotState.WorkSpaceViolation && analysis.CheckWorkspace)
+          || (robot.RobotState == EnumClass.RobotState.AxisSoftLimitHit && analysis.CheckSoftLimits))
+        message = stateMessage;
+      if (analysis.CheckCollision && robot.CheckForSelfCollision())
+        message += (message != "" ? "\n" : "") + "Error: Robot collides with itself";
+      return true;
+    }
+
+    /// <summary> Moves one robot axis (0 to 5 for A1 to A6) to the angle by forward kinematics, unless the robot is jogged in cartesian space </summary>
+    private void JogAxis(int axisIndex, double angle)
+    {
+      if (IsCartesianJogging) return;
+      var robot = AddPath.Instance.WorkSpace.Robot;
+      double[] angles = { robot.A1.CurrentPosition, robot.A2.CurrentPosition, robot.A3.CurrentPosition,
+        robot.A4.CurrentPosition, robot.A5.CurrentPosition, robot.A6.CurrentPosition };
+      angles[axisIndex] = angle;
+      var pose = new RobotPose();
+      RhinoList<double>[] values = { pose.A1, pose.A2, pose.A3, pose.A4, pose.A5, pose.A6 };
+      for (int i = 0; i < values.Length; i++)
+        values[i].Add(angles[i]);
+      robot.DoForwardKinematics(pose, out var _);
+      CalculateTCPPosition();
+      AddPath.RedrawViews();
+    }
+
+    /// <summary> Moves an external axis (7 or 8) to the position, unless the robot is jogged in cartesian space </summary>
+    private void JogExternalAxis(int axisNum, double position)
+    {
+      if (IsCartesianJogging) return;
+      DoForwardKinameticsExternalAxis(axisNum, position);
+      CalculateTCPPosition();
+      AddPath.RedrawViews();
+    }
+
+    private void SetA1Value(double value)
+    {
+      a1Degrees = value;
+      JogAxis(0, value);
+    }
+
+    private void SetA2Value(double value)
+    {
+      a2Degrees = value;
+      JogAxis(1, value);
+    }
+
+    private void SetA3Value(double value)
+    {
+      a3Degrees = value;
+      JogAxis(2, value);
+    }
+
+    private void SetA4Value(double value)
+    {
+      a4Degrees = value;
+      JogAxis(3, value);
+    }
+
+    private void SetA5Value(double value)
+    {
+      a5Degrees = value;
+      JogAxis(4, value);
+    }
+
+    private void SetA6Value(double value)
+    {
+      a6Degrees = value;
+      JogAxis(5, value);
+    }
+
+    private void SetE1Value(double value)
+    {
+      e1Position = value;
+      JogExternalAxis(7, value);
+    }
+
+    private void SetE2Value(double value)
+    {
+      e2Position = value;
+      JogExternalAxis(8, value);
     }
 
 

@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Rhino.Geometry;
+using TalveLix;
+using Xunit;
+using FrameType = TalveLix.EnumClass.RobotFrameType;
+
+namespace AddPath.Tests
+{
+    /// <summary>
+    /// Planning on a flat 200 x 100 mm plate in the world XY plane, 10 mm tape with 2 mm gaps.
+    /// </summary>
+    public class PlanningTests
+    {
+        private static Layer FlatPly(double orientation)
+        {
+            // Layer's constructor reads the workspace home position; AddPath's own constructor needs WPF, so the instance is made without it
+            TalveLix.AddPath.Instance ??= (TalveLix.AddPath)RuntimeHelpers.GetUninitializedObject(typeof(TalveLix.AddPath));
+            TalveLix.AddPath.Instance.WorkSpace ??= new AddPathEnvironment();
+
+            var plate = Brep.CreateFromCornerPoints(new Point3d(0, 0, 0), new Point3d(200, 0, 0), new Point3d(200, 100, 0), new Point3d(0, 100, 0), 0.01);
+            var layup = new Layup { LayupArea = plate, IsFlat = true, ZeroDirection = Plane.WorldXY, TapeWidth = 10, InterPassGap = 2 };
+            layup.TessalateSurfaces();
+            return new Layer(layup) { LayerOrientation = orientation };
+        }
+
+        private static Pass PassAlongY50(double overtravelPointLength) => new Pass(FlatPly(0))
+        {
+            PassContour = new Line(new Point3d(0, 50, 0), new Point3d(200, 50, 0)).ToNurbsCurve(),
+            RunwayPointLength = 0,
+            StartPointLength = 40,
+            UnpinchPointLength = 50,
+            CutPointLength = 120,
+            EndPointLength = 190,
+            OvertravelPointLength = overtravelPointLength,
+            FrameDistance = 10
+        };
+
+        private static Curve[] FlatToolPaths(Layer ply)
+        {
+            var arguments = new object[] { null };
+            var error = typeof(Layer).GetMethod("CreateFlatToolPaths", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ply, arguments);
+            Assert.Equal(EnumClass.PlanningErrors.None, error);
+            return (Curve[])arguments[0];
+        }
+
+        [Fact]
+        public void RobotFramesFollowThePassLengths()
+        {
+            var pass = PassAlongY50(200);
+
+            Assert.Equal(EnumClass.PlanningErrors.None, pass.GenerateRobotFrames());
+
+            var frames = pass.RobotFramesList;
+            Assert.Equal(new[] { FrameType.Approach, FrameType.RunwayStart, FrameType.LayupStart, FrameType.UnpinchFeed, FrameType.Cutting,
+                FrameType.LayupEnd, FrameType.OverTravelEnd, FrameType.Retract }, frames.Select(f => f.FrameType));
+            Assert.Equal(new[] { 0.0, 40, 50, 120, 190, 200 }, frames.Skip(1).Take(6).Select(f => Math.Round(f.CPlane.Plane.OriginX, 6)));
+            Assert.Equal(Enumerable.Range(0, 8), frames.Select(f => f.FrameNumber));
+            Assert.Equal(8, pass.FrameCount);
+            // Approach and retract 25 mm (the layup's default height) above the runway start and the overtravel end
+            Assert.True(frames.First.CPlane.Plane.Origin.DistanceTo(new Point3d(0, 50, 25)) < 1e-6);
+            Assert.True(frames.Last.CPlane.Plane.Origin.DistanceTo(new Point3d(200, 50, 25)) < 1e-6);
+        }
+
+        [Fact]
+        public void RobotFramesCarryThePlyToolTilt()
+        {
+            var pass = PassAlongY50(200);
+            pass.ParentLayer.ToolTilt = 10;
+
+            Assert.Equal(EnumClass.PlanningErrors.None, pass.GenerateRobotFrames());
+
+            Assert.All(pass.RobotFramesList, f => Assert.Equal(10, f.Roty));
+            var layupStart = pass.RobotFramesList.Find(f => f.FrameType == FrameType.LayupStart).CPlane.Plane;
+            Assert.Equal(10, Rhino.RhinoMath.ToDegrees(Vector3d.VectorAngle(layupStart.ZAxis, Vector3d.ZAxis)), 6);
+        }
+
+        [Fact]
+        public void RobotFramesReportALengthOffTheContour()
+        {
+            Assert.Equal(EnumClass.PlanningErrors.OverTravelEndPointError, PassAlongY50(250).GenerateRobotFrames());
+        }
+
+        [Fact]
+        public void FlatToolPathsAtZeroDegreesRunAlongTheZeroDirection()
+        {
+            var paths = FlatToolPaths(FlatPly(0));
+
+            // Centrelines 12 mm apart from the plate's edge at y = 5 while on the plate: y = 5, 17, ..., 89
+            Assert.Equal(Enumerable.Range(0, 8).Select(k => 5.0 + 12 * k), paths.Select(p => Math.Round(p.PointAtStart.Y, 6)));
+            Assert.All(paths, p => Assert.Equal(0, p.PointAtStart.X, 6));
+            Assert.All(paths, p => Assert.Equal(200, p.PointAtEnd.X, 6));
+        }
+
+        [Fact]
+        public void FlatToolPathsAtNinetyDegreesRunAcrossIt()
+        {
+            var paths = FlatToolPaths(FlatPly(90));
+
+            // The 90 degree direction is world Y; centrelines 12 mm apart from x = 195 down to x = 3
+            Assert.Equal(Enumerable.Range(0, 17).Select(k => 195.0 - 12 * k), paths.Select(p => Math.Round(p.PointAtStart.X, 6)));
+            Assert.All(paths, p => Assert.Equal(0, p.PointAtStart.Y, 6));
+            Assert.All(paths, p => Assert.Equal(100, p.PointAtEnd.Y, 6));
+        }
+    }
+}
