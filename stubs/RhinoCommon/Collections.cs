@@ -11,6 +11,7 @@ using Rhino.Geometry;
 namespace Rhino.Collections
 {
     /// <summary>A growable list with First/Last and predicate searches.</summary>
+    [System.Serializable]
     public class RhinoList<T> : IList<T>
     {
         private readonly List<T> items;

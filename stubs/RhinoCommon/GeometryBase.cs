@@ -6,6 +6,7 @@ using Rhino.DocObjects;
 namespace Rhino.Geometry
 {
     /// <summary>Base of the geometry classes: transformable and storable.</summary>
+    [System.Serializable]
     public abstract class GeometryBase : Runtime.CommonObject
     {
         public abstract ObjectType ObjectType { get; }

@@ -11,6 +11,7 @@ using Rhino.Geometry.Collections;
 namespace Rhino.Geometry
 {
     /// <summary>A parametric surface.</summary>
+    [System.Serializable]
     public abstract class Surface : GeometryBase
     {
         public abstract Interval Domain(int direction);
@@ -22,6 +23,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A Brep face: a grid patch of nu x nv points.</summary>
+    [System.Serializable]
     public class BrepFace : Surface
     {
         internal const byte Tag = 6;
@@ -201,6 +203,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A Brep edge: the polyline along a face side, with the faces that share it.</summary>
+    [System.Serializable]
     public class BrepEdge : Curve
     {
         internal List<int> Faces = new List<int>();
@@ -219,6 +222,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>Boundary representation: faces and the edges between them.</summary>
+    [System.Serializable]
     public class Brep : GeometryBase
     {
         internal const byte Tag = 4;
@@ -533,6 +537,7 @@ namespace Rhino.Geometry
 
 namespace Rhino.Geometry.Collections
 {
+    [System.Serializable]
     public class BrepEdgeList : IEnumerable<BrepEdge>
     {
         private readonly Brep brep;
@@ -546,6 +551,7 @@ namespace Rhino.Geometry.Collections
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    [System.Serializable]
     public class BrepFaceList : IEnumerable<BrepFace>
     {
         private readonly Brep brep;

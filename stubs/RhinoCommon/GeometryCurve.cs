@@ -10,6 +10,7 @@ using Rhino.DocObjects;
 
 namespace Rhino.Geometry
 {
+    [System.Serializable]
     public abstract class Curve : GeometryBase
     {
         internal List<Point3d> Points = new List<Point3d>();
@@ -446,6 +447,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A polyline curve; its parameters are the vertex indices.</summary>
+    [System.Serializable]
     public class PolylineCurve : Curve
     {
         internal const byte Tag = 2;
@@ -468,6 +470,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A free-form curve, here the polyline through its points, parameterised by chord length.</summary>
+    [System.Serializable]
     public class NurbsCurve : Curve
     {
         internal const byte Tag = 3;

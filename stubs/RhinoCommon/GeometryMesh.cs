@@ -8,6 +8,7 @@ using Rhino.DocObjects;
 namespace Rhino.Geometry
 {
     /// <summary>A polygon mesh: vertices and triangle or quad faces (vertex indices).</summary>
+    [System.Serializable]
     public class Mesh : GeometryBase
     {
         internal const byte Tag = 5;

@@ -4,6 +4,7 @@ using System;
 namespace Rhino.Geometry
 {
     /// <summary>A frame: an origin and three axes (right-handed when valid).</summary>
+    [System.Serializable]
     public struct Plane : IEquatable<Plane>
     {
         private Point3d origin;

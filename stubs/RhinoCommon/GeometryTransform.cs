@@ -4,6 +4,7 @@ using System;
 namespace Rhino.Geometry
 {
     /// <summary>A 4x4 homogeneous transformation acting on column vectors: p' = M p.</summary>
+    [System.Serializable]
     public struct Transform
     {
         // Row-major entries; a default Transform is all zeros, as in Rhino.

@@ -4,6 +4,7 @@ using System;
 namespace Rhino.Geometry
 {
     /// <summary>A point on the screen or in a 2d space.</summary>
+    [System.Serializable]
     public struct Point2d
     {
         internal double X, Y;
@@ -12,6 +13,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A location in 3d space.</summary>
+    [System.Serializable]
     public struct Point3d : IEquatable<Point3d>
     {
         private double x, y, z;
@@ -56,6 +58,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A direction and magnitude in 3d space.</summary>
+    [System.Serializable]
     public struct Vector3d : IEquatable<Vector3d>
     {
         private double x, y, z;
@@ -169,6 +172,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>A numeric range [T0, T1]; may be decreasing.</summary>
+    [System.Serializable]
     public struct Interval
     {
         internal double T0, T1;
@@ -221,6 +225,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>An axis-aligned box given by its corners.</summary>
+    [System.Serializable]
     public struct BoundingBox
     {
         internal Point3d Min, Max;
@@ -259,6 +264,7 @@ namespace Rhino.Geometry
     }
 
     /// <summary>An oriented box: a plane and three size intervals along its axes.</summary>
+    [System.Serializable]
     public struct Box
     {
         private Plane plane;

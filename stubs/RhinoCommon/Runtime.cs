@@ -4,6 +4,7 @@ using System;
 namespace Rhino.Runtime
 {
     /// <summary>Base of the disposable Rhino objects.</summary>
+    [System.Serializable]
     public abstract class CommonObject : IDisposable
     {
         internal bool IsDisposed { get; private set; }

@@ -1,0 +1,198 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using AddPathPostProcessor;
+using Rhino.Collections;
+using Rhino.Geometry;
+using TalveLix;
+using Xunit;
+
+namespace AddPath.Tests
+{
+    /// <summary>
+    /// The robot-program writers run on a pass planned in the test through the plug-in's own objects
+    /// (AddPath, AddPathEnvironment, Layup, Layer, Pass, Frame, Program).
+    /// </summary>
+    public class PostProcessorTests
+    {
+        #region A planned pass
+        /// <summary> The pass's frame types in order; the Cutting frame is the 5th </summary>
+        private static readonly EnumClass.RobotFrameType[] FrameTypes =
+        {
+            EnumClass.RobotFrameType.Approach, EnumClass.RobotFrameType.RunwayStart, EnumClass.RobotFrameType.LayupStart,
+            EnumClass.RobotFrameType.Layup, EnumClass.RobotFrameType.Cutting, EnumClass.RobotFrameType.Layup,
+            EnumClass.RobotFrameType.LayupEnd, EnumClass.RobotFrameType.OverTravelEnd, EnumClass.RobotFrameType.Retract
+        };
+
+        private const int CutterOut = 11, PinchRollerOut = 12, FeedMotor = 13;
+
+        /// <summary> Frame i: at (100 + 10 i, 20, 5), tool Z down, turned 10 i degrees about world Z: A = 10 i, B = 0, C = 180 </summary>
+        private static Plane FramePlane(int i)
+        {
+            double t = i * 10 * Math.PI / 180;
+            return new Plane(new Point3d(100 + 10 * i, 20, 5), new Vector3d(Math.Cos(t), Math.Sin(t), 0), new Vector3d(Math.Sin(t), -Math.Cos(t), 0));
+        }
+
+        /// <summary>
+        /// One layup, one ply, one pass with the frames above; robot root at the world origin, no home, no
+        /// compaction stroke, no external axes. new AddPath() needs WPF, so the instance is made without its constructor.
+        /// </summary>
+        private static (TalveLix.AddPath addPath, TalveLix.Program program) PlannedProject()
+        {
+            var addPath = (TalveLix.AddPath)RuntimeHelpers.GetUninitializedObject(typeof(TalveLix.AddPath));
+            TalveLix.AddPath.Instance = addPath;
+            addPath.LayupList = new RhinoList<Layup>();
+            addPath.WorkSpace = new AddPathEnvironment();
+            addPath.WorkSpace.Robot.RobotRoot = Plane.WorldXY;
+            addPath.CanUseExternalAxis = false;
+
+            var layup = new Layup();
+            var layer = new Layer(layup);
+            var pass = new Pass(layer);
+            layup.LayerList.Add(layer);
+            layer.PassList.Add(pass);
+            addPath.LayupList.Add(layup);
+            for (int i = 0; i < FrameTypes.Length; i++)
+            {
+                var frame = new Frame { FrameType = FrameTypes[i], FrameNumber = i, ParentPass = pass };
+                frame.CPlane.Plane = FramePlane(i);
+                pass.RobotFramesList.Add(frame);
+            }
+
+            var program = new TalveLix.Program { Name = "Prog1", CutterOut = CutterOut, PinchRollerOut = PinchRollerOut, FeedMotor = FeedMotor };
+            return (addPath, program);
+        }
+
+        private static double Number(string text, string pattern)
+        {
+            Match m = Regex.Match(text, pattern);
+            Assert.True(m.Success, pattern + " not in: " + text);
+            return double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+        }
+
+        private static int IndexOfLine(string[] lines, string start, int from = 0)
+        {
+            for (int i = from; i < lines.Length; i++)
+                if (lines[i].TrimStart().StartsWith(start, StringComparison.Ordinal))
+                    return i;
+            return -1;
+        }
+        #endregion
+
+        #region Tests
+        [Fact]
+        public void KukaBodyMovesThroughTheFramesInOrderAndSwitchesTheCutterAtTheCut()
+        {
+            var (addPath, program) = PlannedProject();
+            string body = KUKAPostProcessor.GenerateRobotProgram(addPath, 1, 0, program);
+            string[] lines = body.Split('\n');
+
+            Assert.Contains("$TOOL=TOOL_DATA[1]", lines);
+            Assert.DoesNotContain(lines, l => l.StartsWith("DEF ") || l.Trim() == "END");
+            string[] motions = lines.Where(l => l.StartsWith("LIN ") || l.StartsWith("PTP ")).ToArray();
+            Assert.Equal(FrameTypes.Length, motions.Length);
+            for (int i = 0; i < motions.Length; i++)
+            {
+                Assert.Equal(100 + 10 * i, Number(motions[i], @"X (-?[\d.]+)"), 3);
+                Assert.Equal(20, Number(motions[i], @"Y (-?[\d.]+)"), 3);
+                Assert.Equal(5, Number(motions[i], @"Z (-?[\d.]+)"), 3);
+                Assert.Equal(10 * i, Number(motions[i], @"A (-?[\d.]+)"), 3);
+                Assert.Equal(0, Number(motions[i], @"B (-?[\d.]+)"), 3);
+                Assert.Equal(180, Math.Abs(Number(motions[i], @"C (-?[\d.]+)")), 3);
+                Assert.EndsWith(FrameTypes[i].ToString(), motions[i].Trim());
+            }
+
+            // Cutter on right after the Cutting frame, off after the next one; pinch roller on after RunwayStart
+            int cut = IndexOfLine(lines, motions[4]);
+            Assert.StartsWith("$OUT[" + CutterOut + "]=TRUE", lines[cut + 1]);
+            Assert.DoesNotContain("C_DIS", motions[4]);
+            int next = IndexOfLine(lines, motions[5]);
+            Assert.StartsWith("$OUT[" + CutterOut + "]=FALSE", lines[next + 1]);
+            Assert.StartsWith("$OUT[" + PinchRollerOut + "]=TRUE", lines[IndexOfLine(lines, motions[1]) + 1]);
+        }
+
+        [Fact]
+        public void FanucBodyHoldsNumberedMotionsPositionsAndTheCutterOutput()
+        {
+            var (addPath, program) = PlannedProject();
+            string body = FANUCPostProcessor.GenerateRobotProgram(addPath, 2, 0, program);
+            string[] lines = body.Split('\n');
+
+            Assert.DoesNotContain(lines, l => l.StartsWith("/PROG") || l.StartsWith("/END"));
+            Assert.Contains(lines, l => l.Contains("UTOOL_NUM=2 ;"));
+            string[] motions = lines.Where(l => Regex.IsMatch(l, @"^\s*\d+:\s+[LJ] P\[")).ToArray();
+            Assert.Equal(FrameTypes.Length, motions.Length);
+            Assert.Contains("LINE_COUNT\t= " + lines.Count(l => Regex.IsMatch(l, @"^\s*\d+:  ")) + ";", body);
+
+            string positions = body.Substring(body.IndexOf("/POS", StringComparison.Ordinal));
+            for (int i = 0; i < motions.Length; i++)
+            {
+                Assert.Contains("P[" + (i + 1) + "]", motions[i]);
+                string p = positions.Substring(positions.IndexOf("P[" + (i + 1) + "]{", StringComparison.Ordinal));
+                p = p.Substring(0, p.IndexOf("};", StringComparison.Ordinal));
+                Assert.Equal(100 + 10 * i, Number(p, @"X =\s+(-?[\d.]+)"), 3);
+                Assert.Equal(20, Number(p, @"Y =\s+(-?[\d.]+)"), 3);
+                Assert.Equal(180, Math.Abs(Number(p, @"W =\s+(-?[\d.]+)")), 3);
+                Assert.Equal(0, Number(p, @"P =\s+(-?[\d.]+)"), 3);
+                Assert.Equal(10 * i, Number(p, @"R =\s+(-?[\d.]+)"), 3);
+            }
+
+            int cut = Array.IndexOf(lines, motions[4]);
+            Assert.Contains("FINE", motions[4]);
+            Assert.EndsWith("DO[" + CutterOut + "]=ON ;", lines[cut + 1]);
+        }
+
+        [Fact]
+        public void AbbBodyHoldsMovesWithQuaternionsAndSetsTheCutterSignal()
+        {
+            var (addPath, program) = PlannedProject();
+            string body = ABBPostProcessor.GenerateRobotProgram(addPath, 1, 0, program);
+            string[] lines = body.Split('\n');
+
+            Assert.DoesNotContain(lines, l => l.TrimStart().StartsWith("MODULE") || l.TrimStart().StartsWith("ENDMODULE"));
+            Assert.Contains(lines, l => l.Trim() == "PROC main()");
+            string[] motions = lines.Where(l => l.TrimStart().StartsWith("MoveL ") || l.TrimStart().StartsWith("MoveJ ")).ToArray();
+            Assert.Equal(FrameTypes.Length, motions.Length);
+            for (int i = 0; i < motions.Length; i++)
+            {
+                // Rz(A) Rx(180): q = [0, cos(A/2), sin(A/2), 0]
+                Match m = Regex.Match(motions[i], @"\[\[(-?[\d.]+),(-?[\d.]+),(-?[\d.]+)\],\[(-?[\d.]+),(-?[\d.]+),(-?[\d.]+),(-?[\d.]+)\]");
+                Assert.True(m.Success, motions[i]);
+                double[] v = Enumerable.Range(1, 7).Select(g => double.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture)).ToArray();
+                double half = i * 5 * Math.PI / 180;
+                Assert.Equal(100 + 10 * i, v[0], 3);
+                Assert.Equal(20, v[1], 3);
+                Assert.Equal(5, v[2], 3);
+                Assert.Equal(0, v[3], 4);
+                Assert.Equal(Math.Cos(half), Math.Abs(v[4]), 4);
+                Assert.Equal(Math.Sin(half), Math.Abs(v[5]), 4);
+                Assert.Equal(0, v[6], 4);
+                Assert.Contains("tool1\\WObj:=wobj0", motions[i]);
+            }
+
+            int cut = Array.IndexOf(lines, motions[4]);
+            Assert.Contains("fine", motions[4]);
+            Assert.StartsWith("SetDO DO" + CutterOut + ", 1;", lines[cut + 1].Trim());
+        }
+
+        [Fact]
+        public void PgfFileNamesTheModule()
+        {
+            string pgf = ABBPostProcessor.MakePGFFile("Prog1");
+            Assert.Contains("<Module>Prog1.mod</Module>", pgf);
+            Assert.StartsWith("<?xml", pgf);
+        }
+
+        [Fact]
+        public void WithoutAProgramNoOutputIsWritten()
+        {
+            var (addPath, _) = PlannedProject();
+            Assert.DoesNotContain("$OUT[", KUKAPostProcessor.GenerateRobotProgram(addPath, 1, 0));
+            Assert.DoesNotContain("DO[", FANUCPostProcessor.GenerateRobotProgram(addPath, 1, 0));
+            Assert.DoesNotContain("SetDO", ABBPostProcessor.GenerateRobotProgram(addPath, 1, 0));
+        }
+        #endregion
+    }
+}
