@@ -183,7 +183,7 @@ namespace Rhino.FileIO
         internal byte[] Data { get; }
 
         /// <summary>An archive reader over the data, as handed to the plug-in's ReadDocument.</summary>
-        internal BinaryArchiveReader CreateReader() => new BinaryArchiveReader(new MemoryStream(Data, false));
+        public BinaryArchiveReader CreateReader() => new BinaryArchiveReader(new MemoryStream(Data, false));
     }
 
     public class File3dmPlugInDataTable : IEnumerable<File3dmPlugInData>

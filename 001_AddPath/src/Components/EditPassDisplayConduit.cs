@@ -110,6 +110,13 @@ namespace TalveLix
 
         private void DrawAllFrames(DrawEventArgs e)
         {
+            foreach (Frame frame in this.passOptions.ParentPass.RobotFramesList)
+            {
+                e.Display.DrawPoint(frame.CPlane.Plane.Origin);
+                e.Display.DrawLine(new Line(frame.CPlane.Plane.Origin, frame.CPlane.Plane.XAxis, 15.0), System.Drawing.Color.DarkRed, 2);
+                e.Display.DrawLine(new Line(frame.CPlane.Plane.Origin, frame.CPlane.Plane.YAxis, 15.0), System.Drawing.Color.DarkGreen, 2);
+                e.Display.DrawLine(new Line(frame.CPlane.Plane.Origin, frame.CPlane.Plane.ZAxis, 15.0), System.Drawing.Color.DarkBlue, 2);
+            }
         }
 
         private void DrawTrimPassVisualization(DrawEventArgs e)

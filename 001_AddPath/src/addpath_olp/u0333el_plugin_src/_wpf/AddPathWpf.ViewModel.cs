@@ -1176,6 +1176,8 @@ namespace TalveLix
       var fileFram = File3dm.Read(path);
       if (fileFram == null || fileFram.PlugInData.Count == 0) return;
       var fac = fileFram.PlugInData.FirstOrDefault(f => f.PlugInId == TalveLixPlugIn.Instance.Id);
+      if (fac == null) return;
+      AddPath.LoadAddPathData(RhinoDoc.ActiveDoc, fac.CreateReader(), new FileReadOptions());
     }
 
     public string FindPostProcessorVersion()
