@@ -89,6 +89,15 @@ namespace Rhino.Geometry
             return Point3d.Add(p11, Vector3d.Add((p01 - p11) * (1 - fu), (p10 - p11) * (1 - fv)));
         }
 
+        /// <summary>Whether all grid points lie in the plane of the face's first cell (within 1e-6 of its size).</summary>
+        public bool IsPlanar()
+        {
+            Point3d origin = G(0, 0);
+            Vector3d normal = Vector3d.CrossProduct(G(1, 0) - origin, G(0, 1) - origin);
+            double size = Grid.Max(p => p.DistanceTo(origin));
+            return normal.Unitize() && Grid.All(p => Math.Abs(Vector3d.Multiply(p - origin, normal)) <= 1e-6 * Math.Max(1, size));
+        }
+
         public override Vector3d NormalAt(double u, double v)
         {
             Locate(u, v, out int i, out int j, out double fu, out double fv);

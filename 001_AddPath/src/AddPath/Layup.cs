@@ -1815,7 +1815,9 @@ namespace TalveLix
         /// </summary>
         public bool SelectLayupAreaSurface(out RhinoList<Guid> surfaceGuid)
         {
-            return SelectSurfaces("Select layup area surfaces, Press Enter when done", layupAreaSurfaces, layupAreaSurfacesGuid, out surfaceGuid);
+            bool selected = SelectSurfaces("Select layup area surfaces, Press Enter when done", layupAreaSurfaces, layupAreaSurfacesGuid, out surfaceGuid);
+            IsFlat = layupAreaSurfaces.Count > 0 && layupAreaSurfaces.All(b => b.Faces.All(f => f.IsPlanar()));
+            return selected;
         }
 
         /// <summary>

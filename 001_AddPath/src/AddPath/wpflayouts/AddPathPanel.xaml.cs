@@ -49,13 +49,13 @@ namespace TalveLix
             aboutTab = new AboutTab(this);
             developerTab = new DeveloperTab(this);
 
-            WorkSpaceTabItem.Content = Scrollable(setupTab);
-            PlanLayupTab.Content = Scrollable(planTab);
+            WorkSpaceTabItem.Content = setupTab;
+            PlanLayupTab.Content = planTab;
             LayupTreeTab.Content = viewEditLayupTab;
             RobotSimTab.Content = simulateTab;
-            GenerateProgramTab.Content = Scrollable(programTab);
-            AboutTabItem.Content = Scrollable(aboutTab);
-            DeveloperTabItem.Content = Scrollable(developerTab);
+            GenerateProgramTab.Content = programTab;
+            AboutTabItem.Content = aboutTab;
+            DeveloperTabItem.Content = developerTab;
 
             DoLicenseSpecificActions();
         }
@@ -78,19 +78,6 @@ namespace TalveLix
 
             // Defining an external axis in the Developer tab
             developerTab.DefineLinearAxis.IsEnabled = canUseExternalAxis;
-        }
-
-        /// <summary>
-        /// Puts a tab in a vertical scroll viewer, as the panel may be shorter than the tab
-        /// </summary>
-        private static ScrollViewer Scrollable(UserControl tab)
-        {
-            return new ScrollViewer
-            {
-                VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
-                HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
-                Content = tab
-            };
         }
     }
 }

@@ -58,9 +58,6 @@ namespace TalveLix
             }
             ShowAxisValues();
 
-            // Opened from the robot options the axis is set up for this cell, from the Developer tab it is only saved
-            LoadAfterSaveCheckBox.IsChecked = parentWindow != null;
-
             display = new DefineExternalAxisDisplayConduit(ref newExternalAxis);
             display.Enabled = true;
             AddPath.RedrawViews();
@@ -154,7 +151,7 @@ namespace TalveLix
 
         #endregion
 
-        #region Save and Import
+        #region Save
 
         private void SaveAsButton_Click(object sender, RoutedEventArgs e)
         {
@@ -189,40 +186,11 @@ namespace TalveLix
                 };
                 if (saveFileDialog.ShowSaveDialog() && !string.IsNullOrEmpty(saveFileDialog.FileName))
                 {
-                    if (RobotExternalAxis.SaveRobotExternalAxis(saveFileDialog.FileName, ref newExternalAxis) &&
-                        LoadAfterSaveCheckBox.IsChecked == true)
+                    // Opened from the robot options the axis is set up for this cell, from the Developer tab it is only saved
+                    if (RobotExternalAxis.SaveRobotExternalAxis(saveFileDialog.FileName, ref newExternalAxis) && parentWindow != null)
                     {
                         viewModel.LoadExternalAxis(axisNumber, saveFileDialog.FileName);
                     }
-                    AddPath.RedrawViews();
-                }
-            }
-            catch (Exception ex)
-            {
-                AddPath.ShowMessage(ex.ToString(), "Runtime Error Occured");
-            }
-        }
-
-        private void ImportFromFileButton_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                OpenFileDialog importFileDialog = new OpenFileDialog
-                {
-                    Filter = "AddPath Robot External Axis (*.addea) | *.addea",
-                    Title = "Load Robot External Axis",
-                    MultiSelect = false,
-                    InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal),
-                };
-                if (importFileDialog.ShowOpenDialog() && !string.IsNullOrEmpty(importFileDialog.FileName))
-                {
-                    RobotExternalAxis.LoadRobotExternalAxis(importFileDialog.FileName, out RobotExternalAxis axis);
-                    if (axis == null)
-                    {
-                        return;
-                    }
-                    CopyAxis(axis);
-                    ShowAxisValues();
                     AddPath.RedrawViews();
                 }
             }
