@@ -54,12 +54,12 @@ namespace TalveLix
         {
             try
             {
-                var wPlane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
+                var wPlane = AddPath.Instance?.WorkSpace?.WorldAxis.CPlane.Plane ?? Plane.WorldXY;
                 var basePlane = new Plane(wPlane) { Origin = wPlane.PointAt(x, y, z) };
                 // Rotate the base plane by A, B and C
                 basePlane.Rotate(RhinoMath.ToRadians(a), basePlane.ZAxis);
                 basePlane.Rotate(RhinoMath.ToRadians(b), basePlane.YAxis);
-                basePlane.Rotate(RhinoMath.ToRadians(c), basePlane.ZAxis);
+                basePlane.Rotate(RhinoMath.ToRadians(c), basePlane.XAxis);
                 this.basePlane = basePlane;
                 baseX = x;
                 baseY = y;

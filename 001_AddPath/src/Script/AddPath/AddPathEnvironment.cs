@@ -786,10 +786,10 @@ namespace TalveLix
 
         public bool GenerateFlatRectangle(double length, double width, double x, double y, double z, double rx, double ry, double rz, Plane reference)
         {
-            z += 2d * RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             PlateX = x;
             PlateY = y;
             PlateZ = z;
+            z += 2d * RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
             PlateRx = rx;
             PlateRy = ry;
             PlateRz = rz;
