@@ -1,5 +1,4 @@
 using System.IO;
-using System.Runtime.CompilerServices;
 using Rhino;
 using Rhino.Collections;
 using Rhino.Geometry;
@@ -93,8 +92,7 @@ namespace AddPath.Tests
         [Fact]
         public void TargetOutOfReachIsReported()
         {
-            TalveLix.AddPath.Instance = (TalveLix.AddPath)RuntimeHelpers.GetUninitializedObject(typeof(TalveLix.AddPath));
-            TalveLix.AddPath.Instance.WorkSpace = new AddPathEnvironment();
+            TestProject.New();
             Robot robot = DefineRobot("KUKA");
 
             Assert.False(robot.DoInverseKinematics(new Plane(new Point3d(5000, 0, 500), Vector3d.ZAxis), new RobotPose()));

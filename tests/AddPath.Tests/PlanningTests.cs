@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Rhino.Geometry;
 using TalveLix;
 using Xunit;
@@ -16,9 +15,8 @@ namespace AddPath.Tests
     {
         private static Layer FlatPly(double orientation)
         {
-            // Layer's constructor reads the workspace home position; AddPath's own constructor needs WPF, so the instance is made without it
-            TalveLix.AddPath.Instance ??= (TalveLix.AddPath)RuntimeHelpers.GetUninitializedObject(typeof(TalveLix.AddPath));
-            TalveLix.AddPath.Instance.WorkSpace ??= new AddPathEnvironment();
+            // Layer's constructor reads the workspace home position
+            TestProject.New();
 
             var plate = Brep.CreateFromCornerPoints(new Point3d(0, 0, 0), new Point3d(200, 0, 0), new Point3d(200, 100, 0), new Point3d(0, 100, 0), 0.01);
             var layup = new Layup { LayupArea = plate, IsFlat = true, ZeroDirection = Plane.WorldXY, TapeWidth = 10, InterPassGap = 2 };

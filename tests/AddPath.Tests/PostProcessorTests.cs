@@ -1,10 +1,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using AddPathPostProcessor;
-using Rhino.Collections;
 using Rhino.Geometry;
 using TalveLix;
 using Xunit;
@@ -41,10 +39,7 @@ namespace AddPath.Tests
         /// </summary>
         private static (TalveLix.AddPath addPath, TalveLix.Program program) PlannedProject()
         {
-            var addPath = (TalveLix.AddPath)RuntimeHelpers.GetUninitializedObject(typeof(TalveLix.AddPath));
-            TalveLix.AddPath.Instance = addPath;
-            addPath.LayupList = new RhinoList<Layup>();
-            addPath.WorkSpace = new AddPathEnvironment();
+            var addPath = TestProject.New();
             addPath.WorkSpace.Robot.RobotRoot = Plane.WorldXY;
             addPath.CanUseExternalAxis = false;
 
