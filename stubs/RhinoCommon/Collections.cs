@@ -68,6 +68,9 @@ namespace Rhino.Collections
 
         public bool ContainsKey(string key) => key != null && values.ContainsKey(key);
 
+        /// <summary>The keys, in the order they were first set.</summary>
+        public ICollection<string> Keys => order;
+
         /// <summary>The sub-dictionary under the key, or defaultValue itself when there is none.</summary>
         public ArchivableDictionary GetDictionary(string key, ArchivableDictionary defaultValue)
             => this[key] as ArchivableDictionary ?? defaultValue;

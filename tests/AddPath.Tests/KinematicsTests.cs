@@ -15,7 +15,7 @@ namespace AddPath.Tests
         /// A robot defined as the Developer tab's NewRobotWindow does (joint points, one mesh per axis, limits),
         /// saved with SaveRobotSerialization and loaded back with LoadRobotSerialization
         /// </summary>
-        private static Robot DefineRobot(string manufacturer)
+        internal static Robot DefineRobot(string manufacturer)
         {
             Robot robot = new Robot
             {

@@ -34,10 +34,11 @@ namespace AddPath.Tests
             return stream.ToArray();
         }
 
-        /// <summary> Reads the bytes into a fresh project </summary>
-        private static TalveLix.AddPath ReadDocument(byte[] data)
+        /// <summary> Reads the bytes into a fresh project that holds the robot, as the Setup tab's Load Robot installs it </summary>
+        private static TalveLix.AddPath ReadDocument(byte[] data, Robot robot)
         {
             var addPath = Project(LicenseType.Professional);
+            addPath.WorkSpace.Robot = robot;
             typeof(TalveLixPlugIn).GetMethod("ReadDocument", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(TalveLixPlugIn.Instance, new object[] { RhinoDoc.ActiveDoc, new BinaryArchiveReader(new MemoryStream(data)), new FileReadOptions() });
             return addPath;
@@ -45,7 +46,8 @@ namespace AddPath.Tests
 
         /// <summary>
         /// Here the load stops where LoadAddPathProject sets ShowMoldReference, whose setter calls AddPath.RedrawViews
-        /// (it names AddPathViewModel, a WPF type); the settings read before that point are checked
+        /// (it names AddPathViewModel, a WPF type); the settings read before that point are checked, with a robot read
+        /// from a robot file in the workspace
         /// </summary>
         [Fact]
         public void ProjectIsSavedIntoTheDocumentAndReadBack()
@@ -57,7 +59,7 @@ namespace AddPath.Tests
             saved.WorkSpace.TcpZ = 185.5;
             saved.WorkSpace.MoldReferencePlane = new Plane(new Point3d(300, 100, 0), Vector3d.YAxis, -Vector3d.XAxis);
 
-            var loaded = ReadDocument(WriteDocument());
+            var loaded = ReadDocument(WriteDocument(), KinematicsTests.DefineRobot("KUKA"));
 
             Assert.Equal(1, saved.SaveCount);
             Assert.Equal(2, loaded.WorkSpace.BaseNo);

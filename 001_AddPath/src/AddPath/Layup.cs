@@ -2621,6 +2621,7 @@ namespace TalveLix
             layupDict.Set("FeedSync", layup.FeedSync);
             layupDict.Set("EnableSPlanning", layup.EnableSPlanning);
             layupDict.Set("IsOnTopOfPreviousLayup", layup.IsOnTopOfPreviousLayup);
+            layupDict.Set("StaggeringOn", layup.StaggeringOn);
             layupDict.Set("ExtraInitialFeed", layup.ExtraInitialFeed);
             layupDict.Set("ApproachHeaterOn", layup.ApproachHeaterOn);
             layupDict.Set("PreCutHeaterOn", layup.PreCutHeaterOn);
@@ -2997,6 +2998,10 @@ namespace TalveLix
                 key = "RetractHeaterOn";
                 if (layupDict.ContainsKey(key))
                     layup.RetractHeaterOn = (bool)layupDict[key];
+
+                key = "TravelHeaterOn";
+                if (layupDict.ContainsKey(key))
+                    layup.TravelHeaterOn = (bool)layupDict[key];
 
                 key = "HeaterOnAfterApproach";
                 if (layupDict.ContainsKey(key))

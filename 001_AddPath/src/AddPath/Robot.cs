@@ -1994,8 +1994,12 @@ namespace TalveLix
 
                 rb.ZeroFlangeTCP = rb.DefaultZeroFlangeTCP;
                 rb.CurrentFlangeTCP = rb.ZeroFlangeTCP;
+                rb.ZeroToolTCP = rb.ZeroFlangeTCP;
+                rb.CurrentToolTCP = rb.ZeroToolTCP;
+                rb.ShowToolTCP = true;
                 rb.TargetPositions = new RhinoList<RobotPose>();
                 rb.RobotTool = new RobotTool();
+                rb.TcpTraceCurvePoints = new RhinoList<Point3d>();
                 return true;
             }
             catch (Exception ex)

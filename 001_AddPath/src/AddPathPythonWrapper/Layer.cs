@@ -2454,6 +2454,8 @@ namespace TalveLix
                     layer.RetractHeight = (double)layerDict[tempString];
                 if (layerDict.ContainsKey(tempString = "RetractAngle"))
                     layer.RetractAngle = (double)layerDict[tempString];
+                if (layerDict.ContainsKey(tempString = "ReturnStrategy"))
+                    layer.ReturnStrategy = (int)layerDict[tempString];
                 if (layerDict.ContainsKey(tempString = "TravelSpeed"))
                     layer.TravelSpeed = (double)layerDict[tempString];
                 if (layerDict.ContainsKey(tempString = "ApproachSpeed"))
@@ -2472,6 +2474,8 @@ namespace TalveLix
                     layer.ExtrudeSpeed = (double)layerDict[tempString];
                 if (layerDict.ContainsKey(tempString = "ToolRotationSpeed"))
                     layer.ToolRotationSpeed = (double)layerDict[tempString];
+                if (layerDict.ContainsKey(tempString = "HomingSpeed"))
+                    layer.HomingSpeed = (double)layerDict[tempString];
                 if (layerDict.ContainsKey(tempString = "LinearAcceleration"))
                     layer.LinearAcceleration = (double)layerDict[tempString];
                 if (layerDict.ContainsKey(tempString = "RotationalAcceleration"))

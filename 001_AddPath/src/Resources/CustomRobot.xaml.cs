@@ -643,7 +643,7 @@ namespace TalveLix
             {
                 try
                 {
-                    Robot.LoadRobot(openFileDialog.FileName, out Robot robot);
+                    Robot.LoadRobotSerialization(openFileDialog.FileName, out Robot robot);
                     if (robot == null)
                     {
                         return;

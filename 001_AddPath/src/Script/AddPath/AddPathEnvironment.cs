@@ -975,6 +975,7 @@ namespace TalveLix
             dict.Set("Axis7LinearIKRangeMax", workspace.Axis7.LinearIKRangeMax);
             dict.Set("Axis7LinearIKRangeMin", workspace.Axis7.LinearIKRangeMin);
             dict.Set("Axis7StartingPosition", workspace.Axis7.StartingPosition);
+            dict.Set("Axis7FixTCPWhenJog", workspace.Axis7.FixTCPWhenJog);
             dict.Set("Axis7PosX", workspace.Axis7.PosX);
             dict.Set("Axis7PosY", workspace.Axis7.PosY);
             dict.Set("Axis7PosZ", workspace.Axis7.PosZ);
@@ -987,6 +988,7 @@ namespace TalveLix
             dict.Set("Axis8AxisAcceleration", workspace.Axis8.AxisAcceleration);
             dict.Set("Axis8LinearIKRangeMax", workspace.Axis8.LinearIKRangeMax);
             dict.Set("Axis8LinearIKRangeMin", workspace.Axis8.LinearIKRangeMin);
+            dict.Set("Axis8StartingPosition", workspace.Axis8.StartingPosition);
             dict.Set("Axis8PosX", workspace.Axis8.PosX);
             dict.Set("Axis8PosY", workspace.Axis8.PosY);
             dict.Set("Axis8PosZ", workspace.Axis8.PosZ);
@@ -1281,6 +1283,10 @@ namespace TalveLix
             if (dict.ContainsKey(key)) workSpace.Axis7.StartingPosition = (double)dict[key];
             key = "Axis7FixTCPWhenJog";
             if (dict.ContainsKey(key)) workSpace.Axis7.FixTCPWhenJog = (bool)dict[key];
+            key = "Axis7AxisSpeed";
+            if (dict.ContainsKey(key)) workSpace.Axis7.AxisSpeed = (double)dict[key];
+            key = "Axis7AxisAcceleration";
+            if (dict.ContainsKey(key)) workSpace.Axis7.AxisAcceleration = (double)dict[key];
             key = "Axis8ZeroReferenceBias";
             if (dict.ContainsKey(key)) workSpace.Axis8.ZeroReferenceBias = (double)dict[key];
             key = "Axis8LinearIKRangeMin";
@@ -1289,6 +1295,10 @@ namespace TalveLix
             if (dict.ContainsKey(key)) workSpace.Axis8.LinearIKRangeMax = (double)dict[key];
             key = "Axis8StartingPosition";
             if (dict.ContainsKey(key)) workSpace.Axis8.StartingPosition = (double)dict[key];
+            key = "Axis8AxisSpeed";
+            if (dict.ContainsKey(key)) workSpace.Axis8.AxisSpeed = (double)dict[key];
+            key = "Axis8AxisAcceleration";
+            if (dict.ContainsKey(key)) workSpace.Axis8.AxisAcceleration = (double)dict[key];
 
             key = "HomePosition";
             if (dict.ContainsKey(key)) workSpace.HomePosition = (Plane)dict[key];

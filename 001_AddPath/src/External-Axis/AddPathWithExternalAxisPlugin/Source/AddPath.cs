@@ -275,9 +275,10 @@ namespace TalveLix
                         {
                             Instance.AddPathDisplayConduit.Enabled = false;
                             Instance.LayupList.Clear();
-                            for (int i = 0; i < layupCount; i++)
+                            // Layups are saved under their layup numbers, which keep their gaps after a delete
+                            foreach (int layupNum in data.Keys.Where(k => k.StartsWith("Layup ") && k != "Layup Count").Select(k => int.Parse(k.Substring(6))).OrderBy(n => n))
                             {
-                                Layup.LoadLayup(i, ref data, ref Instance.layupList);
+                                Layup.LoadLayup(layupNum, ref data, ref Instance.layupList);
                             }
                             Instance.AddPathDisplayConduit.Enabled = true;
                             Instance.IntialLoadedLayups = new RhinoList<Layup>(Instance.LayupList);
