@@ -75,6 +75,23 @@ namespace AddPath.Tests
             Assert.Equal(10, Rhino.RhinoMath.ToDegrees(Vector3d.VectorAngle(layupStart.ZAxis, Vector3d.ZAxis)), 6);
         }
 
+        /// <summary> Moving an approach or retract slider replans them from the tilted runway start and overtravel end </summary>
+        [Fact]
+        public void ReplannedApproachAndRetractKeepTheToolTiltOnce()
+        {
+            var pass = PassAlongY50(200);
+            pass.ParentLayer.ToolTilt = 10;
+            pass.GenerateRobotFrames();
+            Plane approach = pass.RobotFramesList.First.CPlane.Plane, retract = pass.RobotFramesList.Last.CPlane.Plane;
+
+            pass.ReplanApproachRetract(pass.ApproachHeight, pass.ApproachAngle, pass.RetractHeight, pass.RetractAngle);
+
+            Assert.True(approach.Origin.DistanceTo(pass.RobotFramesList.First.CPlane.Plane.Origin) < 1e-6);
+            Assert.True((approach.ZAxis - pass.RobotFramesList.First.CPlane.Plane.ZAxis).Length < 1e-6);
+            Assert.True(retract.Origin.DistanceTo(pass.RobotFramesList.Last.CPlane.Plane.Origin) < 1e-6);
+            Assert.True((retract.ZAxis - pass.RobotFramesList.Last.CPlane.Plane.ZAxis).Length < 1e-6);
+        }
+
         [Fact]
         public void RobotFramesReportALengthOffTheContour()
         {

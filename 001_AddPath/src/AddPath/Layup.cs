@@ -1816,8 +1816,16 @@ namespace TalveLix
         public bool SelectLayupAreaSurface(out RhinoList<Guid> surfaceGuid)
         {
             bool selected = SelectSurfaces("Select layup area surfaces, Press Enter when done", layupAreaSurfaces, layupAreaSurfacesGuid, out surfaceGuid);
-            IsFlat = layupAreaSurfaces.Count > 0 && layupAreaSurfaces.All(b => b.Faces.All(f => f.IsPlanar()));
+            IsFlat = CheckIfFlat();
             return selected;
+        }
+
+        /// <summary>
+        /// Check if the layup area surfaces are all planar
+        /// </summary>
+        public bool CheckIfFlat()
+        {
+            return layupAreaSurfaces.Count > 0 && layupAreaSurfaces.All(b => b.Faces.All(f => f.IsPlanar()));
         }
 
         /// <summary>

@@ -590,10 +590,11 @@ namespace TalveLix
                 SyncAxis8 = approachFrame.SyncAxis8,
                 ExternalAxesProperties = approachFrame.ExternalAxesProperties
             };
-            newApproachFrame.CPlane.Plane = approachPlane;
+            // The plane comes from the runway start or overtravel end, which already carry the rotations (the ply's tool tilt)
             newApproachFrame.Rotx = approachFrame.Rotx;
             newApproachFrame.Roty = approachFrame.Roty;
             newApproachFrame.Rotz = approachFrame.Rotz;
+            newApproachFrame.CPlane.Plane = approachPlane;
 
             RobotFramesList.RemoveAt(approachIndex);
             RobotFramesList.Insert(approachIndex, newApproachFrame);
@@ -617,10 +618,11 @@ namespace TalveLix
                 SyncAxis8 = retractFrame.SyncAxis8,
                 ExternalAxesProperties = retractFrame.ExternalAxesProperties
             };
-            newRetractFrame.CPlane.Plane = retractPlane;
+            // The plane comes from the runway start or overtravel end, which already carry the rotations (the ply's tool tilt)
             newRetractFrame.Rotx = retractFrame.Rotx;
             newRetractFrame.Roty = retractFrame.Roty;
             newRetractFrame.Rotz = retractFrame.Rotz;
+            newRetractFrame.CPlane.Plane = retractPlane;
 
             RobotFramesList.RemoveAt(retractIndex);
             RobotFramesList.Insert(retractIndex, newRetractFrame);
@@ -806,8 +808,8 @@ namespace TalveLix
             }
             RobotFramesList.Add(new Frame { FrameType = EnumClass.RobotFrameType.Retract, ParentPass = this, FrameNumber = RobotFramesList.Count });
 
-            GenerateApproachRetract(ApproachHeight, ApproachAngle, RetractHeight, RetractAngle);
             RobotFramesList.ForEach(f => f.Roty = parentLayer.ToolTilt);
+            GenerateApproachRetract(ApproachHeight, ApproachAngle, RetractHeight, RetractAngle);
             FrameCount = RobotFramesList.Count;
 
             return EnumClass.PlanningErrors.None;

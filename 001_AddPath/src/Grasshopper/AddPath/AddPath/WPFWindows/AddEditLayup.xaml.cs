@@ -720,6 +720,7 @@ namespace TalveLix
                 {
                     LayupAreaSurfaceList.Items.Remove(selected[i]);
                 }
+                ActiveLayup.IsFlat = ActiveLayup.CheckIfFlat();
                 RefreshDraw(sender, e);
             }
             catch (Exception)
@@ -758,6 +759,7 @@ namespace TalveLix
             ActiveLayup.LayupAreaSurfaces.Clear();
             ActiveLayup.LayupAreaSurfacesGuid.Clear();
             LayupAreaSurfaceList.Items.Clear();
+            ActiveLayup.IsFlat = ActiveLayup.CheckIfFlat();
 
             if (BoundaryAreaSurfaceList.Items.Count <= 0)
             {
