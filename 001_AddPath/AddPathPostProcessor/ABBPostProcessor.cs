@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text;
 
 namespace AddPathPostProcessor
@@ -19,17 +18,16 @@ namespace AddPathPostProcessor
         #region Methods
         /// <summary>
         /// Returns the module body: PROC main() with, for each unsuppressed layup, ply and pass, the motions to its
-        /// robot frames (inline robtargets with quaternions) and the I/O switched at them.
+        /// robot frames (inline robtargets with quaternions).
         /// The tool (tool0 or toolN) and the work object (wobj0 or wobjN) are the controller's.
         /// </summary>
         /// <param name="addPath">The plug-in's TalveLix.AddPath</param>
         /// <param name="toolNo">tool number: tooldata toolN (0: tool0)</param>
         /// <param name="baseNo">base number: wobjdata wobjN (0: wobj0, positions relative to the robot root)</param>
-        /// <param name="program">The plug-in's TalveLix.Program holding the output numbers (signals DO&lt;n&gt;); null writes no I/O</param>
         /// <returns>The lines between MODULE and ENDMODULE</returns>
-        public static string GenerateRobotProgram(dynamic addPath, int toolNo, int baseNo, dynamic program = null)
+        public static string GenerateRobotProgram(dynamic addPath, int toolNo, int baseNo)
         {
-            RobotProgramPlan plan = RobotProgramPlan.Read(addPath, toolNo, baseNo, program);
+            RobotProgramPlan plan = RobotProgramPlan.Read(addPath, toolNo, baseNo);
             string tool = "tool" + plan.ToolNo;
             string wobj = "wobj" + plan.BaseNo;
             var sb = new StringBuilder();
@@ -46,7 +44,6 @@ namespace AddPathPostProcessor
             {
                 if (motion.Comment != null)
                     sb.Append("        ! " + motion.Comment + "\n");
-                AppendSwitches(sb, motion.Before);
 
                 // Path acceleration limit in m/s² (RAPID's minimum 0.1), written when it changes
                 if (motion.Acceleration != acceleration)
@@ -68,12 +65,8 @@ namespace AddPathPostProcessor
                 sb.Append("[" + Text.Num(motion.Speed, "0.0##") + "," + Text.Num(motion.OrientationSpeed, "0.0##") + ",5000,1000], ");
                 sb.Append(motion.ExactStop ? "fine, " : "z1, ");
                 sb.Append(tool + "\\WObj:=" + wobj + "; ! " + motion.FrameType + "\n");
-
-                AppendSwitches(sb, motion.After);
             }
 
-            // End of program: every process output off
-            AppendSwitches(sb, plan.FinalSwitches);
             sb.Append("    ENDPROC\n");
             return sb.ToString();
         }
@@ -90,15 +83,6 @@ namespace AddPathPostProcessor
             sb.Append("\t<Module>" + name + ".mod</Module>\n");
             sb.Append("</Program>\n");
             return sb.ToString();
-        }
-
-        /// <summary>
-        /// SetDO DO&lt;n&gt;, 1/0 for each switch
-        /// </summary>
-        private static void AppendSwitches(StringBuilder sb, List<IoSwitch> switches)
-        {
-            foreach (IoSwitch io in switches)
-                sb.Append("        SetDO DO" + io.Port + ", " + (io.On ? "1" : "0") + "; ! " + io.Name + (io.On ? " on" : " off") + "\n");
         }
         #endregion
     }

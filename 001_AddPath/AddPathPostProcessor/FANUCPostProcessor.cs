@@ -19,16 +19,15 @@ namespace AddPathPostProcessor
         #region Methods
         /// <summary>
         /// Returns the /ATTR, /MN and /POS sections: the frames and tool selection, then for each unsuppressed
-        /// layup, ply and pass the motions to its robot frames (positions P[n] in /POS) with the I/O switched at them.
+        /// layup, ply and pass the motions to its robot frames (positions P[n] in /POS).
         /// </summary>
         /// <param name="addPath">The plug-in's TalveLix.AddPath</param>
         /// <param name="toolNo">UTOOL number</param>
         /// <param name="baseNo">UFRAME number (0: positions relative to the robot root)</param>
-        /// <param name="program">The plug-in's TalveLix.Program holding the output numbers; null writes no I/O</param>
         /// <returns>The sections between /PROG and /END</returns>
-        public static string GenerateRobotProgram(dynamic addPath, int toolNo, int baseNo, dynamic program = null)
+        public static string GenerateRobotProgram(dynamic addPath, int toolNo, int baseNo)
         {
-            RobotProgramPlan plan = RobotProgramPlan.Read(addPath, toolNo, baseNo, program);
+            RobotProgramPlan plan = RobotProgramPlan.Read(addPath, toolNo, baseNo);
             var lines = new List<string>();
             var positions = new StringBuilder();
 
@@ -42,7 +41,6 @@ namespace AddPathPostProcessor
             {
                 if (motion.Comment != null)
                     lines.Add("! " + Truncate(motion.Comment, 32) + " ;");
-                AppendSwitches(lines, motion.Before);
 
                 // The motion: J in percent or L in mm/sec, CNT100 unless it must stop there (FINE)
                 pointNo++;
@@ -52,12 +50,8 @@ namespace AddPathPostProcessor
                 else
                     lines.Add("L P[" + pointNo + "] " + Text.Num(Math.Max(1, Math.Round(motion.Speed)), "0") + "mm/sec " + termination + " ;");
 
-                AppendSwitches(lines, motion.After);
                 AppendPosition(positions, pointNo, motion, plan);
             }
-
-            // End of program: every process output off
-            AppendSwitches(lines, plan.FinalSwitches);
 
             var sb = new StringBuilder();
 
@@ -106,15 +100,6 @@ namespace AddPathPostProcessor
             if (motion.E2.HasValue)
                 sb.Append(",\tE2= " + Value(motion.E2.Value) + " " + Unit(plan.E2Units));
             sb.Append("\n};\n");
-        }
-
-        /// <summary>
-        /// DO[n]=ON/OFF for each switch
-        /// </summary>
-        private static void AppendSwitches(List<string> lines, List<IoSwitch> switches)
-        {
-            foreach (IoSwitch io in switches)
-                lines.Add("DO[" + io.Port + "]=" + (io.On ? "ON" : "OFF") + " ;");
         }
 
         private static string Value(double value)

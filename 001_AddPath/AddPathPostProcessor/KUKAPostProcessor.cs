@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text;
 
 namespace AddPathPostProcessor
@@ -18,16 +17,15 @@ namespace AddPathPostProcessor
         #region Methods
         /// <summary>
         /// Returns the KRL program body: initialisation (tool, base, speeds, accelerations), then for each
-        /// unsuppressed layup, ply and pass the motions to its robot frames with the I/O switched at them.
+        /// unsuppressed layup, ply and pass the motions to its robot frames.
         /// </summary>
         /// <param name="addPath">The plug-in's TalveLix.AddPath</param>
         /// <param name="toolNo">TOOL_DATA number (0: $NULLFRAME)</param>
         /// <param name="baseNo">BASE_DATA number (0: $NULLFRAME, positions relative to the robot root)</param>
-        /// <param name="program">The plug-in's TalveLix.Program holding the output numbers; null writes no I/O</param>
         /// <returns>The lines between DEF and END</returns>
-        public static string GenerateRobotProgram(dynamic addPath, int toolNo, int baseNo, dynamic program = null)
+        public static string GenerateRobotProgram(dynamic addPath, int toolNo, int baseNo)
         {
-            RobotProgramPlan plan = RobotProgramPlan.Read(addPath, toolNo, baseNo, program);
+            RobotProgramPlan plan = RobotProgramPlan.Read(addPath, toolNo, baseNo);
             var sb = new StringBuilder();
 
             // Declarations (before any statement)
@@ -52,7 +50,6 @@ namespace AddPathPostProcessor
             {
                 if (motion.Comment != null)
                     sb.Append("; " + motion.Comment + "\n");
-                AppendSwitches(sb, motion.Before);
 
                 // The first motion of a KRL program must be PTP (block coincidence)
                 bool ptp = motion.IsPtp || first;
@@ -101,22 +98,9 @@ namespace AddPathPostProcessor
                 if (!motion.ExactStop)
                     sb.Append(ptp ? " C_PTP" : " C_DIS");
                 sb.Append(" ; " + motion.FrameType + "\n");
-
-                AppendSwitches(sb, motion.After);
             }
 
-            // End of program: every process output off
-            AppendSwitches(sb, plan.FinalSwitches);
             return sb.ToString();
-        }
-
-        /// <summary>
-        /// $OUT[n]=TRUE/FALSE for each switch
-        /// </summary>
-        private static void AppendSwitches(StringBuilder sb, List<IoSwitch> switches)
-        {
-            foreach (IoSwitch io in switches)
-                sb.Append("$OUT[" + io.Port + "]=" + (io.On ? "TRUE" : "FALSE") + " ; " + io.Name + (io.On ? " on" : " off") + "\n");
         }
         #endregion
     }

@@ -8,7 +8,7 @@ namespace AddPathPostProcessor
     #region Plan of a robot program
     /// <summary>
     /// What the three writers share: the plug-in's planned layups read (as dynamic, the plug-in is not referenced)
-    /// into a flat list of robot motions with their positions, angles, external axes, speeds and I/O switches.
+    /// into a flat list of robot motions with their positions, angles, external axes and speeds.
     /// Each writer only formats this list in its brand's syntax.
     /// </summary>
     internal sealed class RobotProgramPlan
@@ -38,9 +38,6 @@ namespace AddPathPostProcessor
 
         /// <summary> The motions in program order </summary>
         public List<RobotMotion> Motions { get; } = new List<RobotMotion>();
-
-        /// <summary> Switches written after the last motion: every process output still on is switched off </summary>
-        public List<IoSwitch> FinalSwitches { get; } = new List<IoSwitch>();
         #endregion
 
         #region Frame type names (TalveLix.EnumClass.RobotFrameType)
@@ -61,8 +58,7 @@ namespace AddPathPostProcessor
         /// <param name="addPath">TalveLix.AddPath</param>
         /// <param name="toolNo">tool number</param>
         /// <param name="baseNo">base number</param>
-        /// <param name="program">TalveLix.Program holding the I/O ports, or null for a program without I/O</param>
-        public static RobotProgramPlan Read(dynamic addPath, int toolNo, int baseNo, dynamic program)
+        public static RobotProgramPlan Read(dynamic addPath, int toolNo, int baseNo)
         {
             var plan = new RobotProgramPlan { ToolNo = Math.Max(0, toolNo), BaseNo = Math.Max(0, baseNo) };
             dynamic workSpace = addPath.WorkSpace;
@@ -88,7 +84,6 @@ namespace AddPathPostProcessor
                 plan.startE2 = (double)axis8.StartingPosition;
             }
 
-            var io = new IoRules(program);
             dynamic lastLayer = null;
             bool firstPly = true;
 
@@ -123,7 +118,7 @@ namespace AddPathPostProcessor
                     lastLayer = layer;
 
                     foreach (dynamic pass in passes)
-                        plan.AddPass(layup, layer, pass, reducedPly, reference, io);
+                        plan.AddPass(layup, layer, pass, reducedPly, reference);
                 }
             }
 
@@ -131,7 +126,6 @@ namespace AddPathPostProcessor
             if ((object)lastLayer != null)
                 plan.AddHome(HomeProgEnd, HomePlane(workSpace, lastLayer), lastLayer, reference);
 
-            plan.FinalSwitches.AddRange(io.AllOff());
             plan.MarkExactStops();
             return plan;
         }
@@ -139,7 +133,7 @@ namespace AddPathPostProcessor
         /// <summary>
         /// Adds the motions of one pass: one per robot frame, in the pass's order.
         /// </summary>
-        private void AddPass(dynamic layup, dynamic layer, dynamic pass, bool reducedPly, Pose3 reference, IoRules io)
+        private void AddPass(dynamic layup, dynamic layer, dynamic pass, bool reducedPly, Pose3 reference)
         {
             var frames = new List<dynamic>();
             foreach (dynamic frame in Enumerate(pass.RobotFramesList))
@@ -154,7 +148,6 @@ namespace AddPathPostProcessor
             double preCutSpeed = reduced ? (double)layer.ReducedSpeed : (double)layer.PreCutSpeed;
             double postCutSpeed = reduced ? (double)layer.ReducedSpeed : (double)layer.PostCutSpeed;
 
-            io.StartPass(layup);
             bool cut = false;
             string comment = string.Format(CultureInfo.InvariantCulture, "Layup {0} - Ply {1} - Pass {2}",
                 (int)layup.LayupNumber + 1, (int)layer.LayerNumber + 1, (int)pass.PassNumber + 1);
@@ -198,16 +191,11 @@ namespace AddPathPostProcessor
                 comment = null;
                 ReadExternalAxes(frame, motion);
 
-                motion.Before.AddRange(io.BeforeFrame(type));
-                motion.After.AddRange(io.AfterFrame(type));
                 if (type == Cutting)
                     cut = true;
 
                 Motions.Add(motion);
             }
-
-            // Whatever the pass left on (but the heater when it is never switched off) goes off at its end
-            Motions[Motions.Count - 1].After.AddRange(io.EndPass());
         }
 
         /// <summary>
@@ -330,16 +318,14 @@ namespace AddPathPostProcessor
         }
 
         /// <summary>
-        /// A motion stops exactly (no approximation) where I/O switches, at home and at the end of the program,
-        /// so each output switches at its frame.
+        /// A motion stops exactly (no approximation) at home and at the end of the program.
         /// </summary>
         private void MarkExactStops()
         {
             for (int i = 0; i < Motions.Count; i++)
             {
                 RobotMotion motion = Motions[i];
-                motion.ExactStop = motion.After.Count > 0 || motion.FrameType.StartsWith("Home", StringComparison.Ordinal) ||
-                    i == Motions.Count - 1 || Motions[i + 1].Before.Count > 0;
+                motion.ExactStop = motion.FrameType.StartsWith("Home", StringComparison.Ordinal) || i == Motions.Count - 1;
             }
         }
 
@@ -419,9 +405,9 @@ namespace AddPathPostProcessor
     }
     #endregion
 
-    #region Motion, pose and I/O
+    #region Motion and pose
     /// <summary>
-    /// One robot motion: the target relative to the program's base, how to get there and what switches around it.
+    /// One robot motion: the target relative to the program's base and how to get there.
     /// </summary>
     internal sealed class RobotMotion
     {
@@ -445,18 +431,6 @@ namespace AddPathPostProcessor
         public bool ExactStop;
         /// <summary> Comment written before the motion (first motion of a pass, home), or null </summary>
         public string Comment;
-        /// <summary> I/O switched before the motion starts </summary>
-        public List<IoSwitch> Before = new List<IoSwitch>();
-        /// <summary> I/O switched once the motion has reached its target </summary>
-        public List<IoSwitch> After = new List<IoSwitch>();
-    }
-
-    /// <summary> One digital output switched on or off </summary>
-    internal sealed class IoSwitch
-    {
-        public int Port;
-        public bool On;
-        public string Name;
     }
 
     /// <summary> A plane as origin and unit axes, read from a Rhino Plane without naming its type </summary>
@@ -521,149 +495,6 @@ namespace AddPathPostProcessor
                 v[0] /= length; v[1] /= length; v[2] /= length;
             }
             return v;
-        }
-    }
-
-    /// <summary>
-    /// When the process outputs switch, from the frame types of each pass. The ports are Program's (CutterOut,
-    /// PinchRollerOut, FeedMotor, PumpAOut, PumpBOut, HeaterNo); a port below 1 is not connected and never written,
-    /// and a dry run (Program.DryRun) writes none.
-    /// - pinch roller and feed motor: on at RunwayStart (the runway feeds the tape to the mould; at LayupStart when
-    ///   the pass has no runway), off at UnpinchFeed (or at LayupEnd at the latest);
-    /// - pumps A and B: on at LayupStart, off at LayupEnd;
-    /// - cutter: on at the Cutting frame, off at the next frame;
-    /// - heater: by the layup's heater options (on before/after Approach or after RunwayStart, off after Cutting,
-    ///   at LayupEnd (before overtravel) or at OverTravelEnd; never on / never off);
-    /// - at the end of each pass everything still on goes off (but a heater that is never switched off).
-    /// </summary>
-    internal sealed class IoRules
-    {
-        private readonly int cutter = -1, pinchRoller = -1, feedMotor = -1, pumpA = -1, pumpB = -1, heater = -1;
-        private readonly Dictionary<int, bool> state = new Dictionary<int, bool>();
-        private readonly Dictionary<int, string> names = new Dictionary<int, string>();
-        private bool heaterOnBeforeApproach, heaterOnAfterApproach, heaterOnAfterRunway;
-        private bool heaterOffAfterCutting, heaterOffBeforeOvertravel, heaterOffAfterOvertravel, heaterOffNever;
-
-        public IoRules(dynamic program)
-        {
-            if ((object)program == null || (bool)program.DryRun)
-                return;
-            cutter = Port((int)program.CutterOut, "cutter");
-            pinchRoller = Port((int)program.PinchRollerOut, "pinch roller");
-            feedMotor = Port((int)program.FeedMotor, "feed motor");
-            pumpA = Port((int)program.PumpAOut, "pump A");
-            pumpB = Port((int)program.PumpBOut, "pump B");
-            heater = Port((int)program.HeaterNo, "heater");
-        }
-
-        /// <summary> Reads the layup's heater options for the pass </summary>
-        public void StartPass(dynamic layup)
-        {
-            bool onNever = (bool)layup.HeaterOnNever;
-            heaterOnBeforeApproach = !onNever && (bool)layup.HeaterOnBeforeApproach;
-            heaterOnAfterApproach = !onNever && (bool)layup.HeaterOnAfterApproach;
-            heaterOnAfterRunway = !onNever && (bool)layup.HeaterOnAfterRunway;
-            heaterOffNever = (bool)layup.HeaterOffNever;
-            heaterOffAfterCutting = !heaterOffNever && (bool)layup.HeaterOffAfterCutting;
-            heaterOffBeforeOvertravel = !heaterOffNever && (bool)layup.HeaterOffBeforeOvertravel;
-            heaterOffAfterOvertravel = !heaterOffNever && (bool)layup.HeaterOffAfterOvertravel;
-        }
-
-        /// <summary> Switches before the motion to a frame of this type </summary>
-        public List<IoSwitch> BeforeFrame(string type)
-        {
-            var switches = new List<IoSwitch>();
-            if (type == "Approach" && heaterOnBeforeApproach)
-                Switch(switches, heater, true);
-            return switches;
-        }
-
-        /// <summary> Switches once a frame of this type is reached </summary>
-        public List<IoSwitch> AfterFrame(string type)
-        {
-            var switches = new List<IoSwitch>();
-            Switch(switches, cutter, false); // the cut made at the previous frame is done
-            switch (type)
-            {
-                case "Approach":
-                    if (heaterOnAfterApproach)
-                        Switch(switches, heater, true);
-                    break;
-                case "RunwayStart":
-                    Switch(switches, pinchRoller, true);
-                    Switch(switches, feedMotor, true);
-                    if (heaterOnAfterRunway)
-                        Switch(switches, heater, true);
-                    break;
-                case "LayupStart":
-                    Switch(switches, pinchRoller, true);
-                    Switch(switches, feedMotor, true);
-                    Switch(switches, pumpA, true);
-                    Switch(switches, pumpB, true);
-                    break;
-                case "UnpinchFeed":
-                    Switch(switches, pinchRoller, false);
-                    Switch(switches, feedMotor, false);
-                    break;
-                case "Cutting":
-                    Switch(switches, cutter, true);
-                    if (heaterOffAfterCutting)
-                        Switch(switches, heater, false);
-                    break;
-                case "LayupEnd":
-                    Switch(switches, pinchRoller, false);
-                    Switch(switches, feedMotor, false);
-                    Switch(switches, pumpA, false);
-                    Switch(switches, pumpB, false);
-                    if (heaterOffBeforeOvertravel)
-                        Switch(switches, heater, false);
-                    break;
-                case "OverTravelEnd":
-                    if (heaterOffAfterOvertravel)
-                        Switch(switches, heater, false);
-                    break;
-            }
-            return switches;
-        }
-
-        /// <summary> Everything still on at the end of a pass goes off, but a heater that is never switched off </summary>
-        public List<IoSwitch> EndPass()
-        {
-            var switches = new List<IoSwitch>();
-            foreach (int port in new[] { cutter, pinchRoller, feedMotor, pumpA, pumpB })
-                Switch(switches, port, false);
-            if (!heaterOffNever)
-                Switch(switches, heater, false);
-            return switches;
-        }
-
-        /// <summary> Everything still on goes off (end of program) </summary>
-        public List<IoSwitch> AllOff()
-        {
-            var switches = new List<IoSwitch>();
-            foreach (int port in new[] { cutter, pinchRoller, feedMotor, pumpA, pumpB, heater })
-                Switch(switches, port, false);
-            return switches;
-        }
-
-        private int Port(int port, string name)
-        {
-            if (port < 1)
-                return -1;
-            if (names.ContainsKey(port))
-                names[port] += "/" + name; // shared port (Program allows it; the plug-in reports DuplicateRobotIOError)
-            else
-                names[port] = name;
-            state[port] = false;
-            return port;
-        }
-
-        private void Switch(List<IoSwitch> switches, int port, bool on)
-        {
-            if (port < 1 || state[port] == on)
-                return;
-            state[port] = on;
-            switches.Add(new IoSwitch { Port = port, On = on, Name = names[port] });
         }
     }
 

@@ -11,20 +11,18 @@ namespace AddPath.Tests
 {
     /// <summary>
     /// The robot-program writers run on a pass planned in the test through the plug-in's own objects
-    /// (AddPath, AddPathEnvironment, Layup, Layer, Pass, Frame, Program).
+    /// (AddPath, AddPathEnvironment, Layup, Layer, Pass, Frame).
     /// </summary>
     public class PostProcessorTests
     {
         #region A planned pass
-        /// <summary> The pass's frame types in order; the Cutting frame is the 5th </summary>
+        /// <summary> The pass's frame types in order </summary>
         private static readonly EnumClass.RobotFrameType[] FrameTypes =
         {
             EnumClass.RobotFrameType.Approach, EnumClass.RobotFrameType.RunwayStart, EnumClass.RobotFrameType.LayupStart,
             EnumClass.RobotFrameType.Layup, EnumClass.RobotFrameType.Cutting, EnumClass.RobotFrameType.Layup,
             EnumClass.RobotFrameType.LayupEnd, EnumClass.RobotFrameType.OverTravelEnd, EnumClass.RobotFrameType.Retract
         };
-
-        private const int CutterOut = 11, PinchRollerOut = 12, FeedMotor = 13;
 
         /// <summary> Frame i: at (100 + 10 i, 20, 5), tool Z down, turned 10 i degrees about world Z: A = 10 i, B = 0, C = 180 </summary>
         private static Plane FramePlane(int i)
@@ -37,7 +35,7 @@ namespace AddPath.Tests
         /// One layup, one ply, one pass with the frames above; robot root at the world origin, no home, no
         /// compaction stroke, no external axes. new AddPath() needs WPF, so the instance is made without its constructor.
         /// </summary>
-        private static (TalveLix.AddPath addPath, TalveLix.Program program) PlannedProject()
+        private static TalveLix.AddPath PlannedProject()
         {
             var addPath = TestProject.New();
             addPath.WorkSpace.Robot.RobotRoot = Plane.WorldXY;
@@ -56,8 +54,7 @@ namespace AddPath.Tests
                 pass.RobotFramesList.Add(frame);
             }
 
-            var program = new TalveLix.Program { Name = "Prog1", CutterOut = CutterOut, PinchRollerOut = PinchRollerOut, FeedMotor = FeedMotor };
-            return (addPath, program);
+            return addPath;
         }
 
         private static double Number(string text, string pattern)
@@ -66,22 +63,14 @@ namespace AddPath.Tests
             Assert.True(m.Success, pattern + " not in: " + text);
             return double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
         }
-
-        private static int IndexOfLine(string[] lines, string start, int from = 0)
-        {
-            for (int i = from; i < lines.Length; i++)
-                if (lines[i].TrimStart().StartsWith(start, StringComparison.Ordinal))
-                    return i;
-            return -1;
-        }
         #endregion
 
         #region Tests
         [Fact]
-        public void KukaBodyMovesThroughTheFramesInOrderAndSwitchesTheCutterAtTheCut()
+        public void KukaBodyMovesThroughTheFramesInOrder()
         {
-            var (addPath, program) = PlannedProject();
-            string body = KUKAPostProcessor.GenerateRobotProgram(addPath, 1, 0, program);
+            var addPath = PlannedProject();
+            string body = KUKAPostProcessor.GenerateRobotProgram(addPath, 1, 0);
             string[] lines = body.Split('\n');
 
             Assert.Contains("$TOOL=TOOL_DATA[1]", lines);
@@ -98,21 +87,13 @@ namespace AddPath.Tests
                 Assert.Equal(180, Math.Abs(Number(motions[i], @"C (-?[\d.]+)")), 3);
                 Assert.EndsWith(FrameTypes[i].ToString(), motions[i].Trim());
             }
-
-            // Cutter on right after the Cutting frame, off after the next one; pinch roller on after RunwayStart
-            int cut = IndexOfLine(lines, motions[4]);
-            Assert.StartsWith("$OUT[" + CutterOut + "]=TRUE", lines[cut + 1]);
-            Assert.DoesNotContain("C_DIS", motions[4]);
-            int next = IndexOfLine(lines, motions[5]);
-            Assert.StartsWith("$OUT[" + CutterOut + "]=FALSE", lines[next + 1]);
-            Assert.StartsWith("$OUT[" + PinchRollerOut + "]=TRUE", lines[IndexOfLine(lines, motions[1]) + 1]);
         }
 
         [Fact]
-        public void FanucBodyHoldsNumberedMotionsPositionsAndTheCutterOutput()
+        public void FanucBodyHoldsNumberedMotionsAndPositions()
         {
-            var (addPath, program) = PlannedProject();
-            string body = FANUCPostProcessor.GenerateRobotProgram(addPath, 2, 0, program);
+            var addPath = PlannedProject();
+            string body = FANUCPostProcessor.GenerateRobotProgram(addPath, 2, 0);
             string[] lines = body.Split('\n');
 
             Assert.DoesNotContain(lines, l => l.StartsWith("/PROG") || l.StartsWith("/END"));
@@ -133,17 +114,13 @@ namespace AddPath.Tests
                 Assert.Equal(0, Number(p, @"P =\s+(-?[\d.]+)"), 3);
                 Assert.Equal(10 * i, Number(p, @"R =\s+(-?[\d.]+)"), 3);
             }
-
-            int cut = Array.IndexOf(lines, motions[4]);
-            Assert.Contains("FINE", motions[4]);
-            Assert.EndsWith("DO[" + CutterOut + "]=ON ;", lines[cut + 1]);
         }
 
         [Fact]
-        public void AbbBodyHoldsMovesWithQuaternionsAndSetsTheCutterSignal()
+        public void AbbBodyHoldsMovesWithQuaternions()
         {
-            var (addPath, program) = PlannedProject();
-            string body = ABBPostProcessor.GenerateRobotProgram(addPath, 1, 0, program);
+            var addPath = PlannedProject();
+            string body = ABBPostProcessor.GenerateRobotProgram(addPath, 1, 0);
             string[] lines = body.Split('\n');
 
             Assert.DoesNotContain(lines, l => l.TrimStart().StartsWith("MODULE") || l.TrimStart().StartsWith("ENDMODULE"));
@@ -166,10 +143,6 @@ namespace AddPath.Tests
                 Assert.Equal(0, v[6], 4);
                 Assert.Contains("tool1\\WObj:=wobj0", motions[i]);
             }
-
-            int cut = Array.IndexOf(lines, motions[4]);
-            Assert.Contains("fine", motions[4]);
-            Assert.StartsWith("SetDO DO" + CutterOut + ", 1;", lines[cut + 1].Trim());
         }
 
         [Fact]
@@ -178,15 +151,6 @@ namespace AddPath.Tests
             string pgf = ABBPostProcessor.MakePGFFile("Prog1");
             Assert.Contains("<Module>Prog1.mod</Module>", pgf);
             Assert.StartsWith("<?xml", pgf);
-        }
-
-        [Fact]
-        public void WithoutAProgramNoOutputIsWritten()
-        {
-            var (addPath, _) = PlannedProject();
-            Assert.DoesNotContain("$OUT[", KUKAPostProcessor.GenerateRobotProgram(addPath, 1, 0));
-            Assert.DoesNotContain("DO[", FANUCPostProcessor.GenerateRobotProgram(addPath, 1, 0));
-            Assert.DoesNotContain("SetDO", ABBPostProcessor.GenerateRobotProgram(addPath, 1, 0));
         }
         #endregion
     }

@@ -218,7 +218,7 @@ namespace TalveLix
         {
             string file = string.Empty;
             file += @"/PROG " + Name + "\n";
-            file += FANUCPostProcessor.GenerateRobotProgram(AddPath.Instance, ToolNo, BaseNo, this);
+            file += FANUCPostProcessor.GenerateRobotProgram(AddPath.Instance, ToolNo, BaseNo);
             file += @"/END" + "\n";
             return file;
         }
@@ -231,7 +231,7 @@ namespace TalveLix
         {
             string file = string.Empty;
             file += @"DEF " + Name + "()\n";
-            file += KUKAPostProcessor.GenerateRobotProgram(AddPath.Instance, ToolNo, BaseNo, this);
+            file += KUKAPostProcessor.GenerateRobotProgram(AddPath.Instance, ToolNo, BaseNo);
             file += @"END" + "\n";
             return file;
         }
@@ -244,7 +244,7 @@ namespace TalveLix
         {
             string file = string.Empty;
             file += @"MODULE " + Name + "\n";
-            file += ABBPostProcessor.GenerateRobotProgram(AddPath.Instance, ToolNo, BaseNo, this);
+            file += ABBPostProcessor.GenerateRobotProgram(AddPath.Instance, ToolNo, BaseNo);
             file += @"ENDMODULE" + "\n";
             return file;
         }
