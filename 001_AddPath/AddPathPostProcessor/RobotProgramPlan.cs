@@ -240,8 +240,15 @@ namespace AddPathPostProcessor
             motion.X = position[0];
             motion.Y = position[1];
             motion.Z = position[2];
-            EulerZYX(r, out motion.A, out motion.B, out motion.C);
-            Quaternion(r, out motion.Q1, out motion.Q2, out motion.Q3, out motion.Q4);
+            EulerZYX(r, out double a, out double b, out double c);
+            motion.A = a;
+            motion.B = b;
+            motion.C = c;
+            Quaternion(r, out double q1, out double q2, out double q3, out double q4);
+            motion.Q1 = q1;
+            motion.Q2 = q2;
+            motion.Q3 = q3;
+            motion.Q4 = q4;
             return motion;
         }
 
@@ -411,32 +418,57 @@ namespace AddPathPostProcessor
     /// </summary>
     internal sealed class RobotMotion
     {
+        private string frameType;
+        private bool isPtp, exactStop;
+        private double x, y, z, a, b, c;
+        private double q1, q2, q3, q4;
+        private double? e1, e2;
+        private double speed, ptpPercent;
+        private double acceleration, orientationSpeed, orientationAcceleration;
+        private string comment;
+
         /// <summary> RobotFrameType name of the frame (or HomeProgStart/HomeProgEnd for home moves) </summary>
-        public string FrameType;
+        public string FrameType { get => frameType; set => frameType = value; }
         /// <summary> Joint (PTP) motion rather than linear (LIN) </summary>
-        public bool IsPtp;
+        public bool IsPtp { get => isPtp; set => isPtp = value; }
         /// <summary> Position in mm and ZYX Euler angles in degrees (KUKA A/B/C = FANUC R/P/W) </summary>
-        public double X, Y, Z, A, B, C;
+        public double X { get => x; set => x = value; }
+        public double Y { get => y; set => y = value; }
+        public double Z { get => z; set => z = value; }
+        public double A { get => a; set => a = value; }
+        public double B { get => b; set => b = value; }
+        public double C { get => c; set => c = value; }
         /// <summary> The same orientation as a quaternion (ABB) </summary>
-        public double Q1, Q2, Q3, Q4;
+        public double Q1 { get => q1; set => q1 = value; }
+        public double Q2 { get => q2; set => q2 = value; }
+        public double Q3 { get => q3; set => q3 = value; }
+        public double Q4 { get => q4; set => q4 = value; }
         /// <summary> External axes 7 and 8, null when the robot has none </summary>
-        public double? E1, E2;
+        public double? E1 { get => e1; set => e1 = value; }
+        public double? E2 { get => e2; set => e2 = value; }
         /// <summary> Path speed in mm/s </summary>
-        public double Speed;
+        public double Speed { get => speed; set => speed = value; }
         /// <summary> Joint speed of a PTP motion: the same value read as percent of the axes' maximum (1..100) </summary>
-        public double PtpPercent;
+        public double PtpPercent { get => ptpPercent; set => ptpPercent = value; }
         /// <summary> Path acceleration mm/s², orientation speed deg/s, orientation acceleration deg/s² (from the ply) </summary>
-        public double Acceleration, OrientationSpeed, OrientationAcceleration;
+        public double Acceleration { get => acceleration; set => acceleration = value; }
+        public double OrientationSpeed { get => orientationSpeed; set => orientationSpeed = value; }
+        public double OrientationAcceleration { get => orientationAcceleration; set => orientationAcceleration = value; }
         /// <summary> Stop exactly at the target instead of approximating it </summary>
-        public bool ExactStop;
+        public bool ExactStop { get => exactStop; set => exactStop = value; }
         /// <summary> Comment written before the motion (first motion of a pass, home), or null </summary>
-        public string Comment;
+        public string Comment { get => comment; set => comment = value; }
     }
 
     /// <summary> A plane as origin and unit axes, read from a Rhino Plane without naming its type </summary>
     internal struct Pose3
     {
-        public double[] O, X, Y, Z;
+        private double[] o, x, y, z;
+
+        public double[] O { get => o; set => o = value; }
+        public double[] X { get => x; set => x = value; }
+        public double[] Y { get => y; set => y = value; }
+        public double[] Z { get => z; set => z = value; }
 
         public static Pose3 WorldXY => new Pose3 { O = new double[3], X = new[] { 1d, 0, 0 }, Y = new[] { 0d, 1, 0 }, Z = new[] { 0d, 0, 1 } };
 
