@@ -1661,16 +1661,22 @@ namespace TalveLix
 
             // Extents of the layup area along and across the courses
             var edges = parentLayup.LayupArea.DuplicateNakedEdgeCurves(true, true);
-            var edgePoints = edges.SelectMany(e => e.DivideByCount(32, true).Select(e.PointAt)).Select(p =>
+            var edgeAlong = new RhinoList<double>();
+            var edgeAcross = new RhinoList<double>();
+            foreach (var edge in edges)
             {
-                orientationPlane.ClosestParameter(p, out double along, out double across);
-                return (Along: along, Across: across);
-            }).ToList();
-            var start = edgePoints.Min(p => p.Along) - 1;
-            var end = edgePoints.Max(p => p.Along) + 1;
-            var maxAcross = edgePoints.Max(p => p.Across);
+                foreach (var edgeParam in edge.DivideByCount(32, true))
+                {
+                    orientationPlane.ClosestParameter(edge.PointAt(edgeParam), out double along, out double across);
+                    edgeAlong.Add(along);
+                    edgeAcross.Add(across);
+                }
+            }
+            var start = edgeAlong.Min() - 1;
+            var end = edgeAlong.Max() + 1;
+            var maxAcross = edgeAcross.Max();
 
-            for (var t = edgePoints.Min(p => p.Across) + parentLayup.TapeWidth / 2; t < maxAcross - tolerance; t += parentLayup.TapeWidth + Gaps)
+            for (var t = edgeAcross.Min() + parentLayup.TapeWidth / 2; t < maxAcross - tolerance; t += parentLayup.TapeWidth + Gaps)
             {
                 var course = new Line(orientationPlane.PointAt(start, t), orientationPlane.PointAt(end, t)).ToNurbsCurve();
                 var cuts = edges.SelectMany(e => Intersection.CurveCurve(course, e, tolerance, tolerance)).Select(i =>

@@ -761,22 +761,27 @@ namespace TalveLix
         {
             RobotFramesList.Clear();
 
-            var pointFrames = new (double Length, EnumClass.RobotFrameType Type, EnumClass.PlanningErrors Error)[]
+            // Frames at the point lengths of the pass, and the error reported when a length is not on the contour
+            double[] pointLengths = { RunwayPointLength, StartPointLength, UnpinchPointLength, CutPointLength, EndPointLength, OvertravelPointLength };
+            EnumClass.RobotFrameType[] pointTypes =
             {
-                (RunwayPointLength, EnumClass.RobotFrameType.RunwayStart, EnumClass.PlanningErrors.RunwayPointError),
-                (StartPointLength, EnumClass.RobotFrameType.LayupStart, EnumClass.PlanningErrors.LayupStartPointError),
-                (UnpinchPointLength, EnumClass.RobotFrameType.UnpinchFeed, EnumClass.PlanningErrors.OverTravelEndPointError),
-                (CutPointLength, EnumClass.RobotFrameType.Cutting, EnumClass.PlanningErrors.CutPointError),
-                (EndPointLength, EnumClass.RobotFrameType.LayupEnd, EnumClass.PlanningErrors.LayupEndPointError),
-                (OvertravelPointLength, EnumClass.RobotFrameType.OverTravelEnd, EnumClass.PlanningErrors.OverTravelEndPointError)
+                EnumClass.RobotFrameType.RunwayStart, EnumClass.RobotFrameType.LayupStart, EnumClass.RobotFrameType.UnpinchFeed,
+                EnumClass.RobotFrameType.Cutting, EnumClass.RobotFrameType.LayupEnd, EnumClass.RobotFrameType.OverTravelEnd
+            };
+            EnumClass.PlanningErrors[] pointErrors =
+            {
+                EnumClass.PlanningErrors.RunwayPointError, EnumClass.PlanningErrors.LayupStartPointError, EnumClass.PlanningErrors.OverTravelEndPointError,
+                EnumClass.PlanningErrors.CutPointError, EnumClass.PlanningErrors.LayupEndPointError, EnumClass.PlanningErrors.OverTravelEndPointError
             };
 
-            var frameParams = new List<(double Param, EnumClass.RobotFrameType Type)>();
-            foreach (var (length, type, error) in pointFrames)
+            List<double> frameParams = new List<double>();
+            List<EnumClass.RobotFrameType> frameTypes = new List<EnumClass.RobotFrameType>();
+            for (int i = 0; i < pointLengths.Length; i++)
             {
-                if (!PassContour.LengthParameter(length, out double tParam))
-                    return error;
-                frameParams.Add((tParam, type));
+                if (!PassContour.LengthParameter(pointLengths[i], out double tParam))
+                    return pointErrors[i];
+                frameParams.Add(tParam);
+                frameTypes.Add(pointTypes[i]);
             }
 
             // Runway, layup and overtravel frames where the contour curves
@@ -784,18 +789,29 @@ namespace TalveLix
             foreach (Point3d point in curvePoints)
             {
                 PassContour.ClosestPoint(point, out double tParam);
-                if (tParam > frameParams[0].Param && tParam < frameParams[1].Param)
-                    frameParams.Add((tParam, EnumClass.RobotFrameType.Runway));
-                else if (tParam > frameParams[1].Param && tParam < frameParams[4].Param)
-                    frameParams.Add((tParam, EnumClass.RobotFrameType.Layup));
-                else if (tParam > frameParams[4].Param && tParam < frameParams[5].Param)
-                    frameParams.Add((tParam, EnumClass.RobotFrameType.OverTravel));
+                if (tParam > frameParams[0] && tParam < frameParams[1])
+                {
+                    frameParams.Add(tParam);
+                    frameTypes.Add(EnumClass.RobotFrameType.Runway);
+                }
+                else if (tParam > frameParams[1] && tParam < frameParams[4])
+                {
+                    frameParams.Add(tParam);
+                    frameTypes.Add(EnumClass.RobotFrameType.Layup);
+                }
+                else if (tParam > frameParams[4] && tParam < frameParams[5])
+                {
+                    frameParams.Add(tParam);
+                    frameTypes.Add(EnumClass.RobotFrameType.OverTravel);
+                }
             }
 
             // Approach and retract get their planes from the runway start and overtravel end in GenerateApproachRetract
             RobotFramesList.Add(new Frame { FrameType = EnumClass.RobotFrameType.Approach, ParentPass = this });
-            foreach (var (tParam, type) in frameParams.OrderBy(f => f.Param))
+            foreach (int index in Enumerable.Range(0, frameParams.Count).OrderBy(i => frameParams[i]))
             {
+                double tParam = frameParams[index];
+                EnumClass.RobotFrameType type = frameTypes[index];
                 EnumClass.PlanningErrors planningError = CreateRobotPlane(tParam, out Plane plane, type);
                 if (planningError != EnumClass.PlanningErrors.None)
                     return planningError;
