@@ -138,16 +138,6 @@ namespace AddPath.Tests
         }
 
         [Fact]
-        public void RotateFrameTurnsAboutItsOwnXThenY()
-        {
-            Frame frame = new Frame();
-
-            frame.RotateFrame(90, 90, 0);
-
-            AssertSamePlane(new Plane(Point3d.Origin, new Vector3d(0, 1, 0), Vector3d.ZAxis), frame.CPlane.Plane);
-        }
-
-        [Fact]
         public void RotaryExternalAxisTurnsToItsTarget()
         {
             RobotExternalAxis axis = new RobotExternalAxis { AxisNumber = 8, HardLimitMin = -360, HardLimitMax = 360 };

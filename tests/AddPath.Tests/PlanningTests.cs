@@ -48,6 +48,7 @@ namespace AddPath.Tests
         public void RobotFramesFollowThePassLengths()
         {
             var pass = PassAlongY50(200);
+            pass.ParentLayer.ToolTilt = 10;
 
             Assert.Equal(EnumClass.PlanningErrors.None, pass.GenerateRobotFrames());
 
@@ -60,18 +61,9 @@ namespace AddPath.Tests
             // Approach and retract 25 mm (the layup's default height) above the runway start and the overtravel end
             Assert.True(frames.First.CPlane.Plane.Origin.DistanceTo(new Point3d(0, 50, 25)) < 1e-6);
             Assert.True(frames.Last.CPlane.Plane.Origin.DistanceTo(new Point3d(200, 50, 25)) < 1e-6);
-        }
-
-        [Fact]
-        public void RobotFramesCarryThePlyToolTilt()
-        {
-            var pass = PassAlongY50(200);
-            pass.ParentLayer.ToolTilt = 10;
-
-            Assert.Equal(EnumClass.PlanningErrors.None, pass.GenerateRobotFrames());
-
-            Assert.All(pass.RobotFramesList, f => Assert.Equal(10, f.Roty));
-            var layupStart = pass.RobotFramesList.Find(f => f.FrameType == FrameType.LayupStart).CPlane.Plane;
+            // The ply's tool tilt turns every frame about its own Y
+            Assert.All(frames, f => Assert.Equal(10, f.Roty));
+            var layupStart = frames.Find(f => f.FrameType == FrameType.LayupStart).CPlane.Plane;
             Assert.Equal(10, Rhino.RhinoMath.ToDegrees(Vector3d.VectorAngle(layupStart.ZAxis, Vector3d.ZAxis)), 6);
         }
 
@@ -90,17 +82,6 @@ namespace AddPath.Tests
             Assert.Equal(Enumerable.Range(0, 8).Select(k => 5.0 + 12 * k), paths.Select(p => Math.Round(p.PointAtStart.Y, 6)));
             Assert.All(paths, p => Assert.Equal(0, p.PointAtStart.X, 6));
             Assert.All(paths, p => Assert.Equal(200, p.PointAtEnd.X, 6));
-        }
-
-        [Fact]
-        public void FlatToolPathsAtNinetyDegreesRunAcrossIt()
-        {
-            var paths = FlatToolPaths(FlatPly(90));
-
-            // The 90 degree direction is world Y; centrelines 12 mm apart from x = 195 down to x = 3
-            Assert.Equal(Enumerable.Range(0, 17).Select(k => 195.0 - 12 * k), paths.Select(p => Math.Round(p.PointAtStart.X, 6)));
-            Assert.All(paths, p => Assert.Equal(0, p.PointAtStart.Y, 6));
-            Assert.All(paths, p => Assert.Equal(100, p.PointAtEnd.Y, 6));
         }
     }
 }

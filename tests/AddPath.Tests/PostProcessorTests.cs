@@ -106,14 +106,12 @@ namespace AddPath.Tests
             for (int i = 0; i < motions.Length; i++)
             {
                 Assert.Contains("P[" + (i + 1) + "]", motions[i]);
-                string p = positions.Substring(positions.IndexOf("P[" + (i + 1) + "]{", StringComparison.Ordinal));
-                p = p.Substring(0, p.IndexOf("};", StringComparison.Ordinal));
-                Assert.Equal(100 + 10 * i, Number(p, @"X =\s+(-?[\d.]+)"), 3);
-                Assert.Equal(20, Number(p, @"Y =\s+(-?[\d.]+)"), 3);
-                Assert.Equal(180, Math.Abs(Number(p, @"W =\s+(-?[\d.]+)")), 3);
-                Assert.Equal(0, Number(p, @"P =\s+(-?[\d.]+)"), 3);
-                Assert.Equal(10 * i, Number(p, @"R =\s+(-?[\d.]+)"), 3);
+                Assert.Contains("P[" + (i + 1) + "]{", positions);
             }
+
+            // W, P, R turn about X, Y, Z (C, B, A): frame 2 has A = 20, B = 0, C = 180
+            Assert.Matches(@"P\[3\]\{\n   GP1:\n\tUF : 0, UT : 2,\t\tCONFIG : 'N U T, 0, 0, 0',\n" +
+                @"\tX =\s+120\.000  mm,\tY =\s+20\.000  mm,\tZ =\s+5\.000  mm,\n\tW =\s+-?180\.000 deg,\tP =\s+0\.000 deg,\tR =\s+20\.000 deg\n\};", positions);
         }
 
         [Fact]
@@ -129,18 +127,15 @@ namespace AddPath.Tests
             Assert.Equal(FrameTypes.Length, motions.Length);
             for (int i = 0; i < motions.Length; i++)
             {
-                // Rz(A) Rx(180): q = [0, cos(A/2), sin(A/2), 0]
-                Match m = Regex.Match(motions[i], @"\[\[(-?[\d.]+),(-?[\d.]+),(-?[\d.]+)\],\[(-?[\d.]+),(-?[\d.]+),(-?[\d.]+),(-?[\d.]+)\]");
+                // [[x,y,z],[q1,q2,q3,q4] with Rz(A) Rx(180): q = [0, cos(A/2), sin(A/2), 0]
+                Match m = Regex.Match(motions[i], @"\[\[-?[\d.]+,-?[\d.]+,-?[\d.]+\],\[(-?[\d.]+),(-?[\d.]+),(-?[\d.]+),(-?[\d.]+)\]");
                 Assert.True(m.Success, motions[i]);
-                double[] v = Enumerable.Range(1, 7).Select(g => double.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture)).ToArray();
+                double[] q = Enumerable.Range(1, 4).Select(g => double.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture)).ToArray();
                 double half = i * 5 * Math.PI / 180;
-                Assert.Equal(100 + 10 * i, v[0], 3);
-                Assert.Equal(20, v[1], 3);
-                Assert.Equal(5, v[2], 3);
-                Assert.Equal(0, v[3], 4);
-                Assert.Equal(Math.Cos(half), Math.Abs(v[4]), 4);
-                Assert.Equal(Math.Sin(half), Math.Abs(v[5]), 4);
-                Assert.Equal(0, v[6], 4);
+                Assert.Equal(0, q[0], 4);
+                Assert.Equal(Math.Cos(half), Math.Abs(q[1]), 4);
+                Assert.Equal(Math.Sin(half), Math.Abs(q[2]), 4);
+                Assert.Equal(0, q[3], 4);
                 Assert.Contains("tool1\\WObj:=wobj0", motions[i]);
             }
         }

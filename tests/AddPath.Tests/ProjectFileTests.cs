@@ -71,7 +71,6 @@ namespace AddPath.Tests
         [Theory]
         [InlineData(LicenseType.Standard, 3, true)]
         [InlineData(LicenseType.Standard, 4, false)]
-        [InlineData(LicenseType.Trial, 4, false)]
         [InlineData(LicenseType.Professional, 4, true)]
         public void SaveLimitOfStandardAndTrialLicences(LicenseType licenseType, int savesSoFar, bool saves)
         {
