@@ -91,12 +91,8 @@ namespace Rhino.Display
         {
         }
 
-        /// <summary>The boxes the conduits asked to include.</summary>
-        internal List<BoundingBox> Included { get; } = new List<BoundingBox>();
-
         public void IncludeBoundingBox(BoundingBox box)
         {
-            Included.Add(box);
         }
     }
 
@@ -159,18 +155,13 @@ namespace Rhino.Display
     {
         public Text3d(string text)
         {
-            Text = text;
         }
 
         public Text3d(string text, Plane plane, double height)
         {
-            Text = text;
-            TextPlane = plane;
             Height = height;
         }
 
-        internal string Text { get; }
-        internal Plane TextPlane { get; }
         public double Height { get; set; } = 1.0;
         public string FontFace { get; set; }
         public TextHorizontalAlignment HorizontalAlignment { get; set; }

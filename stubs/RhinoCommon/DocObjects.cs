@@ -33,7 +33,6 @@ namespace Rhino.DocObjects
 
     public enum TextHorizontalAlignment
     {
-        Left = 0,
         Center = 1,
     }
 

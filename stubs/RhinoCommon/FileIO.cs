@@ -8,7 +8,7 @@ using Rhino.Collections;
 
 namespace Rhino.FileIO
 {
-    public enum BinaryArchiveMode { Unknown = 0, Read = 1, Write = 2, ReadWrite = 3 }
+    public enum BinaryArchiveMode { Read = 1, Write = 2 }
 
     /// <summary>Writes dictionaries to a stream.</summary>
     public class BinaryArchiveWriter
@@ -151,23 +151,6 @@ namespace Rhino.FileIO
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
             {
                 return null;
-            }
-        }
-
-        /// <summary>For the host side (saving a document): writes each plug-in's archived data.</summary>
-        internal static void Write(string path, IEnumerable<KeyValuePair<Guid, byte[]>> plugInData)
-        {
-            var items = new List<KeyValuePair<Guid, byte[]>>(plugInData);
-            using (var w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write(Magic);
-                w.Write(items.Count);
-                foreach (var item in items)
-                {
-                    w.Write(item.Key.ToByteArray());
-                    w.Write(item.Value.Length);
-                    w.Write(item.Value);
-                }
             }
         }
     }

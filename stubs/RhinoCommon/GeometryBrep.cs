@@ -32,7 +32,6 @@ namespace Rhino.Geometry
         internal Point3d[] Grid;            // index i + Nu * j, i along u
         internal Interval DomainU, DomainV;
         internal bool Reversed;             // normal flipped relative to dU x dV
-        internal Brep Owner;
         internal int FaceIndex;
         internal int[] SideEdges = { -1, -1, -1, -1 };
 
@@ -250,7 +249,6 @@ namespace Rhino.Geometry
 
         internal void AddFace(BrepFace face)
         {
-            face.Owner = this;
             face.FaceIndex = FaceList.Count;
             FaceList.Add(face);
         }
@@ -313,7 +311,7 @@ namespace Rhino.Geometry
         public bool ClosestPoint(Point3d testPoint, out Point3d closestPoint, out ComponentIndex ci, out double s, out double t,
                                  double maximumDistance, out Vector3d normal)
         {
-            closestPoint = Point3d.Unset; ci = new ComponentIndex(ComponentIndexType.InvalidType, -1);
+            closestPoint = Point3d.Unset; ci = new ComponentIndex(ComponentIndexType.InvalidType);
             s = t = 0; normal = Vector3d.Zero;
             BrepFace bestFace = null;
             double best = double.MaxValue;
@@ -328,8 +326,8 @@ namespace Rhino.Geometry
             int side = bestFace.SideAt(s, t);
             int edge = side >= 0 ? bestFace.SideEdges[side] : -1;
             ci = edge >= 0 && EdgeList[edge].Faces.Count == 1
-                ? new ComponentIndex(ComponentIndexType.BrepEdge, edge)
-                : new ComponentIndex(ComponentIndexType.BrepFace, bestFace.FaceIndex);
+                ? new ComponentIndex(ComponentIndexType.BrepEdge)
+                : new ComponentIndex(ComponentIndexType.BrepFace);
             return true;
         }
 

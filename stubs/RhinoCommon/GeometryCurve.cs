@@ -146,17 +146,6 @@ namespace Rhino.Geometry
             return maximumDistance <= 0 || best <= maximumDistance;
         }
 
-        internal double LengthAt(double t)
-        {
-            if (Points.Count < 2) return 0;
-            int i = SegmentAt(t);
-            double s = 0;
-            for (int k = 0; k < i; k++) s += Points[k].DistanceTo(Points[k + 1]);
-            double span = Params[i + 1] - Params[i];
-            double f = span > 0 ? Math.Max(0, Math.Min(1, (t - Params[i]) / span)) : 0;
-            return s + f * Points[i].DistanceTo(Points[i + 1]);
-        }
-
         internal double ParameterAtLength(double length)
         {
             if (Points.Count < 2) return Points.Count == 1 ? Params[0] : 0;
@@ -486,8 +475,6 @@ namespace Rhino.Geometry
     /// <summary>An ordered list of points.</summary>
     public class Polyline : RhinoList<Point3d>
     {
-        internal Polyline() { }
-
         internal Polyline(IEnumerable<Point3d> points) : base(points) { }
 
         public NurbsCurve ToNurbsCurve() => Count >= 2 ? new NurbsCurve(this) : null;

@@ -12,8 +12,7 @@ namespace Rhino.Geometry.Intersect
     /// <summary>One curve-curve intersection.</summary>
     public class IntersectionEvent
     {
-        internal Point3d A, B;
-        internal double ParameterA, ParameterB;
+        internal Point3d A;
 
         public Point3d PointA => A;
     }
@@ -26,8 +25,6 @@ namespace Rhino.Geometry.Intersect
         internal CurveIntersections(List<IntersectionEvent> events) { this.events = events; }
 
         public int Count => events.Count;
-
-        internal IntersectionEvent this[int index] => events[index];
 
         public IEnumerator<IntersectionEvent> GetEnumerator() => events.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -183,12 +180,7 @@ namespace Rhino.Geometry.Intersect
             var pb = Point3d.Lerp(b0, b1, t);
             if (pa.DistanceTo(pb) > Math.Max(tolerance, RhinoMath.ZeroTolerance)) return;
             if (events.Any(e => e.A.DistanceTo(pa) <= Math.Max(tolerance, RhinoMath.ZeroTolerance))) return; // shared vertex
-            events.Add(new IntersectionEvent
-            {
-                A = pa, B = pb,
-                ParameterA = ca.Params[i] + s * (ca.Params[i + 1] - ca.Params[i]),
-                ParameterB = cb.Params[j] + t * (cb.Params[j + 1] - cb.Params[j])
-            });
+            events.Add(new IntersectionEvent { A = pa });
         }
 
         /// <summary>Parameters (0..1) of the closest points between segments p0p1 and q0q1.</summary>

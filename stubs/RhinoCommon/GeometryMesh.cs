@@ -190,9 +190,8 @@ namespace Rhino.Geometry
     public class AreaMassProperties : Runtime.CommonObject
     {
         private readonly Point3d centroid;
-        internal readonly double Area;
 
-        private AreaMassProperties(Point3d centroid, double area) { this.centroid = centroid; Area = area; }
+        private AreaMassProperties(Point3d centroid) { this.centroid = centroid; }
 
         public Point3d Centroid => centroid;
 
@@ -207,7 +206,7 @@ namespace Rhino.Geometry
                 area += t;
                 x += t * (a.X + b.X + c.X) / 3; y += t * (a.Y + b.Y + c.Y) / 3; z += t * (a.Z + b.Z + c.Z) / 3;
             }
-            return area > 0 ? new AreaMassProperties(new Point3d(x / area, y / area, z / area), area) : null;
+            return area > 0 ? new AreaMassProperties(new Point3d(x / area, y / area, z / area)) : null;
         }
     }
 

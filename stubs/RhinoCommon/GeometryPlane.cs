@@ -87,12 +87,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        internal Point3d ClosestPoint(Point3d testPoint)
-        {
-            ClosestParameter(testPoint, out double s, out double t);
-            return PointAt(s, t);
-        }
-
         internal double DistanceTo(Point3d testPoint) => Vector3d.Multiply(testPoint - origin, zAxis);
 
         /// <summary>The point's coordinates in this plane's frame.</summary>

@@ -7,9 +7,7 @@ namespace Rhino.Geometry
     [System.Serializable]
     public struct Point2d
     {
-        internal double X, Y;
-
-        public Point2d(double x, double y) { X = x; Y = y; }
+        public Point2d(double x, double y) { }
     }
 
     /// <summary>A location in 3d space.</summary>
@@ -54,7 +52,6 @@ namespace Rhino.Geometry
         internal static Point3d Add(Point3d p, Vector3d v) => new Point3d(p.x + v.X, p.y + v.Y, p.z + v.Z);
         internal static Point3d Lerp(Point3d a, Point3d b, double f)
             => new Point3d(a.x + (b.x - a.x) * f, a.y + (b.y - a.y) * f, a.z + (b.z - a.z) * f);
-        internal bool EpsilonEquals(Point3d other, double tolerance) => DistanceTo(other) <= tolerance;
     }
 
     /// <summary>A direction and magnitude in 3d space.</summary>
@@ -168,7 +165,6 @@ namespace Rhino.Geometry
         public override string ToString() => FormattableString.Invariant($"{x},{y},{z}");
 
         internal static Vector3d Add(Vector3d a, Vector3d b) => new Vector3d(a.x + b.x, a.y + b.y, a.z + b.z);
-        internal Vector3d Unitized() { var v = this; v.Unitize(); return v; }
     }
 
     /// <summary>A numeric range [T0, T1]; may be decreasing.</summary>
@@ -341,23 +337,22 @@ namespace Rhino.Geometry
     /// <summary>Identifies a part of a geometry object (e.g. a Brep face or edge).</summary>
     public struct ComponentIndex
     {
-        internal int Index;
         private readonly ComponentIndexType type;
 
-        internal ComponentIndex(ComponentIndexType type, int index) { this.type = type; Index = index; }
+        internal ComponentIndex(ComponentIndexType type) { this.type = type; }
 
         public ComponentIndexType ComponentIndexType => type;
     }
 
-    public enum ComponentIndexType { InvalidType = 0, BrepVertex = 1, BrepEdge = 2, BrepFace = 3 }
+    public enum ComponentIndexType { InvalidType = 0, BrepEdge = 2, BrepFace = 3 }
 
     public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
 
-    public enum CurveExtensionStyle { Line = 0, Arc = 1, Smooth = 2 }
+    public enum CurveExtensionStyle { Line = 0, Smooth = 2 }
 
-    public enum CurveKnotStyle { Uniform = 0, Chord = 1, ChordSquareRoot = 2 }
+    public enum CurveKnotStyle { Uniform = 0 }
 
-    public enum LoftType { Normal = 0, Loose = 1, Tight = 2, Straight = 3 }
+    public enum LoftType { Straight = 3 }
 
     public enum PointFaceRelation { Exterior = 0, Interior = 1, Boundary = 2 }
 }

@@ -21,11 +21,6 @@ namespace Rhino
     /// <summary>Model length units.</summary>
     public enum UnitSystem
     {
-        None = 0,
-        Millimeters = 2,
-        Centimeters = 3,
-        Meters = 4,
-        Inches = 8,
-        Feet = 9
+        Millimeters = 2
     }
 }

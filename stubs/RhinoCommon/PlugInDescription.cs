@@ -5,7 +5,7 @@ namespace Rhino.PlugIns
 {
     public enum DescriptionType
     {
-        Address, Country, Email, Phone, Fax, Organization, UpdateUrl, WebSite, Icon
+        Email = 2, Organization = 5
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
@@ -13,12 +13,6 @@ namespace Rhino.PlugIns
     {
         public PlugInDescriptionAttribute(DescriptionType descriptionType, string value)
         {
-            DescriptionType = descriptionType;
-            Value = value;
         }
-
-        public DescriptionType DescriptionType { get; }
-
-        public string Value { get; }
     }
 }

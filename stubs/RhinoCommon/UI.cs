@@ -166,12 +166,6 @@ namespace Rhino.UI
                 return open.ToArray();
         }
 
-        internal static bool IsRegistered(Type type)
-        {
-            lock (registered)
-                return registered.ContainsKey(type.GUID);
-        }
-
         private static bool Open(Guid panelId)
         {
             lock (registered)
@@ -189,28 +183,10 @@ namespace Rhino.UI
     {
     }
 
-    /// <summary>A mouse hook. Enabled ones are kept; no mouse events arrive here.</summary>
+    /// <summary>A mouse hook; no mouse events arrive here.</summary>
     public abstract class MouseCallback
     {
-        private static readonly List<MouseCallback> enabled = new List<MouseCallback>();
-
-        public bool Enabled
-        {
-            get
-            {
-                lock (enabled)
-                    return enabled.Contains(this);
-            }
-            set
-            {
-                lock (enabled)
-                {
-                    enabled.Remove(this);
-                    if (value)
-                        enabled.Add(this);
-                }
-            }
-        }
+        public bool Enabled { get; set; }
 
         protected virtual void OnMouseEnter(MouseCallbackEventArgs e) { }
         protected virtual void OnMouseLeave(MouseCallbackEventArgs e) { }
