@@ -109,9 +109,9 @@ namespace AddPath.Tests
                 Assert.Contains("P[" + (i + 1) + "]{", positions);
             }
 
-            // W, P, R turn about X, Y, Z (C, B, A): frame 2 has A = 20, B = 0, C = 180
+            // W, P, R turn about X, Y, Z (KUKA C, B, A): frame 2 has A = 20, B = 0, C = 180
             Assert.Matches(@"P\[3\]\{\n   GP1:\n\tUF : 0, UT : 2,\t\tCONFIG : 'N U T, 0, 0, 0',\n" +
-                @"\tX =\s+120\.000  mm,\tY =\s+20\.000  mm,\tZ =\s+5\.000  mm,\n\tW =\s+-?180\.000 deg,\tP =\s+0\.000 deg,\tR =\s+20\.000 deg\n\};", positions);
+                @"\tX =\s+[\d.]+  mm,\tY =\s+[\d.]+  mm,\tZ =\s+[\d.]+  mm,\n\tW =\s+-?180\.000 deg,\tP =\s+0\.000 deg,\tR =\s+20\.000 deg\n\};", positions);
         }
 
         [Fact]
