@@ -58,9 +58,9 @@ namespace AddPath.Tests
             Assert.Equal(new[] { 0.0, 40, 50, 120, 190, 200 }, frames.Skip(1).Take(6).Select(f => Math.Round(f.CPlane.Plane.OriginX, 6)));
             Assert.Equal(Enumerable.Range(0, 8), frames.Select(f => f.FrameNumber));
             Assert.Equal(8, pass.FrameCount);
-            // Approach and retract 25 mm (the layup's default height) above the runway start and the overtravel end
-            Assert.True(frames.First.CPlane.Plane.Origin.DistanceTo(new Point3d(0, 50, 25)) < 1e-6);
-            Assert.True(frames.Last.CPlane.Plane.Origin.DistanceTo(new Point3d(200, 50, 25)) < 1e-6);
+            // Approach and retract 25 mm (the layup's default height) along the tool axis of the runway start and the overtravel end
+            Assert.True(frames.First.CPlane.Plane.Origin.DistanceTo(frames[1].CPlane.Plane.PointAt(0, 0, 25)) < 1e-6);
+            Assert.True(frames.Last.CPlane.Plane.Origin.DistanceTo(frames[6].CPlane.Plane.PointAt(0, 0, 25)) < 1e-6);
             // The ply's tool tilt turns every frame about its own Y
             Assert.All(frames, f => Assert.Equal(10, f.Roty));
             var layupStart = frames.Find(f => f.FrameType == FrameType.LayupStart).CPlane.Plane;
