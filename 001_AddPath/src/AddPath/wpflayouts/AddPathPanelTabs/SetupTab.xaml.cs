@@ -217,7 +217,7 @@ namespace TalveLix
           parentPanel.simulateTab.RobotControlsPanel.IsEnabled = true;
           EditRobotDetails.IsEnabled = true;
           LoadToolButton.IsEnabled = true;
-          ShowRobotBox.IsChecked = true;
+          parentPanel.ViewModel.ShowRobot = true;
         }
         catch (Exception ex)
         {
