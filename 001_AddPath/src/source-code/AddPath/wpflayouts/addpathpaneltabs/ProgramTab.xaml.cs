@@ -23,7 +23,6 @@ namespace TalveLix
             parentPanel = parent;
             DataContext = AddPath.Instance.WorkSpace;
             InitializeComponent();
-            PostProcessorVersion.DataContext = AddPath.Instance.AddPathViewModel;
         }
 
         private void GenerateButton_Click(object sender, RoutedEventArgs e)
@@ -156,6 +155,11 @@ namespace TalveLix
 
         private void GenerateProgramTab_Loaded(object sender, RoutedEventArgs e)
         {
+            // The view model is made anew after each planning, so it is taken when the tab is shown
+            PostProcessorVersion.DataContext = OverrideTCPCheckBox.DataContext = OverrideBaseCheckBox.DataContext = AddPath.Instance.AddPathViewModel;
+            AddPath.Instance.AddPathViewModel.PostProcessorVersion = AddPath.Instance.AddPathViewModel.FindPostProcessorVersion();
+            FolderPath.Text = AddPath.Instance.WorkSpace.RobotProgramFolder;
+            FileNameBox.Text = AddPath.Instance.WorkSpace.RobotProgramName;
         }
 
         private void GoToFolderButton_Click(object sender, RoutedEventArgs e)
