@@ -511,15 +511,5 @@ namespace TalveLix
         }
       }
     }
-
-    private void AxisTextBox_GotFocus(object sender, MouseEventArgs e)
-    {
-
-    }
-
-    private void AxisTextBox_GotFocus(object sender, KeyboardFocusChangedEventArgs e)
-    {
-
-    }
   }
 }

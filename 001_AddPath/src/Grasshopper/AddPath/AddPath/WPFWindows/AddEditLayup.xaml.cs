@@ -1380,14 +1380,6 @@ namespace TalveLix
             }
             AddPath.RedrawViews();
         }
-
-        private void AxisTextBox_GotFocus(object sender, MouseEventArgs e)
-        {
-        }
-
-        private void AxisTextBox_GotFocus(object sender, KeyboardFocusChangedEventArgs e)
-        {
-        }
         #endregion
 
 
