@@ -171,6 +171,8 @@ namespace TalveLix
             RetractAngle = ParentLayer.RetractAngle;
 
             FrameDistanceSlider.IsEnabled = FrameDistanceTextBox.IsEnabled = !parentLayer.ParentLayup.IsFlat;
+            FrameDistanceSlider.Value = ParentLayer.FrameDistance;
+            CurvatureTolerence.Value = ParentLayer.MaxAllowedCurvatureChange;
 
             plyDisplay = new EditPlyDisplayConduit(this) { Enabled = true };
 
@@ -501,6 +503,8 @@ namespace TalveLix
 
         private void FrameDistanceSlider_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            ParentLayer.FrameDistance = FrameDistanceSlider.Value;
+            ParentLayer.MaxAllowedCurvatureChange = CurvatureTolerence.Value;
         }
 
         private void ApplyFrameDistance_Click(object sender, RoutedEventArgs e)

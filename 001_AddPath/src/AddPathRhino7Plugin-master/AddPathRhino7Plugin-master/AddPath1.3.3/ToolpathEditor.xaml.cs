@@ -33,6 +33,8 @@ namespace TalveLix
 
             PassEndSlider.Value = ParentPass.EndPointLength;
             PassStartSlider.Value = ParentPass.StartPointLength;
+            FrameDistanceSlider.Value = ParentPass.FrameDistance;
+            CurvatureTolerence.Value = ParentPass.MaxAllowedCurvatureChange;
 
             MorePassOptions self = this;
             passDisplay = new EditPassDisplayConduit(ref self) { Enabled = true };
@@ -394,10 +396,13 @@ namespace TalveLix
 
         private void FrameDistanceSlider_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
+            ParentPass.FrameDistance = FrameDistanceSlider.Value;
+            ParentPass.MaxAllowedCurvatureChange = CurvatureTolerence.Value;
         }
 
         private void FrameDistanceTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
+            FrameDistanceSlider_MouseUp(sender, null);
         }
 
         private void ApplyFrameDistance_Click(object sender, RoutedEventArgs e)
