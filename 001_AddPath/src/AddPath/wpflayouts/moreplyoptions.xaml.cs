@@ -436,9 +436,9 @@ namespace TalveLix
                     !double.TryParse(HomeA.Text, out var A) || !double.TryParse(HomeB.Text, out var B) || !double.TryParse(HomeC.Text, out var C))
                     return;
                 homePosition.Origin = homePosition.PointAt(X, Y, Z);
-                homePosition.Rotate(Rhino.RhinoMath.ToRadians(C), homePosition.XAxis);
-                homePosition.Rotate(Rhino.RhinoMath.ToRadians(B), homePosition.YAxis);
                 homePosition.Rotate(Rhino.RhinoMath.ToRadians(A), homePosition.ZAxis);
+                homePosition.Rotate(Rhino.RhinoMath.ToRadians(B), homePosition.YAxis);
+                homePosition.Rotate(Rhino.RhinoMath.ToRadians(C), homePosition.XAxis);
                 ParentLayer.HomePosition = homePosition;
                 AddPath.RedrawViews();
             }

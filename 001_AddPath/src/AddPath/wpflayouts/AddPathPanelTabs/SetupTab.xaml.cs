@@ -399,9 +399,9 @@ namespace TalveLix
       }
 
       plane.Origin = plane.PointAt(x, y, z);
-      plane.Rotate(RhinoMath.ToRadians(c), plane.XAxis);
-      plane.Rotate(RhinoMath.ToRadians(b), plane.YAxis);
       plane.Rotate(RhinoMath.ToRadians(a), plane.ZAxis);
+      plane.Rotate(RhinoMath.ToRadians(b), plane.YAxis);
+      plane.Rotate(RhinoMath.ToRadians(c), plane.XAxis);
       AddPath.Instance.WorkSpace.HomePosition = plane;
       AddPath.RedrawViews();
     }
