@@ -1207,7 +1207,7 @@ namespace TalveLix
         private void DrawRobot(DrawEventArgs e)
         {
 
-            if (AddPath.Instance.WorkSpace.Robot.RobotBase.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.Robot.A1.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.Robot.A1.JointMeshes.Count > 0
+            if (AddPath.Instance.WorkSpace.Robot.RobotBase.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.Robot.A1.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.Robot.A2.JointMeshes.Count > 0
                 && AddPath.Instance.WorkSpace.Robot.A3.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.Robot.A4.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.Robot.A5.JointMeshes.Count > 0
                 && AddPath.Instance.WorkSpace.Robot.A6.JointMeshes.Count > 0 && AddPath.Instance.WorkSpace.IsRobotLoaded)
             {
@@ -1287,6 +1287,7 @@ namespace TalveLix
                 if (AddPath.Instance.WorkSpace.ShowDimLines)
                 {
                     DrawRobotAxisText(e);
+                    DrawTCPDimensionLines(e);
                 }
             }
         }
