@@ -746,17 +746,17 @@ namespace TalveLix
                     {
                         if (window.Tag != null)
                         {
-                            int num = -99;
+                            int[] tag;
                             try
                             {
-                                num = (int)window.Tag;
+                                tag = (int[])window.Tag;
                             }
                             catch (Exception)
                             {
                                 continue;
                             }
 
-                            if (num == selectedLayupNumber)
+                            if (tag[0] == selectedLayupNumber && tag[1] == -1)
                             {
                                 window.Title = "Edit " + newName;
                                 break;
