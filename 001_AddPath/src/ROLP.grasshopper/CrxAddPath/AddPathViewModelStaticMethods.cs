@@ -1776,12 +1776,12 @@ namespace TalveLix
                     for (int i = 0; i < AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children.Count; i++)
                     {
                         AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Name = selectedLayup.LayerList[i].ToString();
-                        AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].RoboSimName = GetRoboSimItemName(layupItem);
+                        AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].RoboSimName = GetRoboSimItemName(AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i]);
                         AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].FlipDirection = setValue;
                         for (int j = 0; j < AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Children.Count; j++)
                         {
                             AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Children[j].Name = selectedLayup.LayerList[i].PassList[j].ToString();
-                            AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Children[j].RoboSimName = GetRoboSimItemName(layupItem);
+                            AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Children[j].RoboSimName = GetRoboSimItemName(AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Children[j]);
                             AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[i].Children[j].FlipDirection = setValue;
                         }
                     }
@@ -1793,7 +1793,7 @@ namespace TalveLix
                     for (int i = 0; i < AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[viewModelLayerIndex].Children.Count; i++)
                     {
                         AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[viewModelLayerIndex].Children[i].Name = selectedLayer.PassList[i].ToString();
-                        AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[viewModelLayerIndex].Children[i].RoboSimName = GetRoboSimItemName(layupItem);
+                        AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[viewModelLayerIndex].Children[i].RoboSimName = GetRoboSimItemName(AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[viewModelLayerIndex].Children[i]);
                         AddPath.Instance.AddPathViewModel.Items[viewModelLayupIndex].Children[viewModelLayerIndex].Children[i].FlipDirection = setValue;
                     }
                     break;
