@@ -171,6 +171,8 @@ namespace TalveLix
             RetractAngle = ParentLayer.RetractAngle;
 
             FrameDistanceSlider.IsEnabled = FrameDistanceTextBox.IsEnabled = !parentLayer.ParentLayup.IsFlat;
+            FrameDistanceSlider.Value = ParentLayer.FrameDistance;
+            CurvatureTolerence.Value = ParentLayer.MaxAllowedCurvatureChange;
 
             plyDisplay = new EditPlyDisplayConduit(this) { Enabled = true };
 
@@ -434,9 +436,9 @@ namespace TalveLix
                     !double.TryParse(HomeA.Text, out var A) || !double.TryParse(HomeB.Text, out var B) || !double.TryParse(HomeC.Text, out var C))
                     return;
                 homePosition.Origin = homePosition.PointAt(X, Y, Z);
-                homePosition.Rotate(Rhino.RhinoMath.ToRadians(C), homePosition.XAxis);
-                homePosition.Rotate(Rhino.RhinoMath.ToRadians(B), homePosition.YAxis);
                 homePosition.Rotate(Rhino.RhinoMath.ToRadians(A), homePosition.ZAxis);
+                homePosition.Rotate(Rhino.RhinoMath.ToRadians(B), homePosition.YAxis);
+                homePosition.Rotate(Rhino.RhinoMath.ToRadians(C), homePosition.XAxis);
                 ParentLayer.HomePosition = homePosition;
                 AddPath.RedrawViews();
             }
@@ -501,6 +503,8 @@ namespace TalveLix
 
         private void FrameDistanceSlider_MouseUp(object sender, MouseButtonEventArgs e)
         {
+            ParentLayer.FrameDistance = FrameDistanceSlider.Value;
+            ParentLayer.MaxAllowedCurvatureChange = CurvatureTolerence.Value;
         }
 
         private void ApplyFrameDistance_Click(object sender, RoutedEventArgs e)

@@ -217,7 +217,7 @@ namespace TalveLix
           parentPanel.simulateTab.RobotControlsPanel.IsEnabled = true;
           EditRobotDetails.IsEnabled = true;
           LoadToolButton.IsEnabled = true;
-          ShowRobotBox.IsChecked = true;
+          parentPanel.ViewModel.ShowRobot = true;
         }
         catch (Exception ex)
         {
@@ -399,9 +399,9 @@ namespace TalveLix
       }
 
       plane.Origin = plane.PointAt(x, y, z);
-      plane.Rotate(RhinoMath.ToRadians(c), plane.XAxis);
-      plane.Rotate(RhinoMath.ToRadians(b), plane.YAxis);
       plane.Rotate(RhinoMath.ToRadians(a), plane.ZAxis);
+      plane.Rotate(RhinoMath.ToRadians(b), plane.YAxis);
+      plane.Rotate(RhinoMath.ToRadians(c), plane.XAxis);
       AddPath.Instance.WorkSpace.HomePosition = plane;
       AddPath.RedrawViews();
     }
@@ -510,16 +510,6 @@ namespace TalveLix
         {
         }
       }
-    }
-
-    private void AxisTextBox_GotFocus(object sender, MouseEventArgs e)
-    {
-
-    }
-
-    private void AxisTextBox_GotFocus(object sender, KeyboardFocusChangedEventArgs e)
-    {
-
     }
   }
 }

@@ -580,6 +580,7 @@ namespace TalveLix
             PlanLayupButton.IsEnabled = true;
             DeleteLayupButton.IsEnabled = true;
             ClearButton.IsEnabled = true;
+            ClearListButton.IsEnabled = true;
             AddLayupButton.IsEnabled = true;
             EditLayupButton.IsEnabled = true;
             RenameButton.IsEnabled = true;
@@ -632,6 +633,7 @@ namespace TalveLix
                         PlanLayupButton.IsEnabled = false;
                         DeleteLayupButton.IsEnabled = false;
                         ClearButton.IsEnabled = false;
+                        ClearListButton.IsEnabled = false;
                         AddLayupButton.IsEnabled = false;
                         EditLayupButton.IsEnabled = false;
                         RenameButton.IsEnabled = false;
@@ -698,6 +700,7 @@ namespace TalveLix
                         LayupListBox.IsEnabled = true;
                         DeleteLayupButton.IsEnabled = true;
                         ClearButton.IsEnabled = true;
+                        ClearListButton.IsEnabled = true;
                         AddLayupButton.IsEnabled = true;
                         EditLayupButton.IsEnabled = true;
                         RenameButton.IsEnabled = true;
@@ -743,17 +746,17 @@ namespace TalveLix
                     {
                         if (window.Tag != null)
                         {
-                            int num = -99;
+                            int[] tag;
                             try
                             {
-                                num = (int)window.Tag;
+                                tag = (int[])window.Tag;
                             }
                             catch (Exception)
                             {
                                 continue;
                             }
 
-                            if (num == selectedLayupNumber)
+                            if (tag[0] == selectedLayupNumber && tag[1] == -1)
                             {
                                 window.Title = "Edit " + newName;
                                 break;

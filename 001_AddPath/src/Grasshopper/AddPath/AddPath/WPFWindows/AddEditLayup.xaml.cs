@@ -1382,14 +1382,6 @@ namespace TalveLix
             }
             AddPath.RedrawViews();
         }
-
-        private void AxisTextBox_GotFocus(object sender, MouseEventArgs e)
-        {
-        }
-
-        private void AxisTextBox_GotFocus(object sender, KeyboardFocusChangedEventArgs e)
-        {
-        }
         #endregion
 
 
