@@ -511,5 +511,15 @@ namespace TalveLix
         }
       }
     }
+
+    private void AxisTextBox_GotFocus(object sender, MouseEventArgs e)
+    {
+      AxisTextBox_GotFocus(sender, (RoutedEventArgs)e);
+    }
+
+    private void AxisTextBox_GotFocus(object sender, KeyboardFocusChangedEventArgs e)
+    {
+      AxisTextBox_GotFocus(sender, (RoutedEventArgs)e);
+    }
   }
 }

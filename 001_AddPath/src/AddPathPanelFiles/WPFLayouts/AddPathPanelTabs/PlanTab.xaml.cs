@@ -580,7 +580,6 @@ namespace TalveLix
             PlanLayupButton.IsEnabled = true;
             DeleteLayupButton.IsEnabled = true;
             ClearButton.IsEnabled = true;
-            ClearListButton.IsEnabled = true;
             AddLayupButton.IsEnabled = true;
             EditLayupButton.IsEnabled = true;
             RenameButton.IsEnabled = true;
@@ -633,7 +632,6 @@ namespace TalveLix
                         PlanLayupButton.IsEnabled = false;
                         DeleteLayupButton.IsEnabled = false;
                         ClearButton.IsEnabled = false;
-                        ClearListButton.IsEnabled = false;
                         AddLayupButton.IsEnabled = false;
                         EditLayupButton.IsEnabled = false;
                         RenameButton.IsEnabled = false;
@@ -700,7 +698,6 @@ namespace TalveLix
                         LayupListBox.IsEnabled = true;
                         DeleteLayupButton.IsEnabled = true;
                         ClearButton.IsEnabled = true;
-                        ClearListButton.IsEnabled = true;
                         AddLayupButton.IsEnabled = true;
                         EditLayupButton.IsEnabled = true;
                         RenameButton.IsEnabled = true;

@@ -1382,6 +1382,16 @@ namespace TalveLix
             }
             AddPath.RedrawViews();
         }
+
+        private void AxisTextBox_GotFocus(object sender, MouseEventArgs e)
+        {
+            AxisTextBox_GotFocus(sender, (RoutedEventArgs)e);
+        }
+
+        private void AxisTextBox_GotFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            AxisTextBox_GotFocus(sender, (RoutedEventArgs)e);
+        }
         #endregion
 
 

@@ -23,6 +23,7 @@ namespace TalveLix
             parentPanel = parent;
             DataContext = AddPath.Instance.WorkSpace;
             InitializeComponent();
+            PostProcessorVersion.DataContext = AddPath.Instance.AddPathViewModel;
         }
 
         private void GenerateButton_Click(object sender, RoutedEventArgs e)
