@@ -256,17 +256,22 @@ namespace TalveLix
             CustomAxisReference_SelectionChanged(sender, null);
         }
 
+        /// <summary>
+        /// The plane a reference combo box's index stands for: base, robot root, world or the custom reference
+        /// </summary>
+        private static Plane ReferencePlane(int index) => index switch
+        {
+            0 => AddPath.Instance.WorkSpace.Base.CPlane.Plane,
+            1 => AddPath.Instance.WorkSpace.Robot.RobotRoot,
+            2 => AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane,
+            3 => AddPath.Instance.WorkSpace.CustomPositioningReferencePlane,
+            _ => Plane.WorldXY,
+        };
+
         private void CustomAxisReference_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var customPlane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
-            var refPlane = CustomAxisReference.SelectedIndex switch
-            {
-                0 => AddPath.Instance.WorkSpace.Base.CPlane.Plane,
-                1 => AddPath.Instance.WorkSpace.Robot.RobotRoot,
-                2 => AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane,
-                3 => AddPath.Instance.WorkSpace.CustomPositioningReferencePlane,
-                _ => Plane.WorldXY,
-            };
+            var refPlane = ReferencePlane(CustomAxisReference.SelectedIndex);
 
             AddPath.RobotFrameToEulerAngles(customPlane, refPlane, out var zEuler,
                 out var yEuler, out var xEuler);
@@ -376,16 +381,7 @@ namespace TalveLix
                     return;
                 }
 
-                var refPlane = FlatPlateReference.SelectedIndex switch
-                {
-                    0 => AddPath.Instance.WorkSpace.Base.CPlane.Plane,
-                    1 => AddPath.Instance.WorkSpace.Robot.RobotRoot,
-                    2 => AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane,
-                    3 => AddPath.Instance.WorkSpace.CustomPositioningReferencePlane,
-                    _ => Plane.WorldXY,
-                };
-
-                AddPath.Instance.WorkSpace.GenerateFlatRectangle(length, width, x, y, z, rx, ry, rz, refPlane);
+                AddPath.Instance.WorkSpace.GenerateFlatRectangle(length, width, x, y, z, rx, ry, rz, ReferencePlane(FlatPlateReference.SelectedIndex));
             }
             catch (Exception exc)
             {
