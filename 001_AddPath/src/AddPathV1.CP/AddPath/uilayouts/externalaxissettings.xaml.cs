@@ -18,6 +18,8 @@ namespace TalveLix
         public ExternalAxisSettings(Window parent, int selectedAxes)
         {
             InitializeComponent();
+            E1SpeedSlider.DataContext = E1AccelerationSlider.DataContext = AddPath.Instance.WorkSpace.Axis7;
+            E2SpeedSlider.DataContext = E2AccelerationSlider.DataContext = AddPath.Instance.WorkSpace.Axis8;
             AxisNumberComboBox.SelectedIndex = 0;
             display = new ExternalAxisSettingsDisplayConduit(ref selectedExtAxis);
             parentWindow = parent;
