@@ -84,6 +84,20 @@ namespace AddPath.Tests
             Assert.True((retract.ZAxis - pass.RobotFramesList.Last.CPlane.Plane.ZAxis).Length < 1e-6);
         }
 
+        /// <summary> A pass set to travel back along itself (the pass window's return strategy 1) gets travel frames above its layup frames </summary>
+        [Fact]
+        public void PassReturnStrategyTravelsBackAlongThePass()
+        {
+            var pass = PassAlongY50(200);
+            pass.ReturnStrategy = 1;
+
+            pass.GenerateRobotFrames();
+
+            var travel = pass.RobotFramesList.FindAll(f => f.FrameType == FrameType.Travel);
+            Assert.Equal(5, travel.Count);
+            Assert.True(travel.Last.CPlane.Plane.Origin.DistanceTo(new Point3d(40, 50, 25)) < 1e-6);
+        }
+
         [Fact]
         public void RobotFramesReportALengthOffTheContour()
         {

@@ -717,6 +717,11 @@ namespace TalveLix
         public double UnpinchAfterLength
         {
             get { return unpinchAfterLength; }
+            set
+            {
+                unpinchAfterLength = value;
+                ReplanUnpinchAfterFrames();
+            }
         }
 
         /// <summary>
@@ -822,6 +827,11 @@ namespace TalveLix
         public double ApproachHeight
         {
             get { return approachHeight; }
+            set
+            {
+                approachHeight = value;
+                ReplanApproachRetract();
+            }
         }
 
         /// <summary>
@@ -830,6 +840,11 @@ namespace TalveLix
         public double ApproachAngle
         {
             get { return approachAngle; }
+            set
+            {
+                approachAngle = value;
+                ReplanApproachRetract();
+            }
         }
 
         /// <summary>
@@ -838,6 +853,11 @@ namespace TalveLix
         public double RetractHeight
         {
             get { return retractHeight; }
+            set
+            {
+                retractHeight = value;
+                ReplanApproachRetract();
+            }
         }
 
         /// <summary>
@@ -846,6 +866,11 @@ namespace TalveLix
         public double RetractAngle
         {
             get { return retractAngle; }
+            set
+            {
+                retractAngle = value;
+                ReplanApproachRetract();
+            }
         }
 
         /// <summary>

@@ -628,7 +628,7 @@ namespace TalveLix
             RobotFramesList.Insert(retractIndex, newRetractFrame);
 
             // Travel back along the pass
-            if (parentLayer.ReturnStrategy == 1 && !parentLayer.ParentLayup.EnableSPlanning)
+            if (ReturnStrategy == 1 && !parentLayer.ParentLayup.EnableSPlanning)
             {
                 for (int i = 0; i < RobotFramesList.Count; i++)
                 {
