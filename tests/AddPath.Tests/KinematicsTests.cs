@@ -29,7 +29,8 @@ namespace AddPath.Tests
             RobotAxis[] axes = { robot.DefaultRobotBase, robot.DefaultA1, robot.DefaultA2, robot.DefaultA3, robot.DefaultA4, robot.DefaultA5, robot.DefaultA6 };
             foreach (RobotAxis axis in axes)
             {
-                axis.JointMeshes = new RhinoList<Mesh> { new Mesh() };
+                axis.JointMeshes = new RhinoList<Mesh>(Mesh.CreateFromBrep(Brep.CreateFromCornerPoints(
+                    new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0), new Point3d(0, 10, 0), Tolerance), null));
                 axis.MeshColor = new RhinoList<System.Drawing.Color> { System.Drawing.Color.Orange };
                 axis.MeshCount = 1;
                 axis.SoftLimitMin = -170;
@@ -79,6 +80,50 @@ namespace AddPath.Tests
                 Assert.Equal(pose.A3[solution], robot.A3.CurrentPosition);
                 AssertSamePlane(target, robot.CurrentToolTCP);
             }
+        }
+
+        /// <summary>
+        /// From a pose in a back configuration (solution 4), to a target 860 mm out that only the front configurations reach:
+        /// the nearest solution the robot moves to is one that reaches it
+        /// </summary>
+        [Theory]
+        [InlineData("KUKA")]
+        [InlineData("ABB")]
+        [InlineData("FANUC")]
+        public void TargetReachableOnlyInFrontIsReachedFromABackPose(string manufacturer)
+        {
+            Robot robot = DefineRobot(manufacturer);
+            RobotPose backPose = new RobotPose();
+            Assert.True(robot.DoInverseKinematics(new Plane(new Point3d(820, 0, 300), Vector3d.XAxis, Vector3d.YAxis), backPose));
+            RobotPose back = new RobotPose();
+            back.A1.Add(backPose.A1[4]);
+            back.A2.Add(backPose.A2[4]);
+            back.A3.Add(backPose.A3[4]);
+            back.A4.Add(backPose.A4[4]);
+            back.A5.Add(backPose.A5[4]);
+            back.A6.Add(backPose.A6[4]);
+            robot.DoForwardKinematics(back, out _);
+
+            Plane target = new Plane(new Point3d(860, 0, 300), Vector3d.XAxis, Vector3d.YAxis);
+            RobotPose pose = new RobotPose();
+            Assert.True(robot.DoInverseKinematics(target, pose));
+            Assert.Equal(EnumClass.RobotSimulationError.None, robot.DoForwardKinematics(pose, out _));
+
+            AssertSamePlane(target, robot.CurrentToolTCP);
+        }
+
+        /// <summary> Moving the robot's root moves the joint meshes once; the loaded default meshes stay where they were </summary>
+        [Fact]
+        public void RobotMovedToANewRootIsDrawnThere()
+        {
+            Robot robot = DefineRobot("KUKA");
+            robot.SetRobotRoot(100, 0, 0, 0, 0, 0, Plane.WorldXY);
+            RobotPose pose = new RobotPose();
+            foreach (RhinoList<double> joint in new[] { pose.A1, pose.A2, pose.A3, pose.A4, pose.A5, pose.A6 })
+                joint.Add(0);
+            robot.DoForwardKinematics(pose, out _);
+
+            Assert.True(AreaMassProperties.Compute(robot.A1.JointMeshes[0]).Centroid.DistanceTo(new Point3d(105, 5, 0)) < Tolerance);
         }
 
         [Fact]

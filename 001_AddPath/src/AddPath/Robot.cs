@@ -878,6 +878,9 @@ namespace TalveLix
                 result_a6[i] = result_a6[i] * 180 / pi;
             }
 
+            // solutions of a side without an intersection are not valid
+            InvalidateSide(FrontIK, BackIK, result_a1, result_a2, result_a3, result_a4, result_a5, result_a6);
+
             pose.A1 = result_a1;
             pose.A2 = result_a2;
             pose.A3 = result_a3;
@@ -1192,6 +1195,9 @@ namespace TalveLix
             result_a6[5] = result_a6[7];
             result_a6[7] = d;
 
+            // solutions of a side without an intersection are not valid
+            InvalidateSide(FrontIK, BackIK, result_a1, result_a2, result_a3, result_a4, result_a5, result_a6);
+
             pose.A1 = result_a1;
             pose.A2 = result_a2;
             pose.A3 = result_a3;
@@ -1435,6 +1441,9 @@ namespace TalveLix
                 }
             }
 
+            // solutions of a side without an intersection are not valid
+            InvalidateSide(FrontIK, BackIK, result_a1, result_a2, result_a3, result_a4, result_a5, result_a6);
+
             pose.A1 = result_a1;
             pose.A2 = result_a2;
             pose.A3 = result_a3;
@@ -1443,6 +1452,23 @@ namespace TalveLix
             pose.A6 = result_a6;
 
             return true;
+        }
+
+        /// <summary>
+        /// Sets the joint values of the solutions of a side that can't reach the target (configs 1-4 front, 5-8 back) to NaN
+        /// </summary>
+        private static void InvalidateSide(bool frontIK, bool backIK, params RhinoList<double>[] results)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                if (i < 4 ? !frontIK : !backIK)
+                {
+                    foreach (RhinoList<double> result in results)
+                    {
+                        result[i] = double.NaN;
+                    }
+                }
+            }
         }
 
         #endregion
@@ -1640,7 +1666,7 @@ namespace TalveLix
             double currentA4 = A4.CurrentPosition;
             double currentA5 = A5.CurrentPosition;
             double currentA6 = A6.CurrentPosition;
-            double bestDistance = 0;
+            double bestDistance = double.PositiveInfinity;
 
             for (int i = 0; i < pose.A1.Count; i++)
             {
@@ -1652,7 +1678,7 @@ namespace TalveLix
                     Math.Pow(pose.A5[i] - currentA5, 2) +
                     Math.Pow(pose.A6[i] - currentA6, 2));
 
-                if (i == 0 || distance < bestDistance)
+                if (distance < bestDistance)
                 {
                     bestDistance = distance;
                     bestSolution = i;
@@ -1850,7 +1876,7 @@ namespace TalveLix
             }
 
             defaultAxis.JointMeshes = meshes;
-            axis.JointMeshes = new RhinoList<Mesh>(meshes);
+            axis.JointMeshes = new RhinoList<Mesh>(meshes.Select(m => m?.DuplicateMesh()));
             defaultAxis.MeshColor = colors;
             axis.MeshColor = new RhinoList<Color>(colors);
             axis.GenerateMeshMaterials();
@@ -1971,7 +1997,7 @@ namespace TalveLix
                 rb.RobotRoot = rb.DefaultRobotWorld;
 
                 rb.RobotBase = new RobotAxis(){AxisNumber = 0, AxisPlane = rb.DefaultRobotBase.AxisPlane};
-                rb.RobotBase.JointMeshes = new RhinoList<Mesh>(rb.DefaultRobotBase.JointMeshes);
+                rb.RobotBase.JointMeshes = new RhinoList<Mesh>(rb.DefaultRobotBase.JointMeshes.Select(m => m?.DuplicateMesh()));
                 rb.RobotBase.MeshColor = new RhinoList<Color>(rb.DefaultRobotBase.MeshColor);
                 rb.RobotBase.GenerateMeshMaterials();
 
@@ -2012,7 +2038,7 @@ namespace TalveLix
         private static RobotAxis CopyAxis(RobotAxis defaultAxis, int axisNumber)
         {
             RobotAxis axis = new RobotAxis(){AxisNumber = axisNumber};
-            axis.JointMeshes = new RhinoList<Mesh>(defaultAxis.JointMeshes);
+            axis.JointMeshes = new RhinoList<Mesh>(defaultAxis.JointMeshes.Select(m => m?.DuplicateMesh()));
             axis.MeshColor = new RhinoList<Color>(defaultAxis.MeshColor);
             axis.GenerateMeshMaterials();
             axis.CurrentPosition = defaultAxis.CurrentPosition;
