@@ -595,7 +595,7 @@ namespace TalveLix
       Vector3d yAxis = new Vector3d(yDirectionLine.To) - new Vector3d(yDirectionLine.From);
       yAxis.Unitize();
 
-      if (!yAxis.IsPerpendicularTo(xAxis) && !yAxis.PerpendicularTo(xAxis))
+      if (!yAxis.IsPerpendicularTo(xAxis))
       {
         AddPath.ShowMessage("Selected directions are not perpendicular to each other", "Failure");
         return;
@@ -642,7 +642,7 @@ namespace TalveLix
       Vector3d yAxis = new Vector3d(yDirectionLine.To) - new Vector3d(yDirectionLine.From);
       yAxis.Unitize();
 
-      if (!yAxis.IsPerpendicularTo(xAxis) && !yAxis.PerpendicularTo(xAxis))
+      if (!yAxis.IsPerpendicularTo(xAxis))
       {
         AddPath.ShowMessage("Selected directions are not perpendicular to each other", "Failure");
         return;
@@ -742,9 +742,12 @@ namespace TalveLix
         return;
       Vector3d refDirection = new Vector3d(zeroRefDirectionLine.To) - new Vector3d(zeroRefDirectionLine.From);
       refDirection.Unitize();
-      if (!(refDirection.IsPerpendicularTo(rotAxis) || rotAxis.PerpendicularTo(refDirection)))
+      if (!refDirection.IsPerpendicularTo(rotAxis))
+      {
         AddPath.ShowMessage("Select axes must be perpendicular to each other", 
           string.Format("Error selecting motion axis frame for Axis {0}", AxisNumber));
+        return;
+      }
       Vector3d ydirection = Vector3d.CrossProduct(rotAxis, refDirection);
       ydirection.Unitize();
       // update referenceplane
