@@ -98,6 +98,35 @@ namespace AddPath.Tests
             Assert.True(travel.Last.CPlane.Plane.Origin.DistanceTo(new Point3d(40, 50, 25)) < 1e-6);
         }
 
+        /// <summary> Flipping the second pass of an S-planned upper ply lays it the other way, still at the ply's height </summary>
+        [Fact]
+        public void FlippedPassRunsTheOtherWayAtItsPlyHeight()
+        {
+            var ply = FlatPly(0);
+            ply.ParentLayup.EnableSPlanning = true;
+            // planned: the valid flags set without the layup time estimate, which needs WPF
+            foreach (object planned in new object[] { ply, ply.ParentLayup })
+                planned.GetType().GetField("isValid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(planned, true);
+            var pass = new Pass(ply)
+            {
+                PassNumber = 1,
+                InitialToolPath = new Line(new Point3d(0, 50, 0), new Point3d(200, 50, 0)).ToNurbsCurve(),
+                StartPointLength = ply.ParentLayup.RunwayLength,
+                UnpinchPointLength = ply.ParentLayup.RunwayLength + ply.ParentLayup.UnpinchAfterLength,
+                FrameDistance = 10
+            };
+            ply.PassList.Add(pass);
+            Assert.Equal(EnumClass.PlanningErrors.None, pass.GeneratePass());
+            Assert.Equal(EnumClass.PlanningErrors.None, pass.GenerateDisplayGeometries());
+            pass.OffsetForThickness(0.5);
+            Assert.Equal(200, pass.RobotFramesList.Find(f => f.FrameType == FrameType.LayupStart).CPlane.Plane.OriginX, 6);
+
+            Assert.True(pass.FlipPassDirection(true));
+
+            Point3d start = pass.RobotFramesList.Find(f => f.FrameType == FrameType.LayupStart).CPlane.Plane.Origin;
+            Assert.True(start.DistanceTo(new Point3d(0, 50, 0.5)) < 1e-6, $"layup starts at {start}");
+        }
+
         [Fact]
         public void RobotFramesReportALengthOffTheContour()
         {

@@ -307,7 +307,8 @@ namespace TalveLix
             EnumClass.PlanningErrors planningError;
             if ((planningError = GeneratePass()) == EnumClass.PlanningErrors.None)
             {
-                GeneratePathCurves();
+                OffsetForThickness(ThicknessOffset);
+                GenerateDisplayGeometries();
                 parentLayer.PassList.ForEach(p => { p.CalculateTravelPath(); });
                 IsFlipped = value;
                 return true;
@@ -337,13 +338,11 @@ namespace TalveLix
         {
             if (initialToolPath == null) return EnumClass.PlanningErrors.InvalidInitialToolPath;
             RhinoApp.SetCommandPrompt($"Planning Pass {PassNumber + 1} for Ply {ParentLayer.LayerNumber + 1}");
-            Curve tempCurve = InitialToolPath;
+            Curve tempCurve = InitialToolPath.DuplicateCurve();
             if (parentLayer.ParentLayup.EnableSPlanning && PassNumber % 2 != 0)
             {
                 tempCurve.Reverse();
             }
-
-            InitialToolPath = tempCurve;
 
             if (!ExtendForRunway(tempCurve, out tempCurve)) return EnumClass.PlanningErrors.RunwayGenerationFailed;
             if (!ExtendForOvertravel(tempCurve, out tempCurve)) return EnumClass.PlanningErrors.OverTravelPathError;
@@ -1336,8 +1335,6 @@ namespace TalveLix
                 RhinoList<Curve> tapeTopCurve = new RhinoList<Curve>();
                 RhinoList<Curve> tapeBottomCurve = new RhinoList<Curve>();
 
-                RhinoList<Point3d> tempPoints = new RhinoList<Point3d>();
-
                 double halfTapeWidth = ParentLayer.ParentLayup.TapeWidth / 2;
                 double tapeThickness = ParentLayer.ParentLayup.TapeThickness;
 
@@ -1367,20 +1364,15 @@ namespace TalveLix
 
                         tapeLeftCurve.Add(l1.ToNurbsCurve());
                         tapeRightCurve.Add(l2.ToNurbsCurve());
-                        tempPoints.Add(f.CPlane.Plane.PointAt(0, 0, tapeThickness));
 
                         tapeTopCurve.Add(l3.ToNurbsCurve());
                         tapeBottomCurve.Add(l4.ToNurbsCurve());
                     }
                 }
 
-                // Creating the curve to loft 
-                Curve loftCurve = Curve.CreateInterpolatedCurve(tempPoints, 3);
-
                 // Now the brep generation
-                Brep[] tapeLeftBrep = Brep.CreateFromLoft(tapeLeftCurve, Visualization.LayupPath.PointAtStart, Visualization.LayupPath.PointAtEnd, LoftType.Straight, false);
-                Brep[] tapeRightBrep = Brep.CreateFromLoft(tapeRightCurve, loftCurve.PointAtStart, loftCurve.PointAtEnd, LoftType.Straight, false);
-                loftCurve.Dispose();
+                Brep[] tapeLeftBrep = Brep.CreateFromLoft(tapeLeftCurve, Point3d.Unset, Point3d.Unset, LoftType.Straight, false);
+                Brep[] tapeRightBrep = Brep.CreateFromLoft(tapeRightCurve, Point3d.Unset, Point3d.Unset, LoftType.Straight, false);
 
                 // This is to create the start brep and end brep in order to form an enclosed brep
                 Point3d p_1, p_2, p_3, p_4;
@@ -1401,8 +1393,8 @@ namespace TalveLix
                 endBrep2 = Brep.CreateFromCornerPoints(p_1, p_2, p_4, p_3, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
 
                 // Loft brep for top and bottom tape surfaces
-                Brep[] tapeTopBrep = Brep.CreateFromLoft(tapeTopCurve, tapeTopCurve.First.PointAtStart, tapeTopCurve.Last.PointAtStart, LoftType.Straight, false);
-                Brep[] tapeBottomBrep = Brep.CreateFromLoft(tapeBottomCurve, tapeBottomCurve.First.PointAtStart, tapeBottomCurve.Last.PointAtStart, LoftType.Straight, false);
+                Brep[] tapeTopBrep = Brep.CreateFromLoft(tapeTopCurve, Point3d.Unset, Point3d.Unset, LoftType.Straight, false);
+                Brep[] tapeBottomBrep = Brep.CreateFromLoft(tapeBottomCurve, Point3d.Unset, Point3d.Unset, LoftType.Straight, false);
 
                 RhinoList<Brep> passTape = new RhinoList<Brep>();
 
