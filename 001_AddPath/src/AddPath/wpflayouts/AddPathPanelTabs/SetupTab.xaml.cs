@@ -130,6 +130,9 @@ namespace TalveLix
           case 2:
             measuredFromPlane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
             break;
+          case 3:
+            measuredFromPlane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
+            break;
           default:
             measuredFromPlane = AddPath.Instance.WorkSpace.WorldAxis.CPlane.Plane;
             break;
