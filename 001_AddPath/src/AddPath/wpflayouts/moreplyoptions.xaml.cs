@@ -346,9 +346,18 @@ namespace TalveLix
                     }));
                     AddPath.Instance.AddPathViewModel.PlanningOn = false;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     AddPath.Instance.AddPathViewModel.PlanningOn = false;
+                    ApplyButton.Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (IsLoaded)
+                            plyDisplay.Enabled = true;
+                        IsEnabled = true;
+                        Redraw();
+                        if (ex.GetType() != typeof(ThreadAbortException))
+                            AddPath.ShowMessage(ex.ToString(), "MorePlyOptions.ApplyButton_Click()");
+                    }));
                 }
             });
             AddPath.Instance.AddPathViewModel.PlanningThread.Start();
