@@ -1372,7 +1372,7 @@ namespace TalveLix
                 case 3:
                     {
                         // Custom Plane
-                        referencePlane = AddPath.Instance.WorkSpace.Base.CPlane.Plane;
+                        referencePlane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
                         break;
                     }
                 default:
