@@ -128,6 +128,22 @@ namespace AddPath.Tests
         }
 
         [Fact]
+        public void PlyReportsTheLargestAndSmallestDeviationOfItsPasses()
+        {
+            var ply = FlatPly(0);
+            foreach (var (max, min) in new[] { (3.0, 0.2), (2.0, 0.5) })
+            {
+                var pass = new Pass(ply);
+                ply.PassList.Add(pass);
+                pass.MotionPathMaxDeviation = max;
+                pass.MotionPathMinDeviation = min;
+            }
+
+            Assert.Equal(3, ply.MotionPathMaxDeviation);
+            Assert.Equal(0.2, ply.MotionPathMinDeviation);
+        }
+
+        [Fact]
         public void RobotFramesReportALengthOffTheContour()
         {
             Assert.Equal(EnumClass.PlanningErrors.OverTravelEndPointError, PassAlongY50(250).GenerateRobotFrames());

@@ -1756,7 +1756,7 @@ namespace TalveLix
                     return EnumClass.PlanningErrors.ReferenceCurveError;
 
                 var pickPoint = getPoint.PointOnCurve(out double t);
-                var pt = pickPoint.PointAt(t);
+                var pt = pickPoint?.PointAt(t) ?? getPoint.Point();
                 var planningPlane = ParentLayup.ZeroDirection;
                 planningPlane.Origin = pt;
 
@@ -2016,11 +2016,11 @@ namespace TalveLix
                 count++;
                 MotionPathMeanDeviation = sum / count;
                 MotionPathMaxDeviation = p.MotionPathMaxDeviation > max
-                                             ? MotionPathMaxDeviation = p.MotionPathMaxDeviation
+                                             ? max = p.MotionPathMaxDeviation
                                              : MotionPathMaxDeviation;
 
                 MotionPathMinDeviation = p.MotionPathMinDeviation < min
-                                             ? MotionPathMinDeviation = p.MotionPathMinDeviation
+                                             ? min = p.MotionPathMinDeviation
                                              : MotionPathMinDeviation;
             }
         }
@@ -2227,6 +2227,8 @@ namespace TalveLix
                 var prePlannedToolPaths = new RhinoList<Curve>();
                 CheckMinimumLengthForPreplannedCurves(ref prePlannedToolPaths);
                 passContours = prePlannedToolPaths.ToArray();
+                if (passContours.Length == 0)
+                    return EnumClass.PlanningErrors.ContourCreationError;
             }
 
             CheckFlipToolPaths(ref passContours);
@@ -2305,7 +2307,7 @@ namespace TalveLix
                     if (!ParentLayup.IsFlat && this.BoundaryArea != null)
                     {
                         if (ExtendCurveAlongBrepOrMesh(pCurve, parentLayup.CombinedBrep,
-                        parentLayup.CombinedMesh, (cLen + extend) / 2, CurveEnd.Both, out pc))
+                        parentLayup.CombinedMesh, cLen + extend, CurveEnd.Both, out pc))
                         {
                             prePlannedToolPaths.Add(pc);
                         }
