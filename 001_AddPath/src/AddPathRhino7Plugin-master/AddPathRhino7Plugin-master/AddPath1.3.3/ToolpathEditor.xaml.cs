@@ -158,7 +158,7 @@ namespace TalveLix
         {
             if (UpdateRobotCheckBox?.IsChecked == true)
             {
-                if (!AddPath.Instance.WorkSpace.IsRobotLoaded)
+                if (!AddPath.Instance.WorkSpace.IsRobotLoaded || ParentPass.RobotFramesList.Count == 0)
                     return;
                 var plane = ParentPass.RobotFramesList[(int)RobotFrameNumber.Value];
                 var pose = new RobotPose { CartesianPlane = plane };
