@@ -194,7 +194,7 @@ namespace TalveLix
                 return;
             var yAxis = new Vector3d(origin.Point()) - new Vector3d(originPoint);
             yAxis.Unitize();
-            if (!xAxis.IsPerpendicularTo(yAxis) && !yAxis.PerpendicularTo(xAxis))
+            if (!xAxis.IsPerpendicularTo(yAxis))
             {
                 AddPath.ShowMessage("X and Y axes are not perpendicular to each other", "Invalid axes input");
                 return;
