@@ -162,6 +162,7 @@ namespace TalveLix
             a6 = new RhinoList<double>();
             e1 = new RhinoList<double>();
             e2 = new RhinoList<double>();
+            config = new RhinoList<EnumClass.RobotPoseConfig>();
             this.CartesianPlane = new Frame();
             this.CartesianPlane.CPlane.Plane = target;
             this.poseError = EnumClass.PoseStatus.None;
