@@ -437,11 +437,15 @@ namespace TalveLix
                 if (Instance.LayupList[index].IsOnTopOfPreviousLayup==true && index>0)
                 {
                     double tempPreviousLayupsThickness = 0.0;
-                    for(int i = index-1;i>=0;i--)
+                    for(int i = index;i>0 && Instance.LayupList[i].IsOnTopOfPreviousLayup==true;i--)
                     {
-                        tempPreviousLayupsThickness += Instance.LayupList[i].LayupThickness;
+                        tempPreviousLayupsThickness += Instance.LayupList[i - 1].LayupThickness;
                     }
                     Instance.LayupList[index].PreviousLayupsThickness = tempPreviousLayupsThickness;
+                }
+                else
+                {
+                    Instance.LayupList[index].PreviousLayupsThickness = 0.0;
                 }
                 result= Instance.LayupList.ElementAt(index).PlanLayup();
             }
