@@ -522,9 +522,15 @@ namespace TalveLix
                     AddPath.Instance.AddPathViewModel.PlanningOn = false;
                     RhinoApp.SetCommandPrompt("");
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
                     AddPath.Instance.AddPathViewModel.PlanningOn = false;
+                    this.PlanSelected.Dispatcher.Invoke(() =>
+                    {
+                        this.IsEnabled = true;
+                        if (exception.GetType() != typeof(ThreadAbortException))
+                            AddPath.ShowMessage(exception.ToString(), "Runtime Error Occured");
+                    });
                 }
             });
             AddPath.Instance.AddPathViewModel.PlanningThread.Start();
@@ -592,9 +598,15 @@ namespace TalveLix
                     AddPath.Instance.AddPathViewModel.PlanningOn = false;
                     RhinoApp.SetCommandPrompt("");
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
                     AddPath.Instance.AddPathViewModel.PlanningOn = false;
+                    this.PlanSelected.Dispatcher.Invoke(() =>
+                    {
+                        this.IsEnabled = true;
+                        if (exception.GetType() != typeof(ThreadAbortException))
+                            AddPath.ShowMessage(exception.ToString(), "Runtime Error Occured");
+                    });
                 }
             });
             AddPath.Instance.AddPathViewModel.PlanningThread.Start();
