@@ -2243,11 +2243,11 @@ namespace TalveLix
                     return;
 
                 var firstLayup = layupCount.First();
-                var firstLayer = firstLayup.LayerList?.Where(l => l.SupressLayer == false)?.First();
+                var firstLayer = firstLayup.LayerList?.Where(l => l.SupressLayer == false && l.PassList?.Any(p => p.SupressPass == false) == true)?.First();
                 var firstPass = firstLayer.PassList?.Where(p => p.SupressPass == false)?.First();
 
                 var lastLayup = layupCount.Last();
-                var lastLayer = lastLayup.LayerList?.Where(l => l.SupressLayer == false)?.Last();
+                var lastLayer = lastLayup.LayerList?.Where(l => l.SupressLayer == false && l.PassList?.Any(p => p.SupressPass == false) == true)?.Last();
                 var lastPass = lastLayer.PassList?.Where(p => p.SupressPass == false)?.Last();
 
                 Plane homePos = AddPath.Instance.WorkSpace.HomePosition;
