@@ -540,7 +540,16 @@ namespace TalveLix
     
         private void SaveAs_Click(object sender, RoutedEventArgs e)
         {
-            FetchRobotParameters();
+            try
+            {
+                FetchRobotParameters();
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                Popup popup = new Popup("One or more textbox empty or invalid", "Invalid input");
+                popup.ShowDialog();
+                return;
+            }
 
             Robot robot = newRobot;
 
