@@ -639,7 +639,7 @@ namespace TalveLix
             }
             Vector3d yAxis = yLine.To - yLine.From;
             yAxis.Unitize();
-            if (!yAxis.IsPerpendicularTo(xAxis) && !yAxis.PerpendicularTo(xAxis))
+            if (!yAxis.IsPerpendicularTo(xAxis))
             {
                 AddPath.ShowMessage("Selected directions are not perpendicular to each other", "Failure");
                 return false;
