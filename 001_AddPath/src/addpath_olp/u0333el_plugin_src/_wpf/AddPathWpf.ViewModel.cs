@@ -1335,9 +1335,9 @@ namespace TalveLix
 
         E1Units = RobotExternalAxis.ExternalAxisUnitsToString(targetAxis.AxisUnits);
 
-        E1BiasAngle = targetAxis.ZeroReferenceBias;
-        E1IKMin = targetAxis.LinearIKRangeMin;
-        E1IKMax = targetAxis.LinearIKRangeMax;
+        OnPropertyChanged(nameof(E1BiasAngle));
+        OnPropertyChanged(nameof(E1IKMin));
+        OnPropertyChanged(nameof(E1IKMax));
         E1RangeSliderMin = targetAxis.SoftLimitMin + 1.0;
         E1RangeSliderMax = targetAxis.SoftLimitMax - 1.0;
 
@@ -1782,7 +1782,7 @@ namespace TalveLix
 
     public void JogToPosition(Plane target)
     {
-      if (target == Plane.Unset || !target.IsValid) return;
+      if (target == Plane.Unset || !target.IsValid) { IsCartesianJogging = false; return; }
       IsCartesianJogging = true;
 
       Frame f = new Frame
@@ -1795,6 +1795,7 @@ namespace TalveLix
         CartesianPlane = f
       };
       JogToPosition(pose, true, true, out var _);
+      IsCartesianJogging = false;
     }
 
     public bool JogToPosition(RobotPose pose, bool verbose, bool refreshView, out string robotUpdateMessage)
