@@ -175,7 +175,7 @@ namespace TalveLix
             {
                 Process.Start("explorer.exe", argument);
             }
-            else
+            else if (Directory.Exists(FolderPath.Text))
             {
                 Process.Start(FolderPath.Text);
             }
