@@ -273,12 +273,12 @@ namespace TalveLix
             var customPlane = AddPath.Instance.WorkSpace.CustomPositioningReferencePlane;
             var refPlane = ReferencePlane(CustomAxisReference.SelectedIndex);
 
-            AddPath.RobotFrameToEulerAngles(customPlane, refPlane, out var zEuler,
-                out var yEuler, out var xEuler);
+            AddPath.RobotFrameToEulerAngles(customPlane, refPlane, out var xEuler,
+                out var yEuler, out var zEuler);
 
-            CustomAxisA.Text = Math.Round(xEuler, 2).ToString();
+            CustomAxisA.Text = Math.Round(zEuler, 2).ToString();
             CustomAxisB.Text = Math.Round(yEuler, 2).ToString();
-            CustomAxisC.Text = Math.Round(zEuler, 2).ToString();
+            CustomAxisC.Text = Math.Round(xEuler, 2).ToString();
 
             refPlane.RemapToPlaneSpace(customPlane.Origin, out var m);
             CustomAxisX.Text = Math.Round(m.X, 2).ToString();
