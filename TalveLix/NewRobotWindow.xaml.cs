@@ -1,4 +1,4 @@
-/// <summary>Interaction logic for CustomRobot.xaml</summary>
+/// <summary>Interaction logic for NewRobotWindow.xaml</summary>
 using System;
 using System.Windows;
 using Rhino;
