@@ -94,10 +94,9 @@ namespace TalveLix
       get { return items; }
       set
       {
-        var x = this;
         if (Equals(Items, value)) return;
         items = value;
-        x.OnPropertyChanged(nameof(Items));
+        OnPropertyChanged(nameof(Items));
       }
     }
 
@@ -106,10 +105,9 @@ namespace TalveLix
       get { return planningThread; }
       set
       {
-        var x = this;
         if (Equals(planningThread, value)) return;
         planningThread = value;
-        x.OnPropertyChanged(nameof(PlanningThread));
+        OnPropertyChanged(nameof(PlanningThread));
       }
     }
 
@@ -118,10 +116,9 @@ namespace TalveLix
       get { return analysisThread; }
       set
       {
-        var x = this;
         if (Equals(analysisThread, value)) return;
         analysisThread = value;
-        x.OnPropertyChanged(nameof(AnalysisThread));
+        OnPropertyChanged(nameof(AnalysisThread));
       }
     }
 
@@ -130,10 +127,9 @@ namespace TalveLix
       get { return animationThread; }
       set
       {
-        var x = this;
         if (Equals(animationThread, value)) return;
         animationThread = value;
-        x.OnPropertyChanged(nameof(AnimationThread));
+        OnPropertyChanged(nameof(AnimationThread));
       }
     }
 
@@ -143,10 +139,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.HomeReferenceType; }
       set
       {
-        var x = this;
         if (HomeReferenceType == value) return;
         AddPath.Instance.WorkSpace.HomeReferenceType = value;
-        x.OnPropertyChanged(nameof(HomeReferenceType));
+        OnPropertyChanged(nameof(HomeReferenceType));
       }
     }
 
@@ -156,10 +151,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.PlateReferenceType; }
       set
       {
-        var x = this;
         if (PlateReferenceType == value) return;
         AddPath.Instance.WorkSpace.PlateReferenceType = value;
-        x.OnPropertyChanged(nameof(PlateReferenceType));
+        OnPropertyChanged(nameof(PlateReferenceType));
       }
     }
 
@@ -169,10 +163,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.CustomAxisReferenceType; }
       set
       {
-        var x = this;
         if (CustomAxisReferenceType == value) return;
         AddPath.Instance.WorkSpace.CustomAxisReferenceType = value;
-        x.OnPropertyChanged(nameof(CustomAxisReferenceType));
+        OnPropertyChanged(nameof(CustomAxisReferenceType));
       }
     }
 
@@ -182,10 +175,9 @@ namespace TalveLix
       get { return planningOn; }
       set
       {
-        var x = this;
         if (planningOn == value) return;
         planningOn = value;
-        x.OnPropertyChanged(nameof(PlanningOn));
+        OnPropertyChanged(nameof(PlanningOn));
       }
     }
     public bool IsCartesianJogging
@@ -193,10 +185,9 @@ namespace TalveLix
       get { return isCartesianJogging; }
       set
       {
-        var x = this;
         if (isCartesianJogging == value) return;
         isCartesianJogging = value;
-        x.OnPropertyChanged(nameof(IsCartesianJogging));
+        OnPropertyChanged(nameof(IsCartesianJogging));
       }
     }
     /// <summary> Property Binding to UI control to control the name of the loaded robot </summary>
@@ -205,10 +196,9 @@ namespace TalveLix
       get { return robotName; }
       set
       {
-        var x = this;
         if (robotName == value) return;
         robotName = value;
-        x.OnPropertyChanged(nameof(RobotName));
+        OnPropertyChanged(nameof(RobotName));
       }
     }
 
@@ -218,11 +208,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Robot.ShowRobot; }
       set
       {
-        var x = this;
         if (ShowRobot == value) return;
         AddPath.Instance.WorkSpace.Robot.ShowRobot = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowRobot));
+        OnPropertyChanged(nameof(ShowRobot));
       }
     }
 
@@ -232,11 +221,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Robot.ShowRobotRoot; }
       set
       {
-        var x = this;
         if (ShowRobotRoot == value) return;
         AddPath.Instance.WorkSpace.Robot.ShowRobotRoot = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowRobotRoot));
+        OnPropertyChanged(nameof(ShowRobotRoot));
       }
     }
 
@@ -246,11 +234,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Robot.RobotTool.ShowTool; }
       set
       {
-        var x = this;
         if (ShowTool == value) return;
         AddPath.Instance.WorkSpace.Robot.RobotTool.ShowTool = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowTool));
+        OnPropertyChanged(nameof(ShowTool));
       }
     }
 
@@ -260,11 +247,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Robot.ShowToolTCP; }
       set
       {
-        var x = this;
         if (ShowToolTCP == value) return;
         AddPath.Instance.WorkSpace.Robot.ShowToolTCP = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowToolTCP));
+        OnPropertyChanged(nameof(ShowToolTCP));
       }
     }
 
@@ -274,11 +260,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Robot.ShowFlangeTCP; }
       set
       {
-        var x = this;
         if (ShowFlangeTCP == value) return;
         AddPath.Instance.WorkSpace.Robot.ShowFlangeTCP = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowFlangeTCP));
+        OnPropertyChanged(nameof(ShowFlangeTCP));
       }
     }
 
@@ -288,11 +273,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Robot.ShowRange; }
       set
       {
-        var x = this;
         if (ShowRobotReach == value) return;
         AddPath.Instance.WorkSpace.Robot.ShowRange = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowRobotReach));
+        OnPropertyChanged(nameof(ShowRobotReach));
       }
     }
 
@@ -302,11 +286,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.WorldAxis.Visualization.IsVisible; }
       set
       {
-        var x = this;
         if (ShowWorldAxis == value) return;
         AddPath.Instance.WorkSpace.WorldAxis.Visualization.IsVisible = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowWorldAxis));
+        OnPropertyChanged(nameof(ShowWorldAxis));
       }
     }
 
@@ -316,11 +299,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.ShowWorkSpace; }
       set
       {
-        var x = this;
         if (ShowWorkspaceBox == value) return;
         AddPath.Instance.WorkSpace.ShowWorkSpace = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowWorkspaceBox));
+        OnPropertyChanged(nameof(ShowWorkspaceBox));
       }
     }
 
@@ -330,11 +312,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Base.Visualization.IsVisible; }
       set
       {
-        var x = this;
         if (ShowBase == value) return;
         AddPath.Instance.WorkSpace.Base.Visualization.IsVisible = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowBase));
+        OnPropertyChanged(nameof(ShowBase));
       }
     }
 
@@ -344,11 +325,10 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.ShowHomePosition; }
       set
       {
-        var x = this;
         if (ShowHomePosition == value) return;
         AddPath.Instance.WorkSpace.ShowHomePosition = value;
         AddPath.RedrawViews();
-        x.OnPropertyChanged(nameof(ShowHomePosition));
+        OnPropertyChanged(nameof(ShowHomePosition));
       }
     }
 
@@ -358,10 +338,9 @@ namespace TalveLix
       get { return poseConfig; }
       set
       {
-        var x = this;
         if (string.Equals(poseConfig, value, StringComparison.Ordinal)) return;
         poseConfig = value;
-        x.OnPropertyChanged(nameof(PoseConfig));
+        OnPropertyChanged(nameof(PoseConfig));
       }
     }
 
@@ -371,10 +350,9 @@ namespace TalveLix
       get { return robotConfiguration; }
       set
       {
-        var x = this;
         if (Equals(RobotConfiguration, value)) return;
         robotConfiguration = value;
-        x.OnPropertyChanged(nameof(RobotConfiguration));
+        OnPropertyChanged(nameof(RobotConfiguration));
       }
     }
 
@@ -384,10 +362,9 @@ namespace TalveLix
       get { return seletedConfigurationIndex; }
       set
       {
-        var x = this;
         if (seletedConfigurationIndex == value) return;
         seletedConfigurationIndex = value;
-        x.OnPropertyChanged(nameof(SeletedConfigurationIndex));
+        OnPropertyChanged(nameof(SeletedConfigurationIndex));
       }
     }
 
@@ -398,10 +375,9 @@ namespace TalveLix
       get { return e1BiasAngleVisibility; }
       set
       {
-        var x = this;
         if (e1BiasAngleVisibility == value) return;
         e1BiasAngleVisibility = value;
-        x.OnPropertyChanged(nameof(E1BiasAngleVisibility));
+        OnPropertyChanged(nameof(E1BiasAngleVisibility));
       }
     }
 
@@ -411,10 +387,9 @@ namespace TalveLix
       get { return e1IKRangeVisibility; }
       set
       {
-        var x = this;
         if (e1IKRangeVisibility == value) return;
         e1IKRangeVisibility = value;
-        x.OnPropertyChanged(nameof(E1IKRangeVisibility));
+        OnPropertyChanged(nameof(E1IKRangeVisibility));
       }
     }
 
@@ -425,10 +400,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Axis7.ZeroReferenceBias; }
       set
       {
-        var x = this;
         if (E1BiasAngle == value) return;
         AddPath.Instance.WorkSpace.Axis7.ZeroReferenceBias = value;
-        x.OnPropertyChanged(nameof(E1BiasAngle));
+        OnPropertyChanged(nameof(E1BiasAngle));
       }
     }
 
@@ -438,10 +412,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Axis8.ZeroReferenceBias; }
       set
       {
-        var x = this;
         if (E2BiasAngle == value) return;
         AddPath.Instance.WorkSpace.Axis8.ZeroReferenceBias = value;
-        x.OnPropertyChanged(nameof(E2BiasAngle));
+        OnPropertyChanged(nameof(E2BiasAngle));
       }
     }
 
@@ -451,10 +424,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMin; }
       set
       {
-        var x = this;
         if (E1IKMin == value) return;
         AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMin = value;
-        x.OnPropertyChanged(nameof(E1IKMin));
+        OnPropertyChanged(nameof(E1IKMin));
       }
     }
 
@@ -464,10 +436,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMax; }
       set
       {
-        var x = this;
         if (E1IKMax == value) return;
         AddPath.Instance.WorkSpace.Axis7.LinearIKRangeMax = value;
-        x.OnPropertyChanged(nameof(E1IKMax));
+        OnPropertyChanged(nameof(E1IKMax));
       }
     }
 
@@ -477,10 +448,9 @@ namespace TalveLix
       get { return e1RangeSliderMin; }
       set
       {
-        var x = this;
         if (e1RangeSliderMin == value) return;
         e1RangeSliderMin = value;
-        x.OnPropertyChanged(nameof(E1RangeSliderMin));
+        OnPropertyChanged(nameof(E1RangeSliderMin));
       }
     }
 
@@ -490,10 +460,9 @@ namespace TalveLix
       get { return e1RangeSliderMax; }
       set
       {
-        var x = this;
         if (e1RangeSliderMax == value) return;
         e1RangeSliderMax = value;
-        x.OnPropertyChanged(nameof(E1RangeSliderMax));
+        OnPropertyChanged(nameof(E1RangeSliderMax));
       }
     }
 
@@ -502,10 +471,9 @@ namespace TalveLix
       get { return a1Degrees; }
       set
       {
-        var x = this;
         if (a1Degrees == value) return;
         SetA1Value(value);
-        x.OnPropertyChanged(nameof(A1Degrees));
+        OnPropertyChanged(nameof(A1Degrees));
       }
     }
 
@@ -514,10 +482,9 @@ namespace TalveLix
       get { return a2Degrees; }
       set
       {
-        var x = this;
         if (a2Degrees == value) return;
         SetA2Value(value);
-        x.OnPropertyChanged(nameof(A2Degrees));
+        OnPropertyChanged(nameof(A2Degrees));
       }
     }
 
@@ -526,10 +493,9 @@ namespace TalveLix
       get { return a3Degrees; }
       set
       {
-        var x = this;
         if (a3Degrees == value) return;
         SetA3Value(value);
-        x.OnPropertyChanged(nameof(A3Degrees));
+        OnPropertyChanged(nameof(A3Degrees));
       }
     }
 
@@ -538,10 +504,9 @@ namespace TalveLix
       get { return a4Degrees; }
       set
       {
-        var x = this;
         if (a4Degrees == value) return;
         SetA4Value(value);
-        x.OnPropertyChanged(nameof(A4Degrees));
+        OnPropertyChanged(nameof(A4Degrees));
       }
     }
 
@@ -550,10 +515,9 @@ namespace TalveLix
       get { return a5Degrees; }
       set
       {
-        var x = this;
         if (a5Degrees == value) return;
         SetA5Value(value);
-        x.OnPropertyChanged(nameof(A5Degrees));
+        OnPropertyChanged(nameof(A5Degrees));
       }
     }
 
@@ -562,10 +526,9 @@ namespace TalveLix
       get { return a6Degrees; }
       set
       {
-        var x = this;
         if (a6Degrees == value) return;
         SetA6Value(value);
-        x.OnPropertyChanged(nameof(A6Degrees));
+        OnPropertyChanged(nameof(A6Degrees));
       }
     }
 
@@ -574,10 +537,9 @@ namespace TalveLix
       get { return e1Position; }
       set
       {
-        var x = this;
         if (e1Position == value) return;
         SetE1Value(value);
-        x.OnPropertyChanged(nameof(E1Position));
+        OnPropertyChanged(nameof(E1Position));
       }
     }
 
@@ -586,10 +548,9 @@ namespace TalveLix
       get { return e2Position; }
       set
       {
-        var x = this;
         if (e2Position == value) return;
         SetE2Value(value);
-        x.OnPropertyChanged(nameof(E2Position));
+        OnPropertyChanged(nameof(E2Position));
       }
     }
 
@@ -599,10 +560,9 @@ namespace TalveLix
       get { return a1MinDegrees; }
       set
       {
-        var x = this;
         if (a1MinDegrees == value) return;
         a1MinDegrees = value;
-        x.OnPropertyChanged(nameof(A1MinDegrees));
+        OnPropertyChanged(nameof(A1MinDegrees));
       }
     }
 
@@ -612,10 +572,9 @@ namespace TalveLix
       get { return a2MinDegrees; }
       set
       {
-        var x = this;
         if (a2MinDegrees == value) return;
         a2MinDegrees = value;
-        x.OnPropertyChanged(nameof(A2MinDegrees));
+        OnPropertyChanged(nameof(A2MinDegrees));
       }
     }
 
@@ -625,10 +584,9 @@ namespace TalveLix
       get { return a3MinDegrees; }
       set
       {
-        var x = this;
         if (a3MinDegrees == value) return;
         a3MinDegrees = value;
-        x.OnPropertyChanged(nameof(A3MinDegrees));
+        OnPropertyChanged(nameof(A3MinDegrees));
       }
     }
 
@@ -638,10 +596,9 @@ namespace TalveLix
       get { return a4MinDegrees; }
       set
       {
-        var x = this;
         if (a4MinDegrees == value) return;
         a4MinDegrees = value;
-        x.OnPropertyChanged(nameof(A4MinDegrees));
+        OnPropertyChanged(nameof(A4MinDegrees));
       }
     }
 
@@ -651,10 +608,9 @@ namespace TalveLix
       get { return a5MinDegrees; }
       set
       {
-        var x = this;
         if (a5MinDegrees == value) return;
         a5MinDegrees = value;
-        x.OnPropertyChanged(nameof(A5MinDegrees));
+        OnPropertyChanged(nameof(A5MinDegrees));
       }
     }
 
@@ -664,10 +620,9 @@ namespace TalveLix
       get { return a6MinDegrees; }
       set
       {
-        var x = this;
         if (a6MinDegrees == value) return;
         a6MinDegrees = value;
-        x.OnPropertyChanged(nameof(A6MinDegrees));
+        OnPropertyChanged(nameof(A6MinDegrees));
       }
     }
 
@@ -677,10 +632,9 @@ namespace TalveLix
       get { return e1MinPosition; }
       set
       {
-        var x = this;
         if (e1MinPosition == value) return;
         e1MinPosition = value;
-        x.OnPropertyChanged(nameof(E1MinPosition));
+        OnPropertyChanged(nameof(E1MinPosition));
       }
     }
 
@@ -689,10 +643,9 @@ namespace TalveLix
       get { return e2MinPosition; }
       set
       {
-        var x = this;
         if (e2MinPosition == value) return;
         e2MinPosition = value;
-        x.OnPropertyChanged(nameof(E2MinPosition));
+        OnPropertyChanged(nameof(E2MinPosition));
       }
     }
 
@@ -701,10 +654,9 @@ namespace TalveLix
       get { return a1MaxDegrees; }
       set
       {
-        var x = this;
         if (a1MaxDegrees == value) return;
         a1MaxDegrees = value;
-        x.OnPropertyChanged(nameof(A1MaxDegrees));
+        OnPropertyChanged(nameof(A1MaxDegrees));
       }
     }
 
@@ -713,10 +665,9 @@ namespace TalveLix
       get { return a2MaxDegrees; }
       set
       {
-        var x = this;
         if (a2MaxDegrees == value) return;
         a2MaxDegrees = value;
-        x.OnPropertyChanged(nameof(A2MaxDegrees));
+        OnPropertyChanged(nameof(A2MaxDegrees));
       }
     }
 
@@ -725,10 +676,9 @@ namespace TalveLix
       get { return a3MaxDegrees; }
       set
       {
-        var x = this;
         if (a3MaxDegrees == value) return;
         a3MaxDegrees = value;
-        x.OnPropertyChanged(nameof(A3MaxDegrees));
+        OnPropertyChanged(nameof(A3MaxDegrees));
       }
     }
 
@@ -737,10 +687,9 @@ namespace TalveLix
       get { return a4MaxDegrees; }
       set
       {
-        var x = this;
         if (a4MaxDegrees == value) return;
         a4MaxDegrees = value;
-        x.OnPropertyChanged(nameof(A4MaxDegrees));
+        OnPropertyChanged(nameof(A4MaxDegrees));
       }
     }
 
@@ -749,10 +698,9 @@ namespace TalveLix
       get { return a5MaxDegrees; }
       set
       {
-        var x = this;
         if (a5MaxDegrees == value) return;
         a5MaxDegrees = value;
-        x.OnPropertyChanged(nameof(A5MaxDegrees));
+        OnPropertyChanged(nameof(A5MaxDegrees));
       }
     }
 
@@ -761,10 +709,9 @@ namespace TalveLix
       get { return a6MaxDegrees; }
       set
       {
-        var x = this;
         if (a6MaxDegrees == value) return;
         a6MaxDegrees = value;
-        x.OnPropertyChanged(nameof(A6MaxDegrees));
+        OnPropertyChanged(nameof(A6MaxDegrees));
       }
     }
 
@@ -774,10 +721,9 @@ namespace TalveLix
       get { return e1MaxPosition; }
       set
       {
-        var x = this;
         if (e1MaxPosition == value) return;
         e1MaxPosition = value;
-        x.OnPropertyChanged(nameof(E1MaxPosition));
+        OnPropertyChanged(nameof(E1MaxPosition));
       }
     }
 
@@ -787,10 +733,9 @@ namespace TalveLix
       get { return e2MaxPosition; }
       set
       {
-        var x = this;
         if (e2MaxPosition == value) return;
         e2MaxPosition = value;
-        x.OnPropertyChanged(nameof(E2MaxPosition));
+        OnPropertyChanged(nameof(E2MaxPosition));
       }
     }
 
@@ -803,10 +748,9 @@ namespace TalveLix
       get { return e1Units; }
       set
       {
-        var x = this;
         if (string.Equals(e1Units, value, StringComparison.Ordinal)) return;
         e1Units = value;
-        x.OnPropertyChanged(nameof(E1Units));
+        OnPropertyChanged(nameof(E1Units));
       }
     }
 
@@ -816,10 +760,9 @@ namespace TalveLix
       get { return e2Units; }
       set
       {
-        var x = this;
         if (string.Equals(e2Units, value, StringComparison.Ordinal)) return;
         e2Units = value;
-        x.OnPropertyChanged(nameof(E2Units));
+        OnPropertyChanged(nameof(E2Units));
       }
     }
 
@@ -829,10 +772,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.ShowDimLines; }
       set
       {
-        var x = this;
         if (ShowDimLines == value) return;
         AddPath.Instance.WorkSpace.ShowDimLines = value;
-        x.OnPropertyChanged(nameof(ShowDimLines));
+        OnPropertyChanged(nameof(ShowDimLines));
       }
     }
 
@@ -842,10 +784,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.TraceTCP; }
       set
       {
-        var x = this;
         if (TraceTCP == value) return;
         AddPath.Instance.WorkSpace.TraceTCP = value;
-        x.OnPropertyChanged(nameof(TraceTCP));
+        OnPropertyChanged(nameof(TraceTCP));
       }
     }
 
@@ -855,10 +796,9 @@ namespace TalveLix
       get { return tcpPositionReference; }
       set
       {
-        var x = this;
         if (tcpPositionReference == value) return;
         tcpPositionReference = value;
-        x.OnPropertyChanged(nameof(TCPPositionReference));
+        OnPropertyChanged(nameof(TCPPositionReference));
         CalculateTCPPosition();
       }
     }
@@ -869,10 +809,9 @@ namespace TalveLix
       get { return jogIncreament; }
       set
       {
-        var x = this;
         if (jogIncreament == value) return;
         jogIncreament = value;
-        x.OnPropertyChanged(nameof(JogIncreament));
+        OnPropertyChanged(nameof(JogIncreament));
       }
     }
 
@@ -882,10 +821,9 @@ namespace TalveLix
       get { return jogXSelected; }
       set
       {
-        var x = this;
         if (jogXSelected == value) return;
         jogXSelected = value;
-        x.OnPropertyChanged(nameof(JogXSelected));
+        OnPropertyChanged(nameof(JogXSelected));
       }
     }
 
@@ -895,10 +833,9 @@ namespace TalveLix
       get { return jogYSelected; }
       set
       {
-        var x = this;
         if (jogYSelected == value) return;
         jogYSelected = value;
-        x.OnPropertyChanged(nameof(JogYSelected));
+        OnPropertyChanged(nameof(JogYSelected));
       }
     }
 
@@ -908,10 +845,9 @@ namespace TalveLix
       get { return jogZSelected; }
       set
       {
-        var x = this;
         if (jogZSelected == value) return;
         jogZSelected = value;
-        x.OnPropertyChanged(nameof(JogZSelected));
+        OnPropertyChanged(nameof(JogZSelected));
       }
     }
 
@@ -921,10 +857,9 @@ namespace TalveLix
       get { return jogASelected; }
       set
       {
-        var x = this;
         if (jogASelected == value) return;
         jogASelected = value;
-        x.OnPropertyChanged(nameof(JogASelected));
+        OnPropertyChanged(nameof(JogASelected));
       }
     }
     /// <summary> Property Binding to UI control to control the workspace's JogBSelected status </summary>
@@ -933,10 +868,9 @@ namespace TalveLix
       get { return jogBSelected; }
       set
       {
-        var x = this;
         if (jogBSelected == value) return;
         jogBSelected = value;
-        x.OnPropertyChanged(nameof(JogBSelected));
+        OnPropertyChanged(nameof(JogBSelected));
       }
     }
 
@@ -946,10 +880,9 @@ namespace TalveLix
       get { return jogCSelected; }
       set
       {
-        var x = this;
         if (jogCSelected == value) return;
         jogCSelected = value;
-        x.OnPropertyChanged(nameof(JogCSelected));
+        OnPropertyChanged(nameof(JogCSelected));
       }
     }
     /// <summary> Property Binding to UI control to control the workspace's TCPXmm status </summary>
@@ -958,10 +891,9 @@ namespace TalveLix
       get { return tcpXmm; }
       set
       {
-        var x = this;
         if (tcpXmm == value) return;
         tcpXmm = value;
-        x.OnPropertyChanged(nameof(TCPXmm));
+        OnPropertyChanged(nameof(TCPXmm));
       }
     }
 
@@ -971,10 +903,9 @@ namespace TalveLix
       get { return tcpYmm; }
       set
       {
-        var x = this;
         if (tcpYmm == value) return;
         tcpYmm = value;
-        x.OnPropertyChanged(nameof(TCPYmm));
+        OnPropertyChanged(nameof(TCPYmm));
       }
     }
 
@@ -984,10 +915,9 @@ namespace TalveLix
       get { return tcpZmm; }
       set
       {
-        var x = this;
         if (tcpZmm == value) return;
         tcpZmm = value;
-        x.OnPropertyChanged(nameof(TCPZmm));
+        OnPropertyChanged(nameof(TCPZmm));
       }
     }
     /// <summary> Property Binding to UI control to control the workspace's TCPADeg status </summary>
@@ -996,10 +926,9 @@ namespace TalveLix
       get { return tcpADeg; }
       set
       {
-        var x = this;
         if (tcpADeg == value) return;
         tcpADeg = value;
-        x.OnPropertyChanged(nameof(TCPADeg));
+        OnPropertyChanged(nameof(TCPADeg));
       }
     }
     /// <summary> Property Binding to UI control to control the workspace's TCPBDeg status </summary>
@@ -1008,10 +937,9 @@ namespace TalveLix
       get { return tcpBDeg; }
       set
       {
-        var x = this;
         if (tcpBDeg == value) return;
         tcpBDeg = value;
-        x.OnPropertyChanged(nameof(TCPBDeg));
+        OnPropertyChanged(nameof(TCPBDeg));
       }
     }
     /// <summary> Property Binding to UI control to control the workspace's TCPCDeg status </summary>
@@ -1020,10 +948,9 @@ namespace TalveLix
       get { return tcpCDeg; }
       set
       {
-        var x = this;
         if (tcpCDeg == value) return;
         tcpCDeg = value;
-        x.OnPropertyChanged(nameof(TCPCDeg));
+        OnPropertyChanged(nameof(TCPCDeg));
       }
     }
 
@@ -1033,10 +960,9 @@ namespace TalveLix
       get { return animationOn; }
       set
       {
-        var x = this;
         if (animationOn == value) return;
         animationOn = value;
-        x.OnPropertyChanged(nameof(AnimationOn));
+        OnPropertyChanged(nameof(AnimationOn));
       }
     }
 
@@ -1046,14 +972,13 @@ namespace TalveLix
       get { return animationSpeed; }
       set
       {
-        var x = this;
         if (animationSpeed == value) return;
         if (value < 0.1) value = 0.1;
         else if (value > 10.0) value = 10.0;
         else if (value > 1.0) value = Math.Ceiling(value);
         else if (value > 1.0) value = Math.Floor(value);
         animationSpeed = value;
-        x.OnPropertyChanged(nameof(AnimationSpeed));
+        OnPropertyChanged(nameof(AnimationSpeed));
       }
     }
 
@@ -1062,10 +987,9 @@ namespace TalveLix
       get { return analysisOn; }
       set
       {
-        var x = this;
         if (analysisOn == value) return;
         analysisOn = value;
-        x.OnPropertyChanged(nameof(AnalysisOn));
+        OnPropertyChanged(nameof(AnalysisOn));
       }
     }
 
@@ -1075,10 +999,9 @@ namespace TalveLix
       get { return currentPose; }
       set
       {
-        var x = this;
         if (currentPose == value) return;
         SetCurrentPose(value);
-        x.OnPropertyChanged(nameof(CurrentPose));
+        OnPropertyChanged(nameof(CurrentPose));
       }
     }
 
@@ -1088,10 +1011,9 @@ namespace TalveLix
       get { return roboMaxFrames; }
       set
       {
-        var x = this;
         if (roboMaxFrames == value) return;
         roboMaxFrames = value;
-        x.OnPropertyChanged(nameof(RoboMaxFrames));
+        OnPropertyChanged(nameof(RoboMaxFrames));
       }
     }
 
@@ -2044,10 +1966,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.OverrideTCP; }
       set
       {
-        var x = this;
         if (OverrideTCP == value) return;
         AddPath.Instance.WorkSpace.OverrideTCP = value;
-        x.OnPropertyChanged(nameof(OverrideTCP));
+        OnPropertyChanged(nameof(OverrideTCP));
       }
     }
 
@@ -2057,10 +1978,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.OverrideBase; }
       set
       {
-        var x = this;
         if (OverrideBase == value) return;
         AddPath.Instance.WorkSpace.OverrideBase = value;
-        x.OnPropertyChanged(nameof(OverrideBase));
+        OnPropertyChanged(nameof(OverrideBase));
       }
     }
     
@@ -2070,10 +1990,9 @@ namespace TalveLix
       get { return AddPath.Instance.WorkSpace.PostProcessorVersion; }
       set
       {
-        var x = this;
         if (string.Equals(PostProcessorVersion, value, StringComparison.Ordinal)) return;
         AddPath.Instance.WorkSpace.PostProcessorVersion = value;
-        x.OnPropertyChanged(nameof(PostProcessorVersion));
+        OnPropertyChanged(nameof(PostProcessorVersion));
       }
     }
 
@@ -2082,11 +2001,10 @@ namespace TalveLix
       get { return currentRobotPose; }
       set
       {
-        var x = this;
         if (Equals(currentRobotPose, value)) return;
 
         currentRobotPose = value;
-        x.OnPropertyChanged(nameof(CurrentRobotPose));
+        OnPropertyChanged(nameof(CurrentRobotPose));
       }
     }
 
@@ -2095,10 +2013,9 @@ namespace TalveLix
       get { return programGenerationOn; }
       set
       {
-        var x = this;
         if (programGenerationOn == value) return;
         programGenerationOn = value;
-        x.OnPropertyChanged(nameof(ProgramGenerationOn));
+        OnPropertyChanged(nameof(ProgramGenerationOn));
       }
     }
   }
