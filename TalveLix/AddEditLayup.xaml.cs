@@ -642,7 +642,7 @@ namespace TalveLix
         {
             try
             {
-                if (ActiveLayup.PlannerMode == 1) // prepegged curves
+                if (ActiveLayup.PlannerMode == (int)EnumClass.PlannerMode.PrePlanned) // prepegged curves
                 {
                     ToolPathCurvesZeroDirExpander.Text = "Pre-made Toolpaths Sequence";
                     PrePlannedCurvesUI.Visibility = Visibility.Visible;

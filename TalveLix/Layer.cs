@@ -1713,7 +1713,7 @@ namespace TalveLix
         /// <returns></returns>
         private EnumClass.PlanningErrors CreateToolPaths(out Curve[] contourCurves)
         {
-            if (ParentLayup.PlannerMode == 0)
+            if (ParentLayup.PlannerMode == (int)EnumClass.PlannerMode.AutoPlan)
             {
                 if (!ParentLayup.IsFlat)
                     return CreateCurvedToolPaths(out contourCurves);
@@ -1721,7 +1721,7 @@ namespace TalveLix
                 return CreateFlatToolPaths(out contourCurves);
             }
 
-            if (ParentLayup.PlannerMode == 3)
+            if (ParentLayup.PlannerMode == (int)EnumClass.PlannerMode.Experimental)
                 return CreateCurvedToolPaths(out contourCurves);
 
             return CreateWindingToolPaths(out contourCurves);
@@ -2190,13 +2190,13 @@ namespace TalveLix
         /// <returns></returns>
         public EnumClass.PlanningErrors PlanLayer()
         {
-            if (parentLayup.LayupArea == null && !parentLayup.UniteSurfaces(0))
+            if (parentLayup.LayupArea == null && !parentLayup.UniteSurfaces((int)EnumClass.SurfaceType.LayupArea))
                 return EnumClass.PlanningErrors.InvalidLayupArea;
 
-            if (!parentLayup.IsFlat && parentLayup.BoundarySurfaces == null && !parentLayup.UniteSurfaces(1))
+            if (!parentLayup.IsFlat && parentLayup.BoundarySurfaces == null && !parentLayup.UniteSurfaces((int)EnumClass.SurfaceType.BoundaryArea))
                 return EnumClass.PlanningErrors.InvalidBoundaryArea;
 
-            parentLayup.UniteSurfaces(2);
+            parentLayup.UniteSurfaces((int)EnumClass.SurfaceType.All);
 
             if (!parentLayup.LayupAreaMesh.IsValid || !parentLayup.BoundaryAreaMesh.IsValid)
                 parentLayup.TessalateSurfaces();
@@ -2215,7 +2215,7 @@ namespace TalveLix
 
             isFlipped = false;
             Curve[] passContours;
-            if (ParentLayup.PlannerMode != 1)
+            if (ParentLayup.PlannerMode != (int)EnumClass.PlannerMode.PrePlanned)
             {
                 var err = CreateToolPaths(out passContours);
                 if (err != EnumClass.PlanningErrors.None)

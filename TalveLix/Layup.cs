@@ -2707,7 +2707,7 @@ namespace TalveLix
             layupDict.Set("Count", layup.LayerList.Count);
             layupDict.Set("LayupName", layup.LayupName);
 
-            if (layup.LayerList.Count > 0 && (layup.LayerList.Count == layup.LayupSequence.Count || layup.PlannerMode == 1))
+            if (layup.LayerList.Count > 0 && (layup.LayerList.Count == layup.LayupSequence.Count || layup.PlannerMode == (int)EnumClass.PlannerMode.PrePlanned))
             {
                 foreach (Layer l in layup.LayerList)
                 {

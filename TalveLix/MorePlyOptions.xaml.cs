@@ -153,7 +153,7 @@ namespace TalveLix
             DataContext = this;
 
             RefernceCurveGenerationComboBox.DataContext = ParentLayer;
-            if (ParentLayer.ParentLayup.PlannerMode == 1 || ParentLayer.ParentLayup.IsFlat)
+            if (ParentLayer.ParentLayup.PlannerMode == (int)EnumClass.PlannerMode.PrePlanned || ParentLayer.ParentLayup.IsFlat)
                 ReferenceCurveTab.IsEnabled = false;
 
             PlannerParametersTab.DataContext = ParentLayer;

@@ -476,7 +476,7 @@ namespace TalveLix
         {
             IsColinearWithNext = false;
 
-            if (!ParentLayer.ParentLayup.IsFlat || ParentLayer.ReturnStrategy == 1) return false;
+            if (!ParentLayer.ParentLayup.IsFlat || ParentLayer.ReturnStrategy == (int)EnumClass.ReturnStrategy.FollowCurve) return false;
 
             int index = parentLayer.PassList.IndexOf(this);
             if (index == -1)
@@ -627,7 +627,7 @@ namespace TalveLix
             RobotFramesList.Insert(retractIndex, newRetractFrame);
 
             // Travel back along the pass
-            if (ReturnStrategy == 1 && !parentLayer.ParentLayup.EnableSPlanning)
+            if (ReturnStrategy == (int)EnumClass.ReturnStrategy.FollowCurve && !parentLayer.ParentLayup.EnableSPlanning)
             {
                 for (int i = 0; i < RobotFramesList.Count; i++)
                 {
