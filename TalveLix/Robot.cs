@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Rhino;
 using Rhino.Collections;
@@ -1983,6 +1985,37 @@ namespace TalveLix
             return plane;
         }
 
+        /// <summary>
+        /// Restricts deserialization to the types a robot or external axis file holds: the plug-in's own,
+        /// RhinoCommon's, colours, and primitives, strings, lists and arrays of these
+        /// </summary>
+        internal sealed class RobotFileBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, LoadedAssembly, null, false);
+                if (type == null || !IsAllowed(type))
+                    throw new SerializationException("Unexpected type in robot file.");
+                return type;
+            }
+
+            private static Assembly LoadedAssembly(AssemblyName name)
+            {
+                return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name.Name) ?? Assembly.Load(name);
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.HasElementType)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed))
+                    return false;
+                return type.IsPrimitive || type == typeof(string) || type == typeof(Color)
+                       || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                       || type.Assembly == typeof(Robot).Assembly || type.Assembly == typeof(Mesh).Assembly;
+            }
+        }
+
         public static bool LoadRobotSerialization(string path, out Robot rb)
         {
             rb = null;
@@ -1990,6 +2023,7 @@ namespace TalveLix
             {
                 rb = new Robot();
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new RobotFileBinder();
                 FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 rb = (Robot)formatter.Deserialize(stream);
                 stream.Close();

@@ -914,6 +914,7 @@ namespace TalveLix
       try
       {
         BinaryFormatter bf = new BinaryFormatter();
+        bf.Binder = new Robot.RobotFileBinder();
         FileStream file = new FileStream(path, FileMode.Open, FileAccess.Read);
         output = (RobotExternalAxis)bf.Deserialize(file);
         file.Close();
