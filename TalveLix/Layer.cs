@@ -680,8 +680,10 @@ namespace TalveLix
 
                 var failsafe = 0;
                 var edges = combinedLayupArea.DuplicateNakedEdgeCurves(true, true);
+                // a march longer than all the naked edges together goes round without nearing one
+                var maxMarchingSteps = edges.Sum(e => e.GetLength()) / marchingDistance;
 
-                while (true)
+                while (failsafe <= maxMarchingSteps)
                 {
                     var nextPt = marchingPlane.PointAt(-marchingDistance, 0, 0);
 
@@ -730,7 +732,7 @@ namespace TalveLix
                 }
 
                 failsafe = 0;
-                while (true)
+                while (failsafe <= maxMarchingSteps)
                 {
                     var nextPt = XaxisMarchingPlane.PointAt(marchingDistance, 0, 0);
 

@@ -159,5 +159,22 @@ namespace AddPath.Tests
             Assert.All(paths, p => Assert.Equal(0, p.PointAtStart.X, 6));
             Assert.All(paths, p => Assert.Equal(200, p.PointAtEnd.X, 6));
         }
+
+        /// <summary> A curve round a tube (36 facets, open at its ends) is extended though its march never nears a naked edge </summary>
+        [Fact]
+        public void CurveRoundATubeIsExtendedWithoutMarchingForever()
+        {
+            var ply = FlatPly(0);
+            Point3d OnTube(int facet, double z) => new Point3d(50 * Math.Cos(facet * Math.PI / 18), 50 * Math.Sin(facet * Math.PI / 18), z);
+            var tube = Brep.CreateFromLoft(Enumerable.Range(0, 36).Select(k => new Line(OnTube(k, 0), OnTube(k, 100)).ToNurbsCurve()),
+                Point3d.Unset, Point3d.Unset, LoftType.Straight, true)[0];
+            var curve = new Line(OnTube(0, 50), OnTube(1, 50)).ToNurbsCurve();
+            var extend = typeof(Layer).GetMethod("ExtendCurveToLayupAreaEdges", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            var march = System.Threading.Tasks.Task.Run(() => (Curve)extend.Invoke(ply, new object[] { tube, curve, ply.ExtendToEdgeMarchingDis }));
+
+            Assert.True(march.Wait(TimeSpan.FromSeconds(60)), "still marching");
+            Assert.True(march.Result.GetLength() > curve.GetLength());
+        }
     }
 }
