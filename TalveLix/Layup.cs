@@ -2389,7 +2389,7 @@ namespace TalveLix
         /// </summary>
         public object Clone()
         {
-            return new Layup()
+            var clone = new Layup()
             {
                 approachAngle = this.approachAngle,
                 approachHeaterOn = this.approachHeaterOn,
@@ -2408,11 +2408,10 @@ namespace TalveLix
                 isFlat = this.isFlat,
                 isValid = this.isValid,
                 isOnTopOfPreviousLayup = this.isOnTopOfPreviousLayup,
-                layerList = this.layerList,
                 layupArea = this.layupArea,
                 layupAreaGuid = this.layupAreaGuid,
                 layupNumber = this.layupNumber,
-                layupSequence = this.layupSequence,
+                layupSequence = new RhinoList<double>(this.layupSequence),
                 layupThickness = this.layupThickness,
                 linearAcceleration = this.linearAcceleration,
                 manufacturingExcess = this.manufacturingExcess,
@@ -2443,7 +2442,6 @@ namespace TalveLix
                 totalTapeLength = this.totalTapeLength,
                 travelHeaterOn = this.travelHeaterOn,
                 travelSpeed = this.travelSpeed,
-                visualization = this.visualization,
                 zeroDirection = new Plane(this.zeroDirection),
                 enableSPlanning = this.enableSPlanning,
                 unpinchAfterLength = this.unpinchAfterLength,
@@ -2458,6 +2456,18 @@ namespace TalveLix
                 HeaterOffAfterCutting = this.HeaterOffAfterCutting,
                 HeaterOffBeforeOvertravel = this.HeaterOffBeforeOvertravel
             };
+
+            // the clone gets plies of its own, copied as the project file saves and loads them
+            var layupDict = new ArchivableDictionary();
+            foreach (Layer l in layerList)
+            {
+                var layerDict = new ArchivableDictionary();
+                Layer.SaveLayer(l, ref layerDict, ref layupDict);
+            }
+            layerList.ForEach(l => Layer.LoadLayer(l.LayerNumber, ref layupDict, ref clone));
+            clone.IsValid = clone.CheckIfValid();
+
+            return clone;
         }
 
         /// <summary>
