@@ -2847,6 +2847,10 @@ namespace TalveLix
                     layup.BoundaryAreaSurfacesGuid = new RhinoList<Guid>(guids);
                 }
 
+                key = "BoundaryAreaGuid";
+                if (layupDict.ContainsKey(key))
+                    layup.BoundaryAreaGuid = (Guid)layupDict[key];
+
                 //if its an old file
                 if (layup.LayupAreaSurfaces.Count == 0 && layup.LayupAreaSurfacesGuid.Count == 0 &&
                     layup.LayupArea != null && layup.LayupAreaGuid != Guid.Empty)
@@ -2861,10 +2865,6 @@ namespace TalveLix
                     layup.BoundaryAreaSurfaces.Add(layup.BoundarySurfaces);
                     layup.BoundaryAreaSurfacesGuid.Add(layup.BoundaryAreaGuid);
                 }
-
-                key = "BoundaryAreaGuid";
-                if (layupDict.ContainsKey(key))
-                    layup.BoundaryAreaGuid = (Guid)layupDict[key];
 
                 key = "CombinedBrep";
                 if (layupDict.ContainsKey(key))
