@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Rhino.Geometry;
 using TalveLix;
 using Xunit;
@@ -162,7 +163,7 @@ namespace AddPath.Tests
 
         /// <summary> A curve round a tube (36 facets, open at its ends) is extended though its march never nears a naked edge </summary>
         [Fact]
-        public void CurveRoundATubeIsExtendedWithoutMarchingForever()
+        public async Task CurveRoundATubeIsExtendedWithoutMarchingForever()
         {
             var ply = FlatPly(0);
             Point3d OnTube(int facet, double z) => new Point3d(50 * Math.Cos(facet * Math.PI / 18), 50 * Math.Sin(facet * Math.PI / 18), z);
@@ -171,10 +172,10 @@ namespace AddPath.Tests
             var curve = new Line(OnTube(0, 50), OnTube(1, 50)).ToNurbsCurve();
             var extend = typeof(Layer).GetMethod("ExtendCurveToLayupAreaEdges", BindingFlags.Instance | BindingFlags.NonPublic);
 
-            var march = System.Threading.Tasks.Task.Run(() => (Curve)extend.Invoke(ply, new object[] { tube, curve, ply.ExtendToEdgeMarchingDis }));
+            var march = Task.Run(() => (Curve)extend.Invoke(ply, new object[] { tube, curve, ply.ExtendToEdgeMarchingDis }));
 
-            Assert.True(march.Wait(TimeSpan.FromSeconds(60)), "still marching");
-            Assert.True(march.Result.GetLength() > curve.GetLength());
+            Assert.Same(march, await Task.WhenAny(march, Task.Delay(TimeSpan.FromSeconds(60))));
+            Assert.True((await march).GetLength() > curve.GetLength());
         }
     }
 }
