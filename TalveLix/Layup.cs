@@ -2463,8 +2463,8 @@ namespace TalveLix
             {
                 var layerDict = new ArchivableDictionary();
                 Layer.SaveLayer(l, ref layerDict, ref layupDict);
+                Layer.LoadLayer(l.LayerNumber, ref layupDict, ref clone);
             }
-            layerList.ForEach(l => Layer.LoadLayer(l.LayerNumber, ref layupDict, ref clone));
             clone.IsValid = clone.CheckIfValid();
 
             return clone;
